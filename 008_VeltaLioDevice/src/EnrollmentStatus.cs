@@ -1,0 +1,11 @@
+namespace VeltaLio.Device
+{
+    /// <summary>
+    /// Starts at 1, so a default (zero) value matches neither member.
+    /// </summary>
+    public enum EnrollmentStatus
+    {
+        NotRegistered = 1,
+        Registered,
+    }
+}

@@ -1,0 +1,17 @@
+namespace VeltaLio.Tools.RemoteControl.BearerMessages
+{
+    /// <summary>
+    /// Represents response code for Remote Control individual classes.
+    /// </summary>
+    public enum ResponseCode : byte
+    {
+        /// <summary>
+        /// Zero is ACCEPTED here, unlike AlertCode where ACCEPTED is 1.
+        /// </summary>
+        ACCEPTED = 0,
+
+        REJECTED = 1,
+
+        DENIED = 2
+    }
+}

@@ -1,0 +1,56 @@
+using VeltaLio.Tools.Messages;
+using System;
+using System.Text;
+
+namespace VeltaLio.Tools.RemoteControl.BearerMessages
+{
+    /// <summary>
+    /// Swipe that expects a SwipeGestureResponse. Its layout is identical to SwipeGesturePost: ten
+    /// gesture bytes followed by a four-byte-wide display id.
+    /// </summary>
+    public class SwipeGestureRequest : BearerRequestMessage
+    {
+        private readonly SwipeGestureMessage gesture;
+        private readonly INT_32 displayId;
+        public SwipeGestureRequest()
+        {
+            this.classID = 0x1A;
+            this.gesture = new SwipeGestureMessage();
+            this.displayId = new INT_32();
+        }
+
+        public UInt16 X1 { get => this.gesture.X1; set => this.gesture.X1 = value; }
+
+        public UInt16 Y1 { get => this.gesture.Y1; set => this.gesture.Y1 = value; }
+
+        public UInt16 X2 { get => this.gesture.X2; set => this.gesture.X2 = value; }
+
+        public UInt16 Y2 { get => this.gesture.Y2; set => this.gesture.Y2 = value; }
+
+        public UInt16 AccelerationRatio { get => this.gesture.AccelerationRatio; set => this.gesture.AccelerationRatio = value; }
+
+        public int DisplayId { get => this.displayId.Data; set => this.displayId.Data = value; }
+
+        protected override byte[] __GetBytes()
+        {
+            byte[] result = new byte[this.gesture.DataLength + this.displayId.DataLength];
+
+            Buffer.BlockCopy(this.gesture.Convert(), 0, result, 0, this.gesture.DataLength);
+            // The id is placed at the end of the gesture block, so any change to the gesture
+            // length shifts it.
+            Buffer.BlockCopy(this.displayId.Convert(), 0, result, this.gesture.DataLength, this.displayId.DataLength);
+            return result;
+        }
+
+        protected override void __Parse(byte[] data)
+        {
+            this.gesture.Parse(data, 0);
+            // A payload carrying only the gesture is accepted, and DisplayId then stays at its
+            // default.
+            if (data.Length >= this.gesture.DataLength + this.displayId.DataLength)
+            {
+                this.displayId.Parse(data, this.gesture.DataLength);
+            }
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace VeltaLio.Utils
+{
+    /// <summary>
+    /// A simple class to read files content as lines.
+    /// </summary>
+    public class FileWatcher
+    {
+        private volatile bool stopWatcher;
+
+        /// <summary>
+        ///  Fired when lines are added to file content.
+        /// </summary>
+        public event EventHandler<string> NewLineAdded;
+
+        /// <summary>
+        /// Reads the lines on separate thread as they are added to the file.
+        /// </summary>
+        /// <param name="path">The file path.</param>
+        /// <returns>An asynchronous task.</returns>
+        public Task StartWatch(string path)
+        {
+            // Throws on a null path before any task is started.
+            path = path.Trim();
+            stopWatcher = false;
+            return Task.Run(() =>
+            {
+                try
+                {
+                    // the directory path which is necessary to watch changes
+                    var directory = Path.GetDirectoryName(path);
+                    var filter = Path.GetFileName(path);
+
+                    // The watcher is created before the file is opened so a change made while
+                    // seeking to the end still signals the event.
+                    using (var fileChangedEvent = new AutoResetEvent(false))
+                    using (var watcher = new FileSystemWatcher(directory))
+                    {
+                        // watch for this filename
+                        watcher.Filter = filter;
+                        watcher.EnableRaisingEvents = true;
+                        watcher.Changed += (s, e) =>
+                        {
+                            // notify the wating reader to move forward and read the new line.
+                            fileChangedEvent.Set();
+                        };
+
+                        // Open the file in Read only mode.
+                        using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                        {
+                            var size = fileStream.Length;
+                            // Starts at the current end so only lines appended after the call are
+                            // reported, never existing content.
+                            fileStream.Seek(size, SeekOrigin.Begin);
+
+                            using (var reader = new StreamReader(fileStream))
+                            {
+                                string line = string.Empty;
+                                while (!stopWatcher)
+                                {
+                                    // read this to null as this can be empty line too.
+                                    line = reader.ReadLine();
+                                    if (line != null)
+                                    {
+                                        NewLineAdded?.Invoke(this, line);
+                                    }
+                                    else
+                                    {
+                                        // wait for the new file change event to happen with an acceptable timeout
+                                        fileChangedEvent.WaitOne(1000);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    stopWatcher = true;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Stops the watcher.
+        /// </summary>
+        public void StopWatch()
+        {
+            stopWatcher = true;
+        }
+    }
+}

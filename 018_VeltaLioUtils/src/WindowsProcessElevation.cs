@@ -1,0 +1,19 @@
+#pragma warning disable SA1600 // Elements should be documented
+namespace VeltaLio.Utils
+{
+    /// <summary>
+    /// Elevation is a no-op on Windows, and both calls report success.
+    /// </summary>
+    internal class WindowsProcessElevation : IProcessElevation
+    {
+        public bool DropPrivileges()
+        {
+            return true;
+        }
+
+        public bool ElevatePrivileges()
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using VeltaLio.Tools.Messages;
+
+namespace VeltaLio.Tools.FileManager.BearerMessages
+{
+    /// <summary>
+    /// The ListEx request body is made up only of the canonical path.
+    /// </summary>
+    public class ListExRequest : FileManagerCommandRequest
+    {
+        public STRING_UNICODE canonicalPath = new STRING_UNICODE();
+        public ListExRequest()
+            : base()
+        {
+            this.classID = (byte)FileManagerClassID.LIST_EX;
+        }
+
+        protected override byte[] __GetBytes()
+        {
+            byte [] data = new byte[this.canonicalPath.DataLength];
+
+            System.Buffer.BlockCopy(this.canonicalPath.Convert(), 0, data, 0,
+                this.canonicalPath.DataLength);
+
+            return data;
+        }
+
+        protected override void __Parse(byte[] data)
+        {
+            if (data == null)
+            {
+                throw new System.ArgumentNullException("data");
+            }
+            this.canonicalPath.Parse(data, 0, data.Length);
+        }
+    }
+}

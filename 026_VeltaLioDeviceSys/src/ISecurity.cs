@@ -1,0 +1,10 @@
+namespace VeltaLio.Device.Sys
+{
+    /// <summary>
+    /// Entry point for the security features exposed per device.
+    /// </summary>
+    public interface ISecurity
+    {
+        IFileSystemSecurity FileSystemSecurity { get; }
+    }
+}
