@@ -54,4 +54,10 @@ public enum LogLevel
     Warning,
     Error,
     Critical,
+    // Names callers use for the levels above.
+    Debug = Verbose,
+    Info = Information,
+    Minimal = Warning,
+    ERROR = Error,
+    EXCEPTION = Critical,
 }

@@ -56,6 +56,16 @@ namespace VeltaLio
         STRING_UNICODE,
         STRUCT,
         ARRAY_RAWBYTE,
-        DATETIME       
+        DATETIME,
+        // Names the message classes use: aliases of the codes above, and codes of their own structures.
+        Struct = STRUCT,
+        Bytes = ARRAY_BYTE,
+        AP_STRING_UTF8 = DATETIME + 1,
+        AP_DATA_GENERIC,
+        DISPLAYDEVICE,
+        DisplayDeviceEx,
+        SCREEN_RESOLUTION,
+        REMOTEACCESSCONTROL,
+        Relative
     }
 }

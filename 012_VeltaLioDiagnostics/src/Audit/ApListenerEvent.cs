@@ -24,5 +24,15 @@ public enum ApListenerEvent
     /// <summary>
     /// Connecting to remote endpoints
     /// </summary>
-    Participant
+    Participant,
+
+    /// <summary>
+    /// A support session started
+    /// </summary>
+    SessionStart,
+
+    /// <summary>
+    /// Information within a support session
+    /// </summary>
+    SessionInformative
 }

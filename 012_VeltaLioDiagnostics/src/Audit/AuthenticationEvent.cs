@@ -15,4 +15,13 @@ public enum AuthenticationEvent
     FileManagerAuthenticationEnd,
     RemoteShellAuthenticationBegin,
     RemoteShellAuthenticationEnd,
+    // Events the agent logs for access codes and service requests.
+    EnterAccessCodeBegin,
+    EnterAccessCodeFinish,
+    ServiceRequestRCBegin,
+    ServiceRequestRCFinish,
+    ServiceRequestFilesBegin,
+    ServiceRequestFilesFinish,
+    ServiceRequestGenericBegin,
+    ServiceRequestGenericFinish,
 }
