@@ -40,7 +40,13 @@ namespace VeltaLio.Tools.Messages
     public enum CompressionAlgorithm : byte
     {
         None = 0,
-        GZip =1
+        GZip =1,
+        // Names callers use for the values above.
+        NONE = None,
+        NoCompression = None,
+        GZIP = GZip,
+        Gzip = GZip,
+        CompressionGZIP = GZip
     }
 
     /// <summary>
@@ -51,7 +57,14 @@ namespace VeltaLio.Tools.Messages
         NONE = 0,
         REQUEST,
         RESPONSE,
-        POST
+        POST,
+        // Names callers use for the values above.
+        GET = REQUEST,
+        GET_REQUEST = REQUEST,
+        Request = REQUEST,
+        GET_RESPONSE = RESPONSE,
+        Response = RESPONSE,
+        Post = POST
     }
 
     /// <summary>

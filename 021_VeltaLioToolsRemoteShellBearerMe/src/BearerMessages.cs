@@ -309,6 +309,10 @@ namespace VeltaLio.Tools.RemoteShell.BearerMessages
 						if (msgType == BearerMsgType.GET) { AuthenticateRequest aReq = new AuthenticateRequest(); aReq.Parse(data); return aReq; }
 						else if (msgType == BearerMsgType.RESPONSE) { AuthenticateResponse aRes = new AuthenticateResponse(null); aRes.Parse(data); return aRes; }
 						break;
+					case RemoteShellClassID.AUTHENTICATION1_1:
+						if (msgType == BearerMsgType.GET) { Authenticate1_1Request aReq = new Authenticate1_1Request(); aReq.Parse(data); return aReq; }
+						else if (msgType == BearerMsgType.RESPONSE) { Authenticate1_1Response aRes = new Authenticate1_1Response(null); aRes.Parse(data); return aRes; }
+						break;
 					case RemoteShellClassID.FEATURE_CAPABILITY:
 						if (msgType == BearerMsgType.GET) { FeatureCapabilityRequest fcReq = new FeatureCapabilityRequest(); fcReq.Parse(data); return fcReq; }
 						else if (msgType == BearerMsgType.RESPONSE) { FeatureCapabilityResponse fcRes = new FeatureCapabilityResponse(null); fcRes.Parse(data); return fcRes; }
@@ -323,14 +327,14 @@ namespace VeltaLio.Tools.RemoteShell.BearerMessages
 						if (msgType == BearerMsgType.POST) { SetWinSize sws = new SetWinSize(); sws.Parse(data); return sws; }
 						break;
 					default:
-						Logger.Log(LogLevel.ERROR.ToString(), "RemoteShellBearerMessageProcessor.ProcessMessage: Not Implemented: " + classId.ToString());
+						Logger.Log("RemoteShellBearerMessageProcessor.ProcessMessage: Not Implemented: " + classId.ToString(), LogLevel.ERROR.ToString());
 						return null;
 
 				}
 			}
 			catch (Exception ex)
 			{
-				Logger.Log(LogLevel.EXCEPTION.ToString(), "RemoteShellBearerMessageProcessor.ProcessMessage: " + ex);
+				Logger.Log("RemoteShellBearerMessageProcessor.ProcessMessage: " + ex, LogLevel.EXCEPTION.ToString());
 			}
 
 			return null;

@@ -2,37 +2,6 @@ using System;
 
 namespace VeltaLio.Tools.FileManager.BearerMessages
 {
-    /// <summary>
-    /// Post, Request & Response message body types IDs are following
-    /// </summary>
-    public enum FileManagerClassID
-    {
-        GET_SYSTEM_DRIVE = 0,
-        GET_HOME_PATH = 1,
-        COPY_LOCAL = 2,
-        FILE_COPY_STATUS = 13,
-        FILE_COPY_ABORT = 10,
-        FILE_COPY_COMMIT = 11,
-        FILE_COPY_RESUME = 12,
-        FILE_SEGMENT = 7,
-        LIST = 8,
-        LIST_EX = 9,
-        GET_FILE = 3,
-        PUT_FILE = 6,
-        CREATE = 4,
-        DELETE = 5,
-        RENAME = 14,
-        COMPRESSION = 15,
-        COMPRESSION_ABORT = 19,
-        COMPRESSION_EX = 22,
-        COMPRESSION_RESUME = 18,
-        DISCONNECT_REQUEST = 16,
-        AUTHENTICATION = 20,
-        AUTHENTICATION1_1 = 21,
-        FEATURE_CAPABILITY = 17,
-        INVALID = 255
-    }
-
     public class FileManagerBearerMessageProcessor : VeltaLio.Tools.Messages.IBearerMessageProcessor
     {
         #region IMessageProcessor Members

@@ -33,6 +33,21 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
         COMPRESSION_EX,
     }
 
+    /// <summary>
+    /// Names some message classes use for the class IDs above.
+    /// </summary>
+    public enum BearerMessageID : byte
+    {
+        AUTHENTICATE = FileManagerClassID.AUTHENTICATION,
+        AUTHENTICATE1_1 = FileManagerClassID.AUTHENTICATION1_1,
+        COMPRESSION = FileManagerClassID.COMPRESSION,
+        COMPRESSIONABORT = FileManagerClassID.COMPRESSION_ABORT,
+        COMPRESSIONEX = FileManagerClassID.COMPRESSION_EX,
+        COMPRESSIONPOST = FileManagerClassID.COMPRESSION_POST,
+        COMPRESSIONRESUME = FileManagerClassID.COMPRESSION_RESUME,
+        FILECOPYLOCAL = FileManagerClassID.COPY_LOCAL,
+    }
+
     public enum CompressionAbortStatus
     {
         None = 0,

@@ -1,4 +1,3 @@
-using VeltaLio.Configuration;
 using Newtonsoft.Json;
 
 namespace VeltaLio.Tools.RemoteControl.Alerts
@@ -13,6 +12,6 @@ namespace VeltaLio.Tools.RemoteControl.Alerts
         /// applied elsewhere.
         /// </summary>
         [JsonProperty("curtainMode")]
-        public SessionInfo.CurtainModes CurtainMode { get; set; }
+        public VeltaLio.Configuration.SessionInfo.CurtainModes CurtainMode { get; set; }
     }
 }

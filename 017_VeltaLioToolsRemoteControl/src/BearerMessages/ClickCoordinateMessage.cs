@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using VeltaLio.Tools.Messages;
-using VeltaLio.Tools.Messages.Extensibility.Attributes;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages
 {

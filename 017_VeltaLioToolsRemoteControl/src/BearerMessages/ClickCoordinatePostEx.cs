@@ -1,6 +1,5 @@
 using System;
 using VeltaLio.Tools.Messages;
-using VeltaLio.Tools.Messages.Extensibility.Attributes;
 using System.Diagnostics.CodeAnalysis;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages

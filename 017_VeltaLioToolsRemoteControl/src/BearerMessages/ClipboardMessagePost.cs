@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using VeltaLio.Tools.Messages;
-using VeltaLio.Tools.Messages.Extensibility.Attributes;
 using System.Diagnostics.CodeAnalysis;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages

@@ -1,6 +1,5 @@
 using System;
 using VeltaLio.Tools.Messages;
-using VeltaLio.Tools.Messages.Extensibility.Attributes;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages

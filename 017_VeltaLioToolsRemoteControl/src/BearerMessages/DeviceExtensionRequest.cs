@@ -1,5 +1,5 @@
 using System;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages
 {

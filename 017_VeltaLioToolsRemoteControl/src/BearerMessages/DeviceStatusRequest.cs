@@ -1,5 +1,4 @@
 using System;
-using VeltaLio.Core;
 using VeltaLio.Tools.Messages;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages

@@ -1,5 +1,4 @@
 using System;
-using VeltaLio.Core;
 using VeltaLio.Tools.Messages;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages
@@ -39,7 +38,7 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
         }       
 
         /// <summary>
-        /// Null is rejected explicitly; otherwise the list is parsed from offset 0.
+        /// Null is rejected explicitly; otherwise the whole payload is the list.
         /// </summary>
         protected override void __Parse(byte[] data)
         {
@@ -48,7 +47,7 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
             if (data == null)
                 throw new ArgumentNullException("data");
 
-            capabilityList.Parse(data, startIndex, 0);
+            capabilityList.Parse(data, startIndex, data.Length);
         }
         #endregion
     }

@@ -1,4 +1,3 @@
-using VeltaLio.Core;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages
 {

@@ -1,5 +1,4 @@
 using System;
-using VeltaLio.Core;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VeltaLio.Core;
 using System.Linq;
 
 namespace VeltaLio.Tools.RemoteControl.BearerMessages

@@ -208,4 +208,72 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
         WEBRTC_SIGNAL = 100,
         #endregion
     }
+
+    /// <summary>
+    /// Names some message classes use for the class IDs above.
+    /// </summary>
+    public enum MessageClassIDs : byte
+    {
+        AuthenticateRequest = RemoteControlClassID.AUTHENTICATION,
+        ClickCoordinatePost = RemoteControlClassID.COORDINATE,
+        ClickCoordinatePostEx = RemoteControlClassID.COORDINATE_EX,
+        ChatMessage = RemoteControlClassID.CHAT_MESSAGE,
+        ChatMessageUnicode = RemoteControlClassID.CHAT_UNICODE,
+        ClickAndHoldPost = RemoteControlClassID.CLICK_AND_HOLD,
+        AuditLogContentPost = RemoteControlClassID.AUDIT_CONTENT,
+        ClientSecurityNotification = RemoteControlClassID.SECURITY_NOTIFICATION,
+        AudioPost = RemoteControlClassID.AUDIO,
+        CursorChangedPost = RemoteControlClassID.CURSOR_CHANGED,
+        ClipboardMessagePost = RemoteControlClassID.CLIPBOARD_MESSAGE,
+        CodecParametersChangedPost = RemoteControlClassID.CODEC_PARAMETERS_CHANGED,
+        CurtainModeRequest = RemoteControlClassID.CURTAIN_MODE,
+    }
+
+    /// <summary>
+    /// Names some message classes use for the class IDs above.
+    /// </summary>
+    public enum BearerMessageTypes : byte
+    {
+        PauseStreaming = RemoteControlClassID.PAUSE_STREAMING,
+        RefreshRate = RemoteControlClassID.REFRESHRATE,
+        PostSessionSurvey = RemoteControlClassID.SURVEY,
+        Ping = RemoteControlClassID.PING,
+        PasswordScreenPost = RemoteControlClassID.PASSWORD_SCREEN,
+    }
+
+    /// <summary>
+    /// Names some message classes use for the class IDs above.
+    /// </summary>
+    public enum BearerClasses : byte
+    {
+        Resume = RemoteControlClassID.RESUME_STREAMING,
+        SpecialKey = RemoteControlClassID.SPECIAL_KEY,
+        SecurityPolicyXml = RemoteControlClassID.SECURITY_POLICY,
+        Snapshot = RemoteControlClassID.SNAPSHOT,
+        SetDeviceInformationProperty = RemoteControlClassID.SET_DEVICE_INFO_PROP,
+        SetToolbarVisibility = RemoteControlClassID.TOOLBAR_VISIBILITY,
+        SetChromeKeyCodesRequest = RemoteControlClassID.SET_KEY_CODES,
+        Scroll = RemoteControlClassID.SCROLL,
+        RequestFeature = RemoteControlClassID.REQUEST_FEATURE,
+        RevokeFeature = RemoteControlClassID.REVOKE_FEATURE,
+        ResetStreaming = RemoteControlClassID.RESET_STREAMING,
+        ScreenPreviewControl = RemoteControlClassID.SCREEN_PREVIEW_CONTROL,
+    }
+}
+
+namespace VeltaLio.Tools.RemoteControl.Common
+{
+    using VeltaLio.Tools.RemoteControl.BearerMessages;
+
+    /// <summary>
+    /// Names some message classes use for the class IDs of RemoteControlClassID.
+    /// </summary>
+    public enum BearerMessageId : byte
+    {
+        AclRequest = RemoteControlClassID.ACL,
+        AclException = RemoteControlClassID.ACL_EXCEPTION,
+        RequestAclOverride = RemoteControlClassID.ACL_OVERRIDE,
+        ApplyCapability = RemoteControlClassID.APPLYCAPABILITY,
+        Alert = RemoteControlClassID.ALERT,
+    }
 }

@@ -102,9 +102,7 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
 			switch (CompressionAlgorithm)
 			{
 				case CompressionAlgorithm.None:
-					// The uncompressed path decodes the text as UTF-8, while the GZip path decodes
-					// it as UTF-16.
-					return Encoding.UTF8.GetString(securityPolicyXml.Data, 0, securityPolicyXml.Data.Length);
+					return Encoding.Unicode.GetString(securityPolicyXml.Data, 0, securityPolicyXml.Data.Length);
 				case CompressionAlgorithm.GZip:
 					{
 						var data = GZipDecompress(securityPolicyXml.Data);

@@ -2,8 +2,6 @@ using VeltaLio.Diagnostics;
 using VeltaLio.Tools;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Configuration;
-using VeltaLio.Cryptography;
-using VeltaLio.Authentication;
 using VeltaLio.Tools.RemoteControl;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using VeltaLio.Tools.RemoteControl.RC;
 using System;
 using System.Collections.Generic;
 

@@ -436,31 +436,31 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                     switch (s.ToUpper().Trim())
                     {
                         case "LSK":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.LeftSoftKey);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_LSK);
                             break;
                         case "RSK":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.RightSoftKey);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_RSK);
                             break;
                         case "UP":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Up);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Up);
                             break;
                         case "DOWN":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Down);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Down);
                             break;
                         case "LEFT":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Left);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Left);
                             break;
                         case "RIGHT":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Right);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Right);
                             break;
                         case "CENTER":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Center);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Center);
                             break;
                         case "HOME":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Home);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Home);
                             break;
                         case "BACK":
-                            fcap.Keys.NavKeys.List.Add(VirtualKey.Back);
+                            fcap.Keys.NavKeys.List.Add(VirtualKey.VK_Nav_Back);
                             break;
                     }
                 }
@@ -468,7 +468,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
         }
 
         /// <summary>
-        /// "BACK" maps to Alt_BackSpace and "ESC" to Alt_Esc here, unlike the navigation list; a
+        /// "BACK" maps to VK_Ctrl_Back and "ESC" to VK_Ctrl_Esc here, unlike the navigation list; a
         /// single name without a comma is ignored.
         /// </summary>
         private void PopulateKeysControlList(String sCtrlList, FeatureCapabilityStruct fcap)
@@ -481,16 +481,16 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                     switch (s.ToUpper().Trim())
                     {
                         case "ENTER":
-                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.Enter);
+                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.VK_Ctrl_Enter);
                             break;
                         case "BACK":
-                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.Alt_BackSpace);
+                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.VK_Ctrl_Back);
                             break;
                         case "TAB":
-                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.Tab);
+                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.VK_Ctrl_Tab);
                             break;
                         case "ESC":
-                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.Alt_Esc);
+                            fcap.Keys.CtrlKeys.List.Add(VirtualKey.VK_Ctrl_Esc);
                             break;
                     }
                 }
