@@ -190,7 +190,7 @@ namespace VeltaLio.MSIX.Launcher
 
                 var packageLocation = appxBundleFile.FullName;
                 var modernAppManager = new ModernAppManager();
-                if (modernAppManager.IsPackageInstalled(_pfn, out var currentVersion))
+                if (modernAppManager.IsPackageInstalled(_pfn, out var currentVersion, string.Empty))
                 {
                     // check if upgrade is needed
                     if (GetVersionFromAppXBundle(packageLocation).CompareTo(currentVersion) > 0)

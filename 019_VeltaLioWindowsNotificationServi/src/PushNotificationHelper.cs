@@ -5,6 +5,7 @@ using System.Security.Principal;
 using System.Threading.Tasks;
 using Windows.Networking.Connectivity;
 using Windows.Networking.PushNotifications;
+using VeltaLio.Windows.Utils.Helper;
 
 namespace VeltaLio.Windows.NotificationService
 {
@@ -89,9 +90,9 @@ namespace VeltaLio.Windows.NotificationService
                 {
                     return NotificationServiceStatus.Failure_WindowsIdentity;
                 }
-                // User can be null, so the null-conditional turns that into the Failure_UserSid
-                // result.
-                var userSid = identity.User?.Value;
+                // The logged-on user's SID can be null, so the null-conditional turns that into the
+                // Failure_UserSid result.
+                var userSid = identity.GetLoggedOnUserSid()?.Value;
                 if (String.IsNullOrWhiteSpace(userSid))
                 {
                     return NotificationServiceStatus.Failure_UserSid;

@@ -153,7 +153,9 @@ namespace VeltaLio.Windows.Utils.Manager
                 // Only the first package that matches the family name is removed.
                 var fullname = pkg.FirstOrDefault().Id.FullName;
                 var result = await _packageMgr.RemovePackageAsync(fullname, removalOptions);
-                return result.IsRegistered;
+                // A removed package is no longer registered, so success is read from the error
+                // text, as for provisioning.
+                return string.IsNullOrWhiteSpace(result.ErrorText);
             }
             catch
             {
