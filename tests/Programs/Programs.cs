@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace VeltaLio.Tests.Programs
+{
+    /// <summary>
+    /// The programs share the package store setting, /usr/share and the registry, so their tests run one at a time.
+    /// </summary>
+    [CollectionDefinition("Programs", DisableParallelization = true)]
+    public class ProgramsCollection
+    {
+    }
+
+    internal static class Programs
+    {
+        public static readonly string TestDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>Package stores and bundles of this run; the next run clears it.</summary>
+        public static readonly string TempRoot = Path.Combine(Path.GetTempPath(), "veltalio-program-tests");
+
+        static Programs()
+        {
+            if (Directory.Exists(TempRoot))
+            {
+                Directory.Delete(TempRoot, true);
+            }
+
+            // xunit runs a shadow copy of the library; the C stand-ins must stand beside it, as beside a program.
+            var shadowFolder = Path.GetDirectoryName(typeof(VeltaLio.Windows.Utils.Manager.ModernAppManager).Assembly.Location);
+            foreach (var library in Directory.GetFiles(TestDir, "lib*.so"))
+            {
+                var copy = Path.Combine(shadowFolder, Path.GetFileName(library));
+                try
+                {
+                    if (!File.Exists(copy))
+                    {
+                        File.Copy(library, copy);
+                    }
+                }
+                catch (IOException)
+                {
+                    // Another test copied it first.
+                }
+            }
+        }
+
+        /// <summary>Runs the program's Main in this process; null for a void Main.</summary>
+        public static object Main(string assembly, params string[] args) =>
+            Assembly.Load(assembly).EntryPoint.Invoke(null, new object[] { args });
+
+        /// <summary>Runs the program as its own process (mono), with the stand-in libraries on the library path.</summary>
+        public static int Run(string exe, params string[] args)
+        {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(TestDir, exe)}\" {string.Join(" ", args)}") { UseShellExecute = false };
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = TestDir;
+            using (var process = Process.Start(info))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
+        }
+
+        /// <summary>A new, empty package store for the WinRT stand-in (and the C stand-ins that read it).</summary>
+        public static string NewPackageStore()
+        {
+            var store = Path.Combine(TempRoot, "store-" + Path.GetRandomFileName());
+            Environment.SetEnvironmentVariable("WINRT_PACKAGE_STORE", store);
+            return store;
+        }
+    }
+}
