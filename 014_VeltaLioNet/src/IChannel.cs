@@ -78,7 +78,7 @@ namespace VeltaLio.Net
     /// <summary>
     /// Represents an interface for IChannel types.
     /// </summary>
-    public interface IChannel<in TData> : IChannel
+    public interface IChannel<TData> : IChannel
     {
         new event ReceivedEventHandler<TData> Received;
 

@@ -13,7 +13,7 @@ namespace VeltaLio.Net
         bool IsOpen { get; }
     }
 
-    public interface IServerChannel<in TChannel> : IServerChannel where TChannel : IChannel
+    public interface IServerChannel<TChannel> : IServerChannel where TChannel : IChannel
     {
         event ChannelEventHandler<TChannel> ChannelConnected;
     }

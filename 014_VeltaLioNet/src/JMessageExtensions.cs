@@ -12,7 +12,7 @@ namespace VeltaLio.Net
     {
         private static readonly JsonSerializerSettings _redactionSettings = new JsonSerializerSettings
         {
-            ContractResolver = new JsonHelper.CustomRedactionResolver(flagNameMatchesByDefault: true)
+            ContractResolver = new Utils.JsonHelper.CustomRedactionResolver(enableRedaction: true)
         };
 
         /// <summary>

@@ -13,6 +13,14 @@ namespace VeltaLio.Net
             Proxy.proxy = proxy;
         }
 
+        /// <summary>
+        /// Registers the system proxy, so TCP connections go through the default web proxy where it serves the host.
+        /// </summary>
+        public static void Register()
+        {
+            Register(new SystemProxy());
+        }
+
         public static bool CheckProxyConfiguration(string host, int port, out Socket socket)
         {
             socket = null;

@@ -13,4 +13,11 @@ namespace VeltaLio.Net
 
         public string Password { get; set; }
     }
+
+    /// <summary>
+    /// EventHandler for a ProxyAuthenticationRequiredEventHandler.
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    public delegate void ProxyAuthenticationRequiredEventHandler(object sender, ProxyAuthenticationRequiredEventArgs e);
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO.Pipes;
 using System.Threading.Tasks;
+using Microsoft.Win32.SafeHandles;
 using VeltaLio.Diagnostics;
 
 
@@ -86,6 +87,87 @@ namespace VeltaLio.Net.Pipes
         {
             this.dataSerializer = dataSerializer;
             this.dataDeserializer = dataDeserializer;
+        }
+    }
+
+    /// <summary>
+    /// Represents a remote client the is connected to the PipeServer.
+    /// </summary>
+    public class PipeRemoteClient : PipeStreamClient
+    {
+        private readonly string name;
+
+        /// <summary>
+        /// The name of the remote client, usually the pipe name.
+        /// </summary>
+        public override string Name => name;
+
+        /// <summary>
+        /// The server end of the pipe the client is connected to.
+        /// </summary>
+        public NamedPipeServerStream NamedPipeServer { get; }
+
+        /// <summary>
+        /// The handle of the server end of the pipe.
+        /// </summary>
+        public SafePipeHandle SafePipeHandle => NamedPipeServer.SafePipeHandle;
+
+        /// <summary>
+        /// Create an instance of PipeRemoteClient.
+        /// </summary>
+        /// <param name="name">The name of the remote client, usually the pipe name.</param>
+        /// <param name="namedPipeServerStream">The instance of NamedPipeServerStream that is being managed for communication.</param>
+        /// <param name="framer">A Framer that frames the message so that PipeClient can send and/or receive messages in a frame.</param>
+        protected internal PipeRemoteClient(string name, NamedPipeServerStream namedPipeServerStream, Framer framer)
+            : base(framer, namedPipeServerStream)
+        {
+            this.name = name;
+            NamedPipeServer = namedPipeServerStream;
+        }
+
+        /// <summary>
+        /// The user name of the client at the other end of the pipe.
+        /// </summary>
+        public string GetImpersonationUserName()
+        {
+            return NamedPipeServer.GetImpersonationUserName();
+        }
+
+        /// <summary>
+        /// The native handle of the pipe; on Linux and macOS it is the socket of the connection.
+        /// </summary>
+        public IntPtr GetSocketHandle()
+        {
+            return NamedPipeServer.SafePipeHandle.DangerousGetHandle();
+        }
+
+        /// <summary>
+        /// Closes the connection with the client.
+        /// </summary>
+        public void Disconnect()
+        {
+            DisconnectAsync().GetAwaiter().GetResult();
+        }
+
+        protected override bool OnReceive()
+        {
+            try
+            {
+                ReceiveAsync(NamedPipeServer);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("PipeRemoteClient", "Receive", ex);
+                return false;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            NamedPipeServer?.Dispose();
+
+            base.Dispose(disposing);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Pipes;
 using VeltaLio.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -121,13 +122,15 @@ namespace VeltaLio.Net.Pipes
         [ExcludeFromCodeCoverage]
         private void SetPipePermissions()
         {
+            // On Linux and macOS the pipe is a Unix socket at <temp>/CoreFxPipe_<name>.
+            var socketPath = Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                Syscall.chmod(pipeName, 0x1F6); // 0766
+                Syscall.chmod(socketPath, 0x1F6); // 0766
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
-                Syscall.chmod(pipeName, 0x1E8); // 0750
+                Syscall.chmod(socketPath, 0x1E8); // 0750
             }
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO.Pipes;
+using System.Threading;
 using System.Threading.Tasks;
 using VeltaLio.Diagnostics;
 
@@ -61,6 +63,86 @@ namespace VeltaLio.Net.Pipes
         {
             this.dataSerializer = dataSerializer;
             this.dataDeserializer = dataDeserializer;
+        }
+    }
+
+    /// <summary>
+    /// A client channel over a pipe stream: frames are written to the stream and a read loop feeds
+    /// what arrives to the framer until the peer closes the pipe.
+    /// </summary>
+    public abstract class PipeStreamClient : ClientChannel
+    {
+        private const int READ_BUFFER_SIZE = 65536;
+        private readonly SemaphoreSlim writeLock = new SemaphoreSlim(1, 1);
+        private PipeStream pipeStream;
+
+        /// <summary>
+        /// True while the pipe stream is connected.
+        /// </summary>
+        public override bool IsOpen => pipeStream?.IsConnected ?? false;
+
+        protected PipeStreamClient(Framer framer) : base(framer)
+        {
+        }
+
+        protected PipeStreamClient(Framer framer, PipeStream pipeStream) : base(framer)
+        {
+            this.pipeStream = pipeStream;
+        }
+
+        /// <summary>
+        /// Reads from the pipe stream until it closes, then raises Disconnected.
+        /// </summary>
+        /// <param name="stream">The connected pipe stream.</param>
+        protected async Task ReceiveAsync(PipeStream stream)
+        {
+            pipeStream = stream;
+            var buffer = new byte[READ_BUFFER_SIZE];
+            try
+            {
+                while (!IsDisposed && stream.IsConnected)
+                {
+                    var count = await stream.ReadAsync(buffer, 0, buffer.Length, GetCancellationToken()).SuppressContextFlow();
+                    if (count <= 0)
+                    {
+                        break;
+                    }
+
+                    ProcessReceived(buffer, 0, count);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogInformation("PipeStreamClient", "ReceiveAsync", $"{Name}: {ex.Message}");
+            }
+
+            NotifyDisconnected();
+        }
+
+        protected override async Task<bool> OnSendAsync(byte[] data, CancellationToken cancellationToken)
+        {
+            await writeLock.WaitAsync(cancellationToken).SuppressContextFlow();
+            try
+            {
+                await pipeStream.WriteAsync(data, 0, data.Length, cancellationToken).SuppressContextFlow();
+                await pipeStream.FlushAsync(cancellationToken).SuppressContextFlow();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.LogError("PipeStreamClient", "OnSendAsync", ex);
+                return false;
+            }
+            finally
+            {
+                writeLock.Release();
+            }
+        }
+
+        protected override Task OnDisconnectAsync()
+        {
+            pipeStream?.Dispose();
+            return Task.CompletedTask;
         }
     }
 }
