@@ -87,8 +87,7 @@ namespace VeltaLio.Net.Pipes
         protected virtual void BeginAccept()
         {
             Logger.LogVerbose("PipeServer", "BeginAccept", "enter for pipeName = " + this.pipeName );
-            pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            pipeServer = CreatePipeServerStream();
             SetPipePermissions();
 
             while (IsOpen)
@@ -117,6 +116,15 @@ namespace VeltaLio.Net.Pipes
                     Logger.LogError("PipeServer", "BeginAccept", ex);
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates the next instance of the pipe for a client to connect to.
+        /// </summary>
+        protected virtual NamedPipeServerStream CreatePipeServerStream()
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         }
 
         [ExcludeFromCodeCoverage]
@@ -151,8 +159,7 @@ namespace VeltaLio.Net.Pipes
         {
             try
             {
-                pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                pipeServer = CreatePipeServerStream();
                 Logger.LogVerbose("PipeServer", "ProcessWaitForConnectionResult", "enter ProcessWaitForConnectionResult for pipeName = " + this.pipeName);
                 var localPipeServer = ar.AsyncState as NamedPipeServerStream;
                 localPipeServer.EndWaitForConnection(ar);
