@@ -69,13 +69,6 @@ namespace VeltaLio.Tests.Net
                 Assert.False(WindowsPipeAuthentication.VerifyFileSignature(new FileInfo(agent), new FileInfo(foreign)));
                 Assert.False(WindowsPipeAuthentication.VerifyFileSignature(new FileInfo(agent), new FileInfo(unsigned)));
 
-                // xunit runs a shadow copy of the library; the kernel32 stand-in must stand beside it, as beside a program.
-                var shadowFolder = Path.GetDirectoryName(typeof(JMessage).Assembly.Location);
-                if (!File.Exists(Path.Combine(shadowFolder, "libkernel32.so")))
-                {
-                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libkernel32.so"), Path.Combine(shadowFolder, "libkernel32.so"));
-                }
-
                 // Another managed program connects to the agent's pipe: the check finds that program, which is not signed.
                 var pipeName = NewPipeName();
                 var paths = new TaskCompletionSource<(string Client, string Server)>();
