@@ -27,24 +27,6 @@ namespace VeltaLio.Tests.Programs
             {
                 Directory.Delete(TempRoot, true);
             }
-
-            // xunit runs a shadow copy of the library; the C stand-ins must stand beside it, as beside a program.
-            var shadowFolder = Path.GetDirectoryName(typeof(VeltaLio.Windows.Utils.Manager.ModernAppManager).Assembly.Location);
-            foreach (var library in Directory.GetFiles(TestDir, "lib*.so"))
-            {
-                var copy = Path.Combine(shadowFolder, Path.GetFileName(library));
-                try
-                {
-                    if (!File.Exists(copy))
-                    {
-                        File.Copy(library, copy);
-                    }
-                }
-                catch (IOException)
-                {
-                    // Another test copied it first.
-                }
-            }
         }
 
         /// <summary>Runs the program's Main in this process; null for a void Main.</summary>

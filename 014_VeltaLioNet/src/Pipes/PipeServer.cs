@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Pipes;
 using VeltaLio.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -86,8 +87,7 @@ namespace VeltaLio.Net.Pipes
         protected virtual void BeginAccept()
         {
             Logger.LogVerbose("PipeServer", "BeginAccept", "enter for pipeName = " + this.pipeName );
-            pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            pipeServer = CreatePipeServerStream();
             SetPipePermissions();
 
             while (IsOpen)
@@ -118,16 +118,27 @@ namespace VeltaLio.Net.Pipes
             }
         }
 
+        /// <summary>
+        /// Creates the next instance of the pipe for a client to connect to.
+        /// </summary>
+        protected virtual NamedPipeServerStream CreatePipeServerStream()
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        }
+
         [ExcludeFromCodeCoverage]
         private void SetPipePermissions()
         {
+            // On Linux and macOS the pipe is a Unix socket at <temp>/CoreFxPipe_<name>.
+            var socketPath = Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName);
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
-                Syscall.chmod(pipeName, 0x1F6); // 0766
+                Syscall.chmod(socketPath, 0x1F6); // 0766
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
-                Syscall.chmod(pipeName, 0x1E8); // 0750
+                Syscall.chmod(socketPath, 0x1E8); // 0750
             }
         }
 
@@ -148,8 +159,7 @@ namespace VeltaLio.Net.Pipes
         {
             try
             {
-                pipeServer = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
-                    PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                pipeServer = CreatePipeServerStream();
                 Logger.LogVerbose("PipeServer", "ProcessWaitForConnectionResult", "enter ProcessWaitForConnectionResult for pipeName = " + this.pipeName);
                 var localPipeServer = ar.AsyncState as NamedPipeServerStream;
                 localPipeServer.EndWaitForConnection(ar);
