@@ -13,7 +13,10 @@ namespace VeltaLio.Tools
         Idle,
         Setup,
         Open,
-        Suspend
+        Suspend,
+        // Names the agent's controller uses.
+        NONE = Idle,
+        SUSPENDED = Suspend
     }
 }
 
@@ -93,7 +96,10 @@ namespace VeltaLio.Tools.Messages
         /// </summary>
         TOOL_JOIN_REQ = 20,
         TOOL_TRANSFER_REQ,
-        NEG_REQ = 32
+        NEG_REQ = 32,
+        // Names the agent's controller uses: a GET query's message and a session chat message.
+        GET_MESSAGE = GET,
+        SESSION_CHAT = MESSAGE
     }
     
     public delegate void SessionMessageEventHandler(object sender, SignalMessage message);

@@ -45,5 +45,10 @@ namespace VeltaLio
             // string.
             this.data =  Encoding.ASCII.GetString(data, startIndex, length);
         }
+
+        public static implicit operator STRING_ASCII(string value)
+        {
+            return new STRING_ASCII() { Data = value };
+        }
     }
 }
