@@ -1411,7 +1411,10 @@ namespace VeltaLio.Tools.ProtocolStack
                         }
                         else if (saveMsg.SignalCode == SignalCode.GET && sigMsg.ContainsParameter("QUERY_RESULT"))
                         {
-                            NotifySessionMessageReceived(sigMsg);
+                            // Subscribers get the GET message with its result, so they can tell
+                            // it by its code (GET_MESSAGE) from other messages.
+                            saveMsg.CopyParametersFrom(sigMsg);
+                            NotifySessionMessageReceived(saveMsg);
                         }
 
                         sentMsgBuffer.TryRemove(sigMsg.RefSequenceNumber, out var _);
@@ -2225,7 +2228,7 @@ namespace VeltaLio.Tools.ProtocolStack
                 }
                 Logger.Log($"ApListener.NotifyToolClosed Module: {tool.ModuleId.ToString("X")}, State: {state}", "DEBUG");
                 // Set Consent is false when close the tool
-                AuthProperties.SetIsUserConsented(SessionHandle, tool.ModuleId, isConsented: false);
+                AuthProperties.SetIsUserConsented(SessionHandle, tool.ModuleId, value: false);
                 ToolClosed?.Invoke(this, tool);
             }
             catch (Exception e)
