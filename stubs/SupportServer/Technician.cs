@@ -1,0 +1,321 @@
+// Stand-in for the technician's console on the support server: it asks the device for tools,
+// answers their PIN challenge with the PIN it is given, sends bearer messages that the project's
+// message classes build, chats, queries and disconnects, and prints what comes back, decoded by
+// the tools' own bearer message processors.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using VeltaLio;
+using VeltaLio.Auth;
+using VeltaLio.Security;
+using VeltaLio.Tools;
+using VeltaLio.Tools.FileManager.BearerMessages;
+using VeltaLio.Tools.Messages;
+using VeltaLio.Tools.Messages.GetMessage;
+using VeltaLio.Tools.Reachability;
+using VeltaLio.Tools.RemoteShell.BearerMessages;
+
+namespace VeltaLio.Stubs.SupportServer
+{
+    public class Technician
+    {
+        public const int ReplyTimeout = 60000;
+        private readonly SessionServer server;
+        private readonly List<Waiter> waiters = new List<Waiter>();
+
+        public Technician(SessionServer server)
+        {
+            this.server = server;
+            server.SignalReceived += OnSignalReceived;
+            server.BearerReceived += OnBearerReceived;
+        }
+
+        /// <summary>
+        /// Gives the PIN for a challenge, or null to give up.
+        /// </summary>
+        public Func<PinChallengeRequest, string> PinSource { get; set; }
+
+        /// <summary>
+        /// The console's end of a tool: the client-tool id with the device tool's low byte.
+        /// </summary>
+        public static ushort ConsoleModule(ushort moduleId) => (ushort)(0x4100 + (byte)moduleId);
+
+        /// <summary>
+        /// Asks for a tool and answers its PIN challenges; returns the device's ACK or NAK of the
+        /// request, the challenge given up on, or null on timeout.
+        /// </summary>
+        public async Task<SignalMessage> RequestToolAsync(ushort moduleId, bool bearerLink = false)
+        {
+            var origin = ConsoleModule(moduleId);
+            var request = new SignalMessage { SignalCode = SignalCode.TOOL_SVC_REQ, Source = origin, Destination = (ushort)ModuleId.DeviceConnector };
+            request.AddParameter(new SignalMessage.SignalParameter<UINT_16>("MODULEID", moduleId));
+            request.AddParameter(new SignalMessage.SignalParameter<UINT_8>("VERSION", 1));
+            request.AddParameter(new SignalMessage.SignalParameter<UINT_16>("ORIGINMODID", origin));
+            request.AddParameter(new SignalMessage.SignalParameter<UINT_8>("BearerLinkRequired", (byte)(bearerLink ? 1 : 0)));
+            Func<SignalMessage, bool> isAnswer = m =>
+                (m.RefSequenceNumber == request.SequenceNumber && (m.SignalCode == SignalCode.ACK || m.SignalCode == SignalCode.NAK)) ||
+                (m.SignalCode == SignalCode.ALERT && m.Source == moduleId && m.ContainsParameter("AUTHENTICATE"));
+
+            var answer = Wait<SignalMessage>(isAnswer);
+            await server.SendAsync(request);
+            while (true)
+            {
+                var reply = await answer;
+                if (reply == null || reply.SignalCode != SignalCode.ALERT)
+                    return reply;
+
+                var encoding = reply.GetParameter<STRING_UNICODE>("PAYLOADENCODING").Value.Data;
+                var challenge = new AuthenticationResponse();
+                challenge.DeserializeMessage(reply.GetParameter<STRING_UNICODE>("AUTHENTICATE").Value.Data, encoding,
+                    reply.GetParameter<ARRAY_RAWBYTE>("PAYLOAD").Value.Data);
+                var pin = PinSource?.Invoke(challenge.AuthMessage);
+                if (pin == null)
+                    return reply;
+
+                var response = new AuthenticationRequest(null, encoding, null);
+                response.AuthMessage = new PinChallengeResponse
+                {
+                    ReferenceId = challenge.AuthMessage.Id,
+                    Hash = Convert.ToBase64String(CryptoService.ComputeHash(challenge.AuthMessage.Hmac, Encoding.ASCII.GetBytes(pin),
+                        Convert.FromBase64String(challenge.AuthMessage.Nonce)))
+                };
+                var auth = new SignalMessage { SignalCode = SignalCode.AUTH, Source = origin, Destination = moduleId };
+                auth.AddParameter(new SignalMessage.SignalParameter<STRING_UNICODE>("AUTHENTICATE", PinChallengeResponse.ReferenceName));
+                auth.AddParameter(new SignalMessage.SignalParameter<STRING_UNICODE>("PAYLOADENCODING", encoding));
+                auth.AddParameter(new SignalMessage.SignalParameter<ARRAY_RAWBYTE>("PAYLOAD", response.SerializeMessage()));
+                answer = Wait<SignalMessage>(isAnswer);
+                await server.SendAsync(auth);
+            }
+        }
+
+        /// <summary>
+        /// Sends a bearer message to a tool and returns the next response the tool sends, decoded.
+        /// </summary>
+        public async Task<BearerMessage> SendAsync(ushort moduleId, BearerMessage message)
+        {
+            var reply = Wait<Tuple<ushort, BearerMessage>>(b => b.Item1 == moduleId && b.Item2.MessageType == BearerMsgType.RESPONSE);
+            await server.SendBearerAsync(moduleId, ConsoleModule(moduleId), message.GetBytes());
+            return (await reply)?.Item2;
+        }
+
+        public Task<SignalMessage> CloseToolAsync(ushort moduleId)
+        {
+            var request = new SignalMessage { SignalCode = SignalCode.TOOL_SVC_DISCONNECT, Source = ConsoleModule(moduleId), Destination = (ushort)ModuleId.DeviceConnector };
+            request.AddParameter(new SignalMessage.SignalParameter<UINT_16>("MODULEID", moduleId));
+            return RequestAsync(request);
+        }
+
+        public Task<SignalMessage> ChatAsync(string text)
+        {
+            var chat = new SignalMessage { SignalCode = SignalCode.SESSION_CHAT, Source = (ushort)SignalModuleId.CONTROLLER, Destination = (ushort)ModuleId.DeviceConnector };
+            chat.AddParameter(new SignalMessage.SignalParameter<UINT_16>("FROM", (ushort)SignalModuleId.CONTROLLER_OPERATOR));
+            chat.AddParameter(new SignalMessage.SignalParameter<UINT_16>("TO", (ushort)SignalModuleId.SESSION));
+            chat.AddParameter(new SignalMessage.SignalParameter<UINT_16>("MESSAGE_TYPE", (ushort)ChatType.Plaintext));
+            chat.AddParameter(new SignalMessage.SignalParameter<STRING_UNICODE>("MESSAGE_ID", Guid.NewGuid().ToString()));
+            chat.AddParameter(new SignalMessage.SignalParameter<ARRAY_RAWBYTE>("PAYLOAD", Encoding.UTF8.GetBytes(text)));
+            var ack = Wait<SignalMessage>(m => m.SignalCode == SignalCode.MESSAGE && m.GetParameter<STRING_UNICODE>("MESSAGE_ID")?.Value.Data == chat.GetParameter<STRING_UNICODE>("MESSAGE_ID").Value.Data);
+            return server.SendAsync(chat).ContinueWith(t => ack).Unwrap();
+        }
+
+        public Task<SignalMessage> QueryAsync(params string[] nodes)
+        {
+            var query = new Query { ReferenceId = Guid.NewGuid().ToString() };
+            query.Nodes.AddRange(nodes.Select(n => new QueryNode { Name = n, QueryType = (int)QueryType.GET }));
+            var get = new SignalMessage { SignalCode = SignalCode.GET, Source = (ushort)ModuleId.ServerConnector, Destination = (ushort)ModuleId.DeviceConnector };
+            get.AddParameter(new SignalMessage.SignalParameter<STRING_UNICODE>("QUERY", JsonConvert.SerializeObject(query)));
+            return RequestAsync(get);
+        }
+
+        public Task<SignalMessage> DisconnectAsync()
+        {
+            return RequestAsync(new SignalMessage { SignalCode = SignalCode.PEER_DISCONNECT, Source = (ushort)ModuleId.ServerConnector, Destination = (ushort)ModuleId.DeviceConnector });
+        }
+
+        private Task<SignalMessage> RequestAsync(SignalMessage request)
+        {
+            var reply = Wait<SignalMessage>(m => m.RefSequenceNumber == request.SequenceNumber);
+            return server.SendAsync(request).ContinueWith(t => reply).Unwrap();
+        }
+
+        /// <summary>
+        /// Runs one console command; see Program for the list.
+        /// </summary>
+        public async Task RunAsync(string line)
+        {
+            var words = Split(line);
+            if (words.Count == 0)
+                return;
+            switch (words[0])
+            {
+                case "tool":
+                    Print("tool", await RequestToolAsync(ParseModule(words[1]), words.Contains("bearer")));
+                    break;
+                case "send":
+                    var moduleId = ParseModule(words[1]);
+                    Print("reply", await SendAsync(moduleId, Build(moduleId, words[2], words.Skip(3))));
+                    break;
+                case "close":
+                    Print("close", await CloseToolAsync(ParseModule(words[1])));
+                    break;
+                case "chat":
+                    Print("chat", await ChatAsync(string.Join(" ", words.Skip(1))));
+                    break;
+                case "query":
+                    Print("query", await QueryAsync("Assist.Device.Information", "Assist.Device.Capabilities"));
+                    break;
+                case "bye":
+                    Print("bye", await DisconnectAsync());
+                    break;
+                default:
+                    Console.WriteLine("unknown command: " + words[0]);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A bearer message of the tool's message classes by class name, with properties set from
+        /// Name=value words (byte[] values: @file or base64).
+        /// </summary>
+        public static BearerMessage Build(ushort moduleId, string className, IEnumerable<string> assignments)
+        {
+            var ns = CreateProcessor(moduleId).GetType().Namespace;
+            var type = typeof(BearerMessage).Assembly.GetTypes().First(t => t.Name == className && t.Namespace == ns && typeof(BearerMessage).IsAssignableFrom(t));
+            var message = (BearerMessage)Activator.CreateInstance(type, true);
+            foreach (var assignment in assignments)
+            {
+                var pair = assignment.Split(new[] { '=' }, 2);
+                var property = type.GetProperty(pair[0]);
+                object value;
+                if (property.PropertyType == typeof(byte[]))
+                    value = pair[1].StartsWith("@") ? File.ReadAllBytes(pair[1].Substring(1)) : Convert.FromBase64String(pair[1]);
+                else if (property.PropertyType.IsEnum)
+                    value = Enum.Parse(property.PropertyType, pair[1], true);
+                else
+                    value = Convert.ChangeType(pair[1], property.PropertyType, CultureInfo.InvariantCulture);
+                property.SetValue(message, value);
+            }
+            return message;
+        }
+
+        public static IBearerMessageProcessor CreateProcessor(ushort moduleId)
+        {
+            switch (moduleId)
+            {
+                case (ushort)ToolIdentifier.FileManager:
+                    return new FileManagerBearerMessageProcessor();
+                case (ushort)ToolIdentifier.RemoteShell:
+                    return new RemoteShellBearerMessageProcessor();
+                default:
+                    throw new ArgumentException($"No message classes for module {moduleId:X}");
+            }
+        }
+
+        private static BearerMessage Decode(ushort moduleId, byte[] data)
+        {
+            try
+            {
+                return CreateProcessor(moduleId).ProcessMessage(data);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"[tool {moduleId:X}] {data.Length} bytes: {e.Message}");
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The next signal or decoded bearer message (module id, message) that matches, or null
+        /// after the reply timeout.
+        /// </summary>
+        private async Task<T> Wait<T>(Func<T, bool> match) where T : class
+        {
+            var waiter = new Waiter { Match = m => m is T t && match(t), Completion = new TaskCompletionSource<object>() };
+            lock (waiters)
+                waiters.Add(waiter);
+            _ = Task.Delay(ReplyTimeout).ContinueWith(t => Complete(waiter, null));
+            return (T)await waiter.Completion.Task;
+        }
+
+        private void Complete(Waiter waiter, object message)
+        {
+            lock (waiters)
+                waiters.Remove(waiter);
+            waiter.Completion.TrySetResult(message);
+        }
+
+        private void Deliver(object message)
+        {
+            Waiter[] matching;
+            lock (waiters)
+                matching = waiters.Where(w => w.Match(message)).ToArray();
+            foreach (var waiter in matching)
+                Complete(waiter, message);
+        }
+
+        private void OnSignalReceived(SignalMessage message)
+        {
+            if (message.SignalCode != SignalCode.BoS)
+                Console.WriteLine("[device] " + message);
+            Deliver(message);
+        }
+
+        private void OnBearerReceived(ushort moduleId, byte[] data)
+        {
+            var message = Decode(moduleId, data);
+            Print($"tool {moduleId:X}", message);
+            if (message != null)
+                Deliver(Tuple.Create(moduleId, message));
+        }
+
+        private static void Print(string what, object message)
+        {
+            if (message is BearerMessage bearer)
+                Console.WriteLine($"[{what}] {bearer.GetType().Name} " + JsonConvert.SerializeObject(bearer,
+                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore, Error = (s, e) => e.ErrorContext.Handled = true }));
+            else
+                Console.WriteLine($"[{what}] " + (message?.ToString() ?? "no reply"));
+        }
+
+        private static ushort ParseModule(string text)
+        {
+            return text.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+                ? ushort.Parse(text.Substring(2), NumberStyles.HexNumber)
+                : (ushort)Enum.Parse(typeof(ToolIdentifier), text, true);
+        }
+
+        /// <summary>
+        /// Words separated by blanks; double quotes keep blanks inside a word.
+        /// </summary>
+        private static List<string> Split(string line)
+        {
+            var words = new List<string>();
+            var word = new StringBuilder();
+            var quoted = false;
+            foreach (var c in line + " ")
+            {
+                if (c == '"')
+                    quoted = !quoted;
+                else if (c == ' ' && !quoted)
+                {
+                    if (word.Length > 0)
+                        words.Add(word.ToString());
+                    word.Clear();
+                }
+                else
+                    word.Append(c);
+            }
+            return words;
+        }
+
+        private class Waiter
+        {
+            public Func<object, bool> Match;
+            public TaskCompletionSource<object> Completion;
+        }
+    }
+}
