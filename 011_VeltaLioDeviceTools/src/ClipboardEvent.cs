@@ -1,4 +1,4 @@
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using System;
 namespace VeltaLio.Device.Tools
 {

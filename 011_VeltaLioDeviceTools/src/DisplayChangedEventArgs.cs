@@ -1,3 +1,5 @@
+using VeltaLio.Tools.RemoteControl.BearerMessages;
+
 namespace VeltaLio.Device.Tools
 {
 	/// <summary>

@@ -1,5 +1,5 @@
 using VeltaLio.Device.Tools.Encoders;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 

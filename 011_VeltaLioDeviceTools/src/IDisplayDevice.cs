@@ -19,6 +19,8 @@ namespace VeltaLio.Device.Tools
         Error = -2,
         Timeout = -1,
         Ok = 0,
+        // Name callers use for Ok.
+        Success = Ok,
     }
 
     /// <summary>
@@ -93,6 +95,9 @@ namespace VeltaLio.Device.Tools
         Idle = 0,
         Streaming = 1,
         Paused = 2,
+        // Names the agent's controller uses.
+        Stopped = Idle,
+        InProgress = Streaming,
     };
 
     /// <summary>
@@ -129,17 +134,6 @@ namespace VeltaLio.Device.Tools
         Reserved1 = 14,
         Reserved2 = 15,
         Reserved3 = 16,
-    }
-
-    /// <summary>
-    /// Byte-backed so the reason fits in one byte.
-    /// </summary>
-    public enum DisplayChangedReason : byte
-    {
-        Unknown = 0,
-        Attached = 1,
-        Removed = 2,
-        Reset = 3,
     }
 
     /// <summary>
@@ -200,6 +194,8 @@ namespace VeltaLio.Device.Tools
         RemoteViewOnly = 1,
         RemoteControlOnly = 2,
         RemoteViewAndControl = 3,
+        // Name the tool uses for a session whose policy enables neither view nor control.
+        Normal = None,
     }
 
     public enum RemoteControlState
@@ -207,6 +203,8 @@ namespace VeltaLio.Device.Tools
         None = 0,
         View = 1,
         Control = 2,
+        // Name the tool uses for View.
+        Watch = View,
     }
     #endregion
 

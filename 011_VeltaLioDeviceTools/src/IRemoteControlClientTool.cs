@@ -1,12 +1,10 @@
 using VeltaLio.Utils;
 using VeltaLio.Tools.ProtocolStack;
-using VeltaLio.Tools.ProtocolStack.ToolsCommands;
 using VeltaLio.Tools.RemoteControl.Alerts;
-using VeltaLio.Tools.RemoteControl.ApplicationMessages;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
 using VeltaLio.Tools.RemoteControl.DeviceInformation;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;

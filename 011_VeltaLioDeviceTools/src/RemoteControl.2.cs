@@ -18,12 +18,12 @@ using VeltaLio.Tools.ProtocolStack;
 using VeltaLio.Tools.RemoteControl;
 using VeltaLio.Tools.RemoteControl.Alerts;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
-using VeltaLio.Tools.RemoteControl.Delegates;
 using VeltaLio.Tools.RemoteControl.DeviceInformation;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Codecs;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
+using CodecParameters = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecParameters;
+using CodecInfo = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Codecs;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
 using VeltaLio.Utils;
 
 namespace VeltaLio.Device.Tools
@@ -66,35 +66,6 @@ namespace VeltaLio.Device.Tools
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// Handles display configuration changes (resolution, orientation, display addition/removal).
-        /// Ensures a fresh screen streamer is created for updated display parameters.
-        /// </summary>
-        /// <param name="sender"></param>
-        /// <param name="e"></param>
-        private async void OnDisplayChanged(object sender, DisplayChangedEventArgs e)
-        {
-            if (EventAction.DeviceRemoved == e.Action)
-            {
-                HandleDisplayRemoved(e.Device.Id);
-            }
-
-
-            //Handle display attach
-            if (EventAction.DeviceAttached == e.Action)
-            {
-                HandleDisplayAttached(e.Device);
-            }
-
-            //Handle display reset
-            if (EventAction.DeviceReset == e.Action)
-            {
-                await HandleDisplayResetAsync(e.Device);
-            }
-
-
         }
 
         /// <summary>

@@ -335,7 +335,7 @@ namespace VeltaLio.Device.Tools
             return SendAsync(codecParametersChangedPost);
         }
 
-        private async Task OnMessageReceived(BearerMessage msg)
+        private async Task HandleSecurityPolicy(BearerMessage msg)
         {
             var request = (msg as SecurityPolicyRequest);
             var xml = request.SecurityPolicyXml;
@@ -376,6 +376,12 @@ namespace VeltaLio.Device.Tools
             await SendAsync(resp).SuppressContextFlow();
         }
 
+        /// <summary>
+        /// Handles display configuration changes (resolution, orientation, display addition/removal).
+        /// Ensures a fresh screen streamer is created for updated display parameters.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
         async private void OnDisplayChanged(object sender, DisplayChangedEventArgs e)
         {
             var msg = new DisplayChanged

@@ -3,25 +3,18 @@ using VeltaLio.Tools.RemoteControl;
 using VeltaLio.Configuration;
 using VeltaLio.Device.Sys;
 using VeltaLio.Diagnostics;
-using VeltaLio.Extensions.Animations;
-using VeltaLio.Extensions.DisplayScale;
-using VeltaLio.Extensions.NotificationMessageBox;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.ProtocolStack;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
 using VeltaLio.Tools.RemoteControl.DeviceInformation;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Encrypt;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.InputDevices;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.InputDevices.Keyboard;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.InputDevices.Keyboards;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Keys;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Streaming;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.WhiteBoard.Images;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.WhiteBoard.Shapes;
-using VeltaLio.Tools.RemoteControl.ProtocolStack.Messages;
-using VeltaLio.Tools.RemoteControl.Tsr.Sddl.Code;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.InputDevices;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.InputDevices.Keyboards;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Keys;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Streaming;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.WhiteBoard.Images;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.WhiteBoard.Shapes;
 using VeltaLio.Utils;
 
 using System;
@@ -33,8 +26,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 
-using VeltaLio.Tools.RemoteControl.ProtocolStack.Events;
-using VeltaLio.Streaming;
 using VeltaLio.Tools.ProtocolStack;
 namespace VeltaLio.Device.Tools
 {
@@ -600,8 +591,8 @@ namespace VeltaLio.Device.Tools
             fc2.rc.codecInfo.Items.AddRange(GetAllSupportedEncodingsParameters());
 
             // image settings
-            fc2.rc.imgSupport.byteOrder = displayCapture.BitmapOrientation;
-            fc2.rc.imgSupport.orientations = displayCapture.SupportedDisplayOrientations;
+            fc2.rc.imgSupport.byteOrder = (ImageByteOrder)displayCapture.BitmapOrientation;
+            fc2.rc.imgSupport.orientations = (ScreenOrientations)displayCapture.SupportedDisplayOrientations;
             // Off Linux, resizing is advertised when capture can scale bitmaps itself. It is also
             // advertised when capture cannot encode bitmaps and the imaging layer can scale.
             fc2.rc.imgSupport.resize.supported = !RuntimeInformation.IsOSPlatform(OSPlatform.Linux) &&

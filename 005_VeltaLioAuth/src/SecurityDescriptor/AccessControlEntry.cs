@@ -84,7 +84,16 @@ namespace VeltaLio.Auth.SecurityDescriptor
         /// <summary>
         /// Equals 2097152, the next bit above RemoteControl.
         /// </summary>
-        Clipboard = 0x200000
+        Clipboard = 0x200000,
+        /// <summary>
+        /// Entries the remote control tool checks by name: snapshot and record without asking the
+        /// user, clipboard sync, touch injection and drawing over the screen.
+        /// </summary>
+        CQAllowed = 0x400000,
+        RQAllowed = 0x800000,
+        ClipboardSync = 0x1000000,
+        TouchInjectActions = 0x2000000,
+        OverlayDrawingAndAnnotation = 0x4000000
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VeltaLio.Diagnostics;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
 
 namespace VeltaLio.Device.Tools.Encoders {
 

@@ -49,6 +49,12 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
 
         CURRENT_CURTAIN_MODE = 44, // Curtain mode, current status
 
+        MacDisableFirewallVaultAdvice = 45, // macOS disk encryption is on
+
+        MacEnableFirewallVaultAdvice = 46, // macOS disk encryption is off
+
+        MacSecurityPermissionForInputInjection = 47, // The device does not allow input injection
+
         Storyboard = 100
     }
 }

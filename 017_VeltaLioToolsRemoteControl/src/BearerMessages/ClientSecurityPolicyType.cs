@@ -19,6 +19,14 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
 
         Audit_Start = 6,
 
-        Audit_End = 7
+        Audit_End = 7,
+
+        // Notices the remote control tool shows while a feature waits for the user's consent,
+        // and while the screen is only viewed.
+        Authentication = 8,
+
+        View = 9,
+
+        PhiOrPciNotRequested = View
     }
 }

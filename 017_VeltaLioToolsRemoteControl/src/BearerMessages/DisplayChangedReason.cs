@@ -14,6 +14,9 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
 
         Removed = 2,
 
-        Reset = 3
+        Reset = 3,
+
+        // The display's settings changed; handled like a reset.
+        SettingsChanged = 4
     }
 }

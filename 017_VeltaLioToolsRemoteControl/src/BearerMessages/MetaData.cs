@@ -19,6 +19,9 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
         /// <summary>
         /// To support backward compatibility clients will send data in json format.
         /// </summary>
-        JsonData = 2
+        JsonData = 2,
+
+        // Name the remote control tool uses.
+        Json = JsonData
     }
 }

@@ -12,6 +12,11 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
 
         REJECTED = 1,
 
-        DENIED = 2
+        DENIED = 2,
+
+        // Names the remote control tool uses.
+        Accepted = ACCEPTED,
+
+        Rejected = REJECTED
     }
 }

@@ -109,7 +109,10 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// <summary>
                 /// Shall send at the initial user consent
                 /// </summary>
-                UserConsent = 1
+                UserConsent = 1,
+
+                // Name the remote control tool uses.
+                ISCREEN = UserConsent
             }
 
             /// <summary>
@@ -142,7 +145,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// skipped.
                 /// </summary>
                 public enum StreamingElementsEnum
-                { START = 0, STOP, PAUSE, RESUME }
+                { START = 0, STOP, PAUSE, RESUME, JPEG, JPEGDELTA }
 
                 /// <summary>
                 /// This defaults to true, so streaming is treated as available unless the sender
@@ -246,7 +249,9 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// members keeps the existing numbers unchanged.
                 /// </summary>
                 public enum CodecElementsEnum
-                { JPEG = 0, PNG, VP8, H264, RemoteFx, WEBP, GIF, WEBRTC }
+                { JPEG = 0, PNG, VP8, H264, RemoteFx, WEBP, GIF, WEBRTC,
+                  // Names the remote control tool uses.
+                  jpeg = JPEG, png = PNG, vp8 = VP8, h264 = H264, gif = GIF }
 
                 /// <summary>
                 /// Each codec is written as its own &lt;codec&gt; element under &lt;codecs&gt;.
@@ -277,7 +282,9 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// Auto must stay 0, because that is the value used whenever the element is
                 /// omitted.
                 /// </summary>
-                public enum CodecControlType { Auto = 0, Manual };
+                public enum CodecControlType { Auto = 0, Manual,
+                    // Names the remote control tool and the agent use.
+                    Dynamic = Auto, Normal = Auto, Preference = Auto, Static = Manual };
                 /// <summary>
                 /// Each CodecParameters entry becomes its own &lt;codec-parameters&gt; element
                 /// directly under codec-info, with no wrapping element. The list only grows during
@@ -453,7 +460,9 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                     /// by name.
                     /// </summary>
                     public enum DrawingItems
-                    { Oval = 0, Circle, Arc, Point, Line, Rectangle, FreeHand, DrawnImage, }
+                    { Oval = 0, Circle, Arc, Point, Line, Rectangle, FreeHand, DrawnImage, DrawText, DrawPolygon,
+                      // Names the remote control tool uses.
+                      DrawLine = Line, DrawRectangle = Rectangle, DrawArc = Arc }
 
                     /// <summary>
                     /// Represents the shapes supported in the whiteboard
@@ -486,7 +495,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                     /// <summary>
                     /// None is 0, but it is still written out as an item if it is put in the list.
                     /// </summary>
-                    public enum ImageItems { None = 0, Arrow }
+                    public enum ImageItems { None = 0, Arrow, Png }
                 }
             }
 
@@ -636,12 +645,14 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// CtrlKeysEnum and NavKeysEnum both have a BACK member. They are separate types,
                 /// so in XML each one is read against the enum of its own list.
                 /// </summary>
-                public enum CtrlKeysEnum { ENTER = 0, BACK, TAB, ESC }
+                public enum CtrlKeysEnum { ENTER = 0, BACK, TAB, ESC, ctrlF5, ctrlAltDel, altTab, altF4 }
                 /// <summary>
                 /// Member names are what appears in the &lt;item&gt; elements, so renaming LSK or
                 /// RSK breaks existing documents.
                 /// </summary>
-                public enum NavKeysEnum { LSK = 0, RSK, UP, DOWN, LEFT, RIGHT, CENTER, HOME, BACK }
+                public enum NavKeysEnum { LSK = 0, RSK, UP, DOWN, LEFT, RIGHT, CENTER, HOME, BACK, keyEnd, keyEsc, KeyDel,
+                    // Names the remote control tool uses.
+                    keyHome = HOME, keyLeft = LEFT, KeyRight = RIGHT, KeyDown = DOWN, KeyUp = UP, keyBackspace = BACK }
                 /// <summary>
                 /// Shortcut keys are written by name, for example &lt;item&gt;SHIFT&lt;/item&gt;.
                 /// </summary>
@@ -742,7 +753,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// of documents that use it.
                 /// </summary>
                 public enum DeviceExtensionEnum
-                { DEVINFO = 0, APPLIST, PROC_LIST, SERVICE_BOOK, SHORTCUTS, SERVICE_LIST }
+                { DEVINFO = 0, APPLIST, PROC_LIST, SERVICE_BOOK, SHORTCUTS, SERVICE_LIST, Camera }
 
                 /// <summary>
                 /// Represents the device extensions
@@ -825,7 +836,9 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 /// Represents the clipboard items
                 /// </summary>
                 public enum ClipboardFormat : byte 
-                { None = 0, Text, Html }
+                { None = 0, Text, Html,
+                  // Names the remote control tool uses.
+                  UnicodeText = Text, PLAINTEXT = Text, HTML = Html }
                 /// <summary>
                 /// Each format is written as its own &lt;items&gt; element, for example
                 /// &lt;items&gt;Text&lt;/items&gt;, not as a single list container. The enum's byte
@@ -915,7 +928,13 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                     /// <summary>
                     /// Represents the custom quality level. The quality level attribute needs to be to zero if custom quality level is set.
                     /// </summary>
-                    Custom = 3  
+                    Custom = 3,
+
+                    // Names the remote control tool uses: its fixed high-quality preset and the one
+                    // that follows the current encoder options.
+                    Quality = Auto,
+
+                    Adaptive = Custom
                 }
             }
 
