@@ -19,6 +19,7 @@ using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.Messages.GetMessage;
 using VeltaLio.Tools.Reachability;
 using VeltaLio.Tools.RemoteShell.BearerMessages;
+using VeltaLio.Tools.RemoteControl.BearerMessages;
 
 namespace VeltaLio.Stubs.SupportServer
 {
@@ -98,6 +99,12 @@ namespace VeltaLio.Stubs.SupportServer
         /// </summary>
         public async Task<BearerMessage> SendAsync(ushort moduleId, BearerMessage message)
         {
+            // A post has no response to wait for.
+            if (message.MessageType != BearerMsgType.REQUEST)
+            {
+                await server.SendBearerAsync(moduleId, ConsoleModule(moduleId), message.GetBytes());
+                return null;
+            }
             var reply = Wait<Tuple<ushort, BearerMessage>>(b => b.Item1 == moduleId && b.Item2.MessageType == BearerMsgType.RESPONSE);
             await server.SendBearerAsync(moduleId, ConsoleModule(moduleId), message.GetBytes());
             return (await reply)?.Item2;
@@ -210,6 +217,8 @@ namespace VeltaLio.Stubs.SupportServer
                     return new FileManagerBearerMessageProcessor();
                 case (ushort)ToolIdentifier.RemoteShell:
                     return new RemoteShellBearerMessageProcessor();
+                case (ushort)ToolIdentifier.RemoteControl:
+                    return new RemoteControlBearerMessageProcessor();
                 default:
                     throw new ArgumentException($"No message classes for module {moduleId:X}");
             }
@@ -267,9 +276,31 @@ namespace VeltaLio.Stubs.SupportServer
         private void OnBearerReceived(ushort moduleId, byte[] data)
         {
             var message = Decode(moduleId, data);
+            if (message is ImageFramePost frame)
+            {
+                SaveFrame(moduleId, frame);
+                return;
+            }
             Print($"tool {moduleId:X}", message);
             if (message != null)
                 Deliver(Tuple.Create(moduleId, message));
+        }
+
+        /// <summary>
+        /// Folder where the frames of a streamed display are saved, as &lt;display&gt;-&lt;frame&gt;.png.
+        /// </summary>
+        public string FramesFolder { get; set; } = "frames";
+
+        /// <summary>
+        /// Saves a streamed frame and acknowledges it, as the console's viewer does.
+        /// </summary>
+        private void SaveFrame(ushort moduleId, ImageFramePost frame)
+        {
+            Directory.CreateDirectory(FramesFolder);
+            var path = Path.Combine(FramesFolder, $"{frame.DisplayId}-{frame.FrameId:D5}.{frame.Encoding.ToString().ToLowerInvariant()}");
+            File.WriteAllBytes(path, frame.Image ?? new byte[0]);
+            Console.WriteLine($"[tool {moduleId:X}] ImageFramePost {frame.Width}x{frame.Height} saved to {path}");
+            _ = server.SendBearerAsync(moduleId, ConsoleModule(moduleId), new ImageFramePostAck { FrameId = frame.FrameId, DisplayId = frame.DisplayId }.GetBytes());
         }
 
         private static void Print(string what, object message)
