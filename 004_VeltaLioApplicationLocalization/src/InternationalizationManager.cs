@@ -180,10 +180,10 @@ namespace VeltaLio.Application.Localization
                 Logger.LogVerbose("InternationalizationManager", "LoadInternationalization", "Locale - Agent : " + locale_agent + ", UI arabic: " + locale_ui);
             }
 
-            // On Windows CommonApplicationData is usually C:\ProgramData, giving
-            // C:\ProgramData\Assist\clientpolicy.json. Only the file's existence is checked here;
+            // The client policy is kept beside settings.json, in the settings store's folder
+            // (C:\ProgramData\Assist\Data on Windows). Only the file's existence is checked here;
             // its contents are not read.
-            var clientpolicyPath = string.Format("{0}{1}Assist{2}clientpolicy.json", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.DirectorySeparatorChar, Path.DirectorySeparatorChar);
+            var clientpolicyPath = Path.Combine(SettingsDataContainer.Local.Location, "clientpolicy.json");
             if (File.Exists(clientpolicyPath))
             {                                
                 content = LocalizationFileHelper.GetFileContent(locale_ui + ".json");

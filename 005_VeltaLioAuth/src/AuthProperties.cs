@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using VeltaLio.Configuration;
 using System.Threading.Tasks;
-using VeltaLio.Security.Token;
 
 namespace VeltaLio.Auth
 {

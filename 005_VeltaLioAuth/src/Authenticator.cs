@@ -10,7 +10,6 @@ namespace VeltaLio.Auth
     using System.Threading.Tasks;
     using Configuration;
     using SecurityDescriptor;
-    using VeltaLio.Security.Token;
     using System.Linq;
 
     /// <summary>

@@ -9,5 +9,11 @@ namespace VeltaLio.Auth
         public const ushort None = 0;
         public const ushort Attended = 1;
         public const ushort UnAttended = 2;
+
+        /// <summary>
+        /// The names the protocol stack uses for the same modes.
+        /// </summary>
+        public const ushort ATTENDED = Attended;
+        public const ushort UNATTENDED = UnAttended;
     }
 }

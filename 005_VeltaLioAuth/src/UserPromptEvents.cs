@@ -8,14 +8,25 @@ namespace VeltaLio.Auth
     public enum UserNotificationType
     {
         /// <summary>
-        /// Values must stay equal to UserNotificationType in UserConsent.cs; 1 and 2 are not
-        /// defined here.
+        /// The bit that marks a prompt the user must answer; 2 is not defined here.
+        /// </summary>
+        ModalDialog = 1,
+
+        /// <summary>
+        /// Values must stay equal to UserNotificationType in UserConsent.cs.
         /// </summary>
         PrivacyScreenWithUserConsent = 3,
         PrivacyScreenWithoutUserConsent = 4,
         ServiceRequestUserConsentScreen = 5,
         ServiceNotificationWithoutUserConsent = 6,
         PinPrompt = 7,
+
+        /// <summary>
+        /// The names the prompts go by elsewhere.
+        /// </summary>
+        ServiceNotificationWithUserConsentScreen = PrivacyScreenWithUserConsent,
+        ServiceNotificationWithoutUserConsentScreen = ServiceNotificationWithoutUserConsent,
+        EnterAccessCode = PinPrompt,
     }
 
     /// <summary>
@@ -28,7 +39,16 @@ namespace VeltaLio.Auth
         /// </summary>
         None,
         Accept,
-        Deny
+        Deny,
+
+        /// <summary>
+        /// The names the answers go by in the agent and its user interface.
+        /// </summary>
+        ALLOW = Accept,
+        DENY = Deny,
+        Approved = Accept,
+        Denied = Deny,
+        Canceled = None
     }
 
     /// <summary>
@@ -49,6 +69,12 @@ namespace VeltaLio.Auth
         /// Forbidden.
         /// </summary>
         Forbidden = 403,
+
+        /// <summary>
+        /// The names the protocol stack uses.
+        /// </summary>
+        AuthenticationSuccess = Success,
+        NotAuthenticated = AuthNeeded,
     }
 
     /// <summary>
@@ -60,7 +86,12 @@ namespace VeltaLio.Auth
         /// Explicit values, since the originator is sent inside PinChallengeRequest.
         /// </summary>
         Console = 0,
-        Agent = 1
+        Agent = 1,
+
+        /// <summary>
+        /// The side that is not the agent: the technician's console.
+        /// </summary>
+        Host = Console
     }
 
     /// <summary>

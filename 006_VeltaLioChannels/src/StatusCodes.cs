@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using VeltaLio.Diagnostics;
-using VeltaLio.Core;
 using VeltaLio.Net;
 using VeltaLio.Security;
 using System.Security.Cryptography.X509Certificates;

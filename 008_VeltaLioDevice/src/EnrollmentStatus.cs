@@ -7,5 +7,14 @@ namespace VeltaLio.Device
     {
         NotRegistered = 1,
         Registered,
+
+        /// <summary>
+        /// The names the agent and its service use for the same two states.
+        /// </summary>
+        Success = Registered,
+        Enrolled = Registered,
+        Connected = Registered,
+        Failed = NotRegistered,
+        NotEnrolled = NotRegistered,
     }
 }

@@ -16,6 +16,7 @@ namespace VeltaLio.Device.Sys
 		GoogleCloudMessaging = 0x10,
 		ApplePushNotification = 0x20,
 		AppInitiated = 0x40,
-		WindowsPushNotification = 0x80
+		WindowsPushNotification = 0x80,
+		Internet = 0x100
 	}
 }

@@ -58,7 +58,14 @@ namespace VeltaLio.Auth.SecurityDescriptor
         /// </summary>
         CommandLine = 0x4000, // 16384,
         ToolManagement_Diagnostics = 0x20000, // 131072,
-        RemoteShell = 0x100000 // 1048576
+        RemoteShell = 0x100000, // 1048576
+        /// <summary>
+        /// The tools by the names the server's access list gives them; each has its own bit so
+        /// that its name is the one ToString gives.
+        /// </summary>
+        ScreenView = 0x200000,
+        WindowSession = 0x400000,
+        FileTransfer = 0x800000
     }
 
     /// <summary>
@@ -84,7 +91,19 @@ namespace VeltaLio.Auth.SecurityDescriptor
         /// <summary>
         /// Equals 2097152, the next bit above RemoteControl.
         /// </summary>
-        Clipboard = 0x200000
+        Clipboard = 0x200000,
+        /// <summary>
+        /// Screen modes and elevations by their access-list names, each on its own bit.
+        /// </summary>
+        ScreenView = 0x400000,
+        SecureScreenView = 0x800000,
+        ReadMode = 0x1000000,
+        ControlMode = 0x2000000,
+        CQAllowed = 0x4000000,
+        RQAllowed = 0x8000000,
+        ClipboardSync = 0x10000000,
+        TouchInjectActions = 0x20000000,
+        OverlayDrawingAndAnnotation = 0x40000000
     }
 
     /// <summary>
@@ -102,6 +121,8 @@ namespace VeltaLio.Auth.SecurityDescriptor
         DeviceUnattendedAccess = 0x0040, // 64
         DeviceUnattendedAdminAccess = 0x0080, // 128
         DeviceUnattendedGuestAccess = 0x0100, // 256
+        RequestAssistance = 0x0200, // 512
+        AllowAnonymousSupport = 0x0400, // 1024
     }
 
     /// <summary>

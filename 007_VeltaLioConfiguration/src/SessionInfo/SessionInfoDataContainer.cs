@@ -41,7 +41,7 @@ namespace VeltaLio.Configuration.SessionInfo
         /// </summary>
         /// <param name="rootStoragePath">The root storage path.</param>
         private SessionInfoDataContainer(string rootStoragePath)
-            : base(rootStoragePath, defaultJObject: new Newtonsoft.Json.Linq.JObject())
+            : base(rootStoragePath, dataObj: new Newtonsoft.Json.Linq.JObject())
         {
         }
         /// <summary>

@@ -45,7 +45,7 @@ namespace VeltaLio.Configuration.Troubleshooting
         /// </summary>
         /// <param name="rootStoragePath">The root storage path.</param>
         private TroubleshootingDataContainer(string rootStoragePath)
-            : base(rootStoragePath, defaultJObject: new JObject())
+            : base(rootStoragePath, dataObj: new JObject())
         {
         }
         /// <summary>
