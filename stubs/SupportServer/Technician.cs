@@ -18,8 +18,8 @@ using VeltaLio.Tools.FileManager.BearerMessages;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.Messages.GetMessage;
 using VeltaLio.Tools.Reachability;
-using VeltaLio.Tools.RemoteShell.BearerMessages;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
+using VeltaLio.Tools.RemoteShell.BearerMessages;
 
 namespace VeltaLio.Stubs.SupportServer
 {
