@@ -15,7 +15,7 @@ namespace VeltaLio.Device
     /// <summary>
     /// Enrolls the device with the Anchor server through the anchor client, keeps the outcome in the enrollment
     /// record and in the troubleshooting history, and sends the device information. The status codes it returns
-    /// are StatusCodes values; -1 means no enrollment was made.
+    /// and records are StatusCodes values; -1 means the server did not do what was asked.
     /// </summary>
     public class Enroller : IEnroller
     {
