@@ -44,7 +44,7 @@ namespace VeltaLio.Stubs.AnchorServer
                 probe.Stop();
             }
 
-            accessControlList = accessControlNames?.Select(name => new AccessControlEntry(name, SecurityDisposition.InheritedAuthentication, AccessMasks.All)).ToList();
+            accessControlList = accessControlNames?.Select(name => new AccessControlEntry(name, SecurityDisposition.InheritedAuthentication, AccessMasks.All)).ToList() ?? new List<AccessControlEntry>();
             Url = $"http://127.0.0.1:{port}/";
             listener.Prefixes.Add(Url);
             listener.Start();
