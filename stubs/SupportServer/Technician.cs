@@ -18,6 +18,7 @@ using VeltaLio.Tools.FileManager.BearerMessages;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.Messages.GetMessage;
 using VeltaLio.Tools.Reachability;
+using VeltaLio.Tools.RemoteControl.BearerMessages;
 using VeltaLio.Tools.RemoteShell.BearerMessages;
 
 namespace VeltaLio.Stubs.SupportServer
@@ -210,6 +211,8 @@ namespace VeltaLio.Stubs.SupportServer
                     return new FileManagerBearerMessageProcessor();
                 case (ushort)ToolIdentifier.RemoteShell:
                     return new RemoteShellBearerMessageProcessor();
+                case (ushort)ToolIdentifier.RemoteControl:
+                    return new RemoteControlBearerMessageProcessor();
                 default:
                     throw new ArgumentException($"No message classes for module {moduleId:X}");
             }
