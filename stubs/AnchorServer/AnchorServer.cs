@@ -2,7 +2,8 @@
 // same XML requests and replies. It keeps in memory the enrollments it was given (id and PIN), the enrolled devices
 // with their keys, the device information they send, the session handles it issues and the session PINs the devices
 // set, and answers each call from that state. The access list it sends with a session handle is the one it was started
-// with; without one it answers as a server of the default API version, which sends none.
+// with; without one it answers as a server of the default API version, which sends none. A session handle points at
+// its support server (stubs/SupportServer), which takes the agent's session link.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,6 +19,7 @@ using VeltaLio.Auth.SecurityDescriptor;
 using VeltaLio.Channels;
 using VeltaLio.Channels.AnchorChannel;
 using VeltaLio.Security;
+using VeltaLio.Stubs.SupportServer;
 
 namespace VeltaLio.Stubs.AnchorServer
 {
@@ -53,6 +55,8 @@ namespace VeltaLio.Stubs.AnchorServer
 
         public string Url { get; }
 
+        public SessionServer Sessions { get; } = new SessionServer();
+
         public IEnumerable<Device> Devices => devices.Values;
 
         /// <summary>
@@ -66,6 +70,7 @@ namespace VeltaLio.Stubs.AnchorServer
         public void Dispose()
         {
             listener.Close();
+            Sessions.Dispose();
         }
 
         private async Task ServeAsync()
@@ -188,7 +193,7 @@ namespace VeltaLio.Stubs.AnchorServer
                     device.InfoVersion = context.Request.Url.AbsolutePath.Contains("/v2/") ? 2 : 1;
                     break;
                 case "sessionhandle":
-                    var handle = Guid.NewGuid().ToString("N");
+                    var handle = Sessions.CreateHandle();
                     device.SessionHandles.Add(handle);
                     var response = new SessionHandleResponse { Handle = handle };
                     // The 2.0 answer (with its access list) goes only to a device that asks for it.
