@@ -1,0 +1,307 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using VeltaLio.Auth.SecurityDescriptor;
+using VeltaLio.Configuration;
+using VeltaLio.Device.Tools;
+using VeltaLio.Tools.Messages;
+using VeltaLio.Tools.ProtocolStack;
+using VeltaLio.Tools.RemoteControl.BearerMessages;
+using VeltaLio.Tools.RemoteControl.DeviceInformation;
+using VeltaLio.Utils;
+using Xunit;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Codecs;
+
+namespace VeltaLio.Tests.RemoteControl
+{
+    /// <summary>
+    /// Tests that use SettingsDataContainer.Local run one at a time.
+    /// </summary>
+    [CollectionDefinition("SettingsDataContainer", DisableParallelization = true)]
+    public class SettingsDataContainerCollection
+    {
+    }
+
+    /// <summary>
+    /// The tool as the session makes it (registered factory, its own message processor) over fake
+    /// displays, input and session; every message goes in through OnMessageReceived.
+    /// </summary>
+    [Collection("SettingsDataContainer")]
+    public class RemoteControlTests : IDisposable
+    {
+        private readonly FakeToolManager session = new FakeToolManager();
+        private readonly FakeDisplayCapture capture = new FakeDisplayCapture();
+        private readonly FakeInput input = new FakeInput();
+        private readonly IRemoteControlClientTool tool;
+        private readonly IBearerMessageProcessor processor;
+
+        private readonly string settings = Path.Combine(Path.GetTempPath(), "veltalio-rc-" + Path.GetRandomFileName());
+
+        public RemoteControlTests()
+        {
+            SettingsDataContainer.SetLocalContainer(settings);
+            // A server without access lists: the descriptor allows every feature.
+            SecurityDescriptorService.Instance.SessionHandleApiVersion = 0;
+            SecurityDescriptorService.Instance.SecurityDescriptor = null;
+            capture.Displays.Add(new FakeDisplay(0, new Rectangle(0, 0, 64, 48)) { IsPrimary = true });
+            capture.Displays.Add(new FakeDisplay(1, new Rectangle(64, 0, 32, 32)));
+            VeltaLio.Device.Tools.RemoteControl.Register(null, () => capture, () => input);
+            var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
+            tool = (IRemoteControlClientTool)create.Invoke(null, new object[] { session });
+            processor = tool.CreateBearerMessageProcessor();
+        }
+
+        public void Dispose()
+        {
+            tool.Dispose();
+            SettingsDataContainer.SetLocalContainer((IPersistentDataContainer)null);
+            if (Directory.Exists(settings))
+                Directory.Delete(settings, true);
+        }
+
+        /// <summary>Delivers the message as the session does: its bytes, decoded by the tool's processor.</summary>
+        private void Receive(BearerMessage msg) => tool.OnMessageReceived(processor.ProcessMessage(msg.GetBytes()));
+
+        private void ApplyPolicy(RemoteControlActions features)
+        {
+            var xml = "<security-policy xmlns=\"http://veltalio.com/XMLSchema/device/SecurityPolicy10\"><policy-block id=\"8001\">" +
+                      $"<access-control enabled-features=\"{(long)features}\"/></policy-block></security-policy>";
+            Receive(new SecurityPolicyRequest { SecurityPolicyXml = xml });
+            Assert.NotNull(session.Next<SecurityPolicyResponse>());
+        }
+
+        private void GrantControl()
+        {
+            ApplyPolicy(RemoteControlActions.RemoteView | RemoteControlActions.RemoteControl);
+            Receive(new RequestFeatureRequest { FeatureId = 8 });
+            Assert.True(SpinWait.SpinUntil(() => tool.RemoteControlElevateType == ElevateRequestType.RequestControl, 5000));
+            tool.ElevateFeatureResponse((int)ElevateRequestType.RequestControl, true).Wait();
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<RequestFeatureResponse>().Status);
+        }
+
+        private ImageFramePost StartStreaming(int displayId)
+        {
+            Receive(new StartStreamingRequest { DisplayId = displayId });
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<StartStreamingResponse>().Status);
+            return session.Next<ImageFramePost>();
+        }
+
+        private static Bitmap Decode(ImageFramePost frame) => new Bitmap(new MemoryStream(frame.Image));
+
+        [Fact]
+        public void FeatureCapabilityRequestIsAnsweredWithTheDeviceCapability()
+        {
+            Receive(new FeatureCapabilityRequest());
+
+            var capability = FeatureCapability.Parse(session.Next<FeatureCapabilityResponse>().capabilityList.Data);
+            Assert.Equal(CodecElementsEnum.PNG, Assert.Single(capability.rc.codecs.items));
+            Assert.Equal(64, capability.device.ScreenWidth);
+            Assert.True(capability.rc.mouse.supported);
+            Assert.Contains(capability.rc.codecInfo.Items, p => p.RefCodecName == "Png" && p.ParametersDict["selected-frame-rate"] == "16");
+        }
+
+        [Fact]
+        public void SecurityPolicySetsTheModeFromTheRemoteControlBlock()
+        {
+            ApplyPolicy(RemoteControlActions.RemoteView | RemoteControlActions.Clipboard);
+
+            Assert.Equal(RemoteControlMode.RemoteViewOnly, tool.RemoteControlMode);
+        }
+
+        [Fact]
+        public void FeatureRequestWaitsForTheUserAndADenialKeepsTheTechnicianWatching()
+        {
+            ElevateRequestEventArgs asked = null;
+            tool.ElevateRequestEvent += (s, e) => asked = e;
+            ApplyPolicy(RemoteControlActions.RemoteView | RemoteControlActions.RemoteControl);
+            var request = new RequestFeatureRequest { FeatureId = 8 };
+
+            Receive(request);
+            Assert.True(SpinWait.SpinUntil(() => asked != null, 5000));
+            Assert.Equal((int)ElevateRequestType.RequestControl, asked.ElevateType);
+            Assert.Equal(request.SequenceNumber, asked.ReferenceId);
+            Assert.Null(session.Next<RequestFeatureResponse>(500));
+
+            tool.ElevateFeatureResponse(asked.ElevateType, false).Wait();
+            var answer = session.Next<RequestFeatureResponse>();
+            Assert.Equal(ResponseCode.REJECTED, answer.Status);
+            Assert.Equal(request.SequenceNumber, answer.SequenceNumber);
+            Assert.Equal(RemoteControlState.View, tool.RemoteControlState);
+        }
+
+        [Fact]
+        public void UserRevokingControlTellsTheConsole()
+        {
+            GrantControl();
+            Assert.Equal(RemoteControlState.Control, tool.RemoteControlState);
+
+            tool.ElevateFeatureResponse((int)ElevateRequestType.RevokeControl, true).Wait();
+
+            Assert.Equal(8, session.Next<RevokeFeaturePost>().FeatureId);
+            Assert.Equal(RemoteControlState.View, tool.RemoteControlState);
+        }
+
+        [Fact]
+        public void NoModeNoFeatureRequestAnswer()
+        {
+            var asked = false;
+            tool.ElevateRequestEvent += (s, e) => asked = true;
+
+            Receive(new RequestFeatureRequest { FeatureId = 8 });
+
+            Assert.Null(session.Next<BearerMessage>(500));
+            Assert.False(asked);
+        }
+
+        [Fact]
+        public void StartStreamingSendsPngFramesAndStopEndsThem()
+        {
+            var frame = StartStreaming(0);
+
+            Assert.Equal(0, frame.DisplayId);
+            Assert.Equal(ImgEncoding.PNG, frame.Encoding);
+            using (var image = Decode(frame))
+            {
+                Assert.Equal(new Size(64, 48), image.Size);
+                Assert.Equal(Color.Red.ToArgb(), image.GetPixel(10, 10).ToArgb());
+            }
+            Assert.Equal(StreamingState.Streaming, tool.GetStreamingState(0));
+
+            Receive(new StopStreamingRequest { DisplayId = 0 });
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<StopStreamingResponse>().Status);
+            Assert.Equal(StreamingState.Idle, tool.GetStreamingState(0));
+            capture.Displays[0].Paint(Color.Blue);
+            Assert.Null(session.Next<ImageFramePost>(500));
+        }
+
+        [Fact]
+        public void UnchangedScreenSendsNothingUntilTheConsoleAsksForAFullFrame()
+        {
+            var first = StartStreaming(0);
+            Assert.Null(session.Next<ImageFramePost>(500));
+
+            Receive(new ImageFramePost());
+
+            Assert.True(session.Next<ImageFramePost>().FrameId > first.FrameId);
+        }
+
+        [Fact]
+        public void PausedStreamSendsNoFramesUntilResumed()
+        {
+            StartStreaming(0);
+
+            Receive(new PauseStreamingRequest { DisplayId = 0 });
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<PauseStreamingResponse>().Response);
+            Assert.Equal(StreamingState.Paused, tool.GetStreamingState(0));
+            capture.Displays[0].Paint(Color.Green);
+            Assert.Null(session.Next<ImageFramePost>(500));
+
+            Receive(new ResumeStreamingRequest { DisplayId = 0 });
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<ResumeStreamingResponse>().Response);
+            using (var image = Decode(session.Next<ImageFramePost>()))
+            {
+                Assert.Equal(Color.Green.ToArgb(), image.GetPixel(1, 1).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void SwitchDisplayStreamsTheOtherDisplay()
+        {
+            StartStreaming(0);
+
+            Receive(new SwitchDisplayRequest { Device = 1 });
+
+            Assert.True(session.Next<SwitchDisplayResponse>().Accepted);
+            Assert.Equal(1, session.Next<ImageFramePost>().DisplayId);
+            Assert.Equal(StreamingState.Idle, tool.GetStreamingState(0));
+            Assert.Equal(1, tool.GetCurrentDisplayId());
+        }
+
+        [Fact]
+        public void ResetStreamingAnswersWithTheCapabilityAndTheResetPost()
+        {
+            Receive(new ResetStreamingRequest());
+
+            Assert.NotNull(session.Next<ResetStreamingResponse>());
+            Assert.Equal("2.1", FeatureCapability.Parse(session.Next<FeatureCapabilityPost>().capabilityList.Data).ProtocolVersion);
+            Assert.NotNull(session.Next<ResetStreamingPost>());
+        }
+
+        [Fact]
+        public void AlertFromTheConsoleReachesTheAgent()
+        {
+            AlertUpdateEventArgs alert = null;
+            tool.AlertUpdateEvent += (s, e) => alert = e;
+
+            Receive(new AlertPost { AlertType = AlertType.RECORDING });
+
+            SpinWait.SpinUntil(() => alert != null, 5000);
+            Assert.Equal(AlertType.RECORDING, alert.Alert);
+            Assert.Equal(AlertType.RECORDING, tool.RemoteControlAlert);
+        }
+
+        [Fact]
+        public void TimeSyncRequestIsStampedAndAResponseSetsTheClockOffset()
+        {
+            var request = new TimeSyncRequest();
+            Receive(request);
+            var response = session.Next<TimeSyncResponse>();
+            Assert.Equal(request.Data.TimestampOriginateMilliSeconds, response.Data.TimestampOriginateMilliSeconds);
+            Assert.True(response.Data.TimestampTransmitMilliSeconds >= response.Data.TimestampReceiveMilliSeconds);
+
+            var now = TimeSyncRequest.GetUtcNowMillisecondsFromEpoch();
+            var fromConsole = new TimeSyncResponse(new TimeSyncRequest());
+            fromConsole.Data.TimestampOriginateMilliSeconds = now - 100;
+            fromConsole.Data.TimestampReceiveMilliSeconds = now + 60000;
+            fromConsole.Data.TimestampTransmitMilliSeconds = now + 60000;
+            Receive(fromConsole);
+            SpinWait.SpinUntil(() => TimeSyncConsole.ClockOffsetMilliseconds > 59000, 5000);
+            Assert.InRange(TimeSyncConsole.ClockOffsetMilliseconds, 59000, 60100);
+        }
+
+        [Fact]
+        public void ClipboardTextIsPastedOnlyUnderControlWithClipboardAllowed()
+        {
+            var capability = new FeatureCapability();
+            capability.rc.clipboard.supported = true;
+            capability.rc.clipboard.items.Add(ClipboardFormat.Text);
+            Receive(new ApplyCapabilityRequest { Capabilities = VeltaLio.Serialization.Xml.Serialize(capability) });
+            Assert.Equal(ApplyCapabilityResponseCode.Accepted, session.Next<ApplyCapabilityResponse>().ResponseCode);
+
+            Receive(new ClipboardMessagePost { DataFormat = ClipboardFormat.Text, PlainText = "too early" });
+            Assert.False(input.Pasted.TryTake(out _, 500));
+
+            GrantControl();
+            Receive(new RequestFeatureRequest { FeatureId = (long)RemoteControlActions.Clipboard });
+            tool.ElevateFeatureResponse((int)ElevateRequestType.ClipboardRequest, true).Wait();
+            var text = new string('x', 3000);
+            var zipped = new ClipboardMessagePost { DataFormat = ClipboardFormat.Text, CompressionAlgorithm = CompressionAlgorithm.GZip, Encoding = DataEncoding.UTF8 };
+            zipped.SetPlainTextBinary(FileHelper.GZipCompress(System.Text.Encoding.UTF8.GetBytes(text)));
+            Receive(zipped);
+
+            Assert.True(input.Pasted.TryTake(out var pasted, 5000));
+            Assert.Equal(text, pasted.PlainText);
+        }
+
+        [Fact]
+        public void MouseEventsAreInjectedOnlyUnderControlAtTheDesktopPoint()
+        {
+            StartStreaming(1);
+            var move = new MouseEventPost { DisplayId = 1, Event = MouseEventType.LeftDown, X = 16, Y = 31 };
+
+            Receive(move);
+            Assert.False(input.MouseEvents.TryTake(out _, 500));
+
+            GrantControl();
+            Receive(move);
+            Assert.True(input.MouseEvents.TryTake(out var injected, 5000));
+            Assert.Equal(MouseOptions.LeftDown, injected.options);
+            Assert.Equal(80 * 0xffff / 95, injected.x);
+            Assert.Equal(0xffff * 31 / 47, injected.y);
+        }
+    }
+}
