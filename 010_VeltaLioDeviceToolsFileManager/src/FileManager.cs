@@ -12,8 +12,6 @@ namespace VeltaLio.Device.Tools.FileManager
     using VeltaLio.Diagnostics.Audit;
     using VeltaLio.Serialization;
     using VeltaLio.Tools.FileManager.BearerMessages;
-    using VeltaLio.Tools.FileManager.Models;
-    using VeltaLio.Tools.FileManager.Resources;
     using VeltaLio.Tools.Messages;
     using VeltaLio.Tools.ProtocolStack;
     using VeltaLio.Utils;
@@ -557,7 +555,7 @@ namespace VeltaLio.Device.Tools.FileManager
                     this.SysSecurity?.FileSystemSecurity?.Event(createRequest.Name, isDirectory);
                     resp.CommandResponse = FileOperationStatus.Success;
                     SaveFileManagerAuditLogs(
-                        isDirectory ? FileManagerEvent.CreateFolderFail : FileManagerEvent.CreateFileFail,
+                        isDirectory ? FileManagerEvent.CreateFolder : FileManagerEvent.CreateFile,
                         $"[{createRequest.Name}] {InternationalizationManager.Instance.GetPropertyValue(OperationCreate)} " +
                         $"{InternationalizationManager.Instance.GetPropertyValue("Success")}");
                 }
@@ -589,7 +587,7 @@ namespace VeltaLio.Device.Tools.FileManager
             {
                 resp.CommandResponse = FileOperationStatus.Success;
                 SaveFileManagerAuditLogs(
-                    isDirectory ? FileManagerEvent.DeleteFolderFail : FileManagerEvent.DeleteFileFail,
+                    isDirectory ? FileManagerEvent.DeleteFolder : FileManagerEvent.DeleteFile,
                     $"[{deleteRequest.Name}] {InternationalizationManager.Instance.GetPropertyValue("Delete")} " +
                     $"{InternationalizationManager.Instance.GetPropertyValue("Success")}");
             }
@@ -617,7 +615,7 @@ namespace VeltaLio.Device.Tools.FileManager
             else
             {
                 resp.CommandResponse = FileOperationStatus.Success;
-                SaveFileManagerAuditLogs(isDirectory ? FileManagerEvent.RenameFolderFail : FileManagerEvent.RenameFileFail, $"[{renameRequest.NewName}] {InternationalizationManager.Instance.GetPropertyValue("Rename")} {InternationalizationManager.Instance.GetPropertyValue("Success")}");
+                SaveFileManagerAuditLogs(isDirectory ? FileManagerEvent.RenameFolder : FileManagerEvent.RenameFile, $"[{renameRequest.NewName}] {InternationalizationManager.Instance.GetPropertyValue("Rename")} {InternationalizationManager.Instance.GetPropertyValue("Success")}");
             }
 
             await this.SendAsync(resp);
@@ -881,7 +879,7 @@ namespace VeltaLio.Device.Tools.FileManager
                 await this.SendAsync(compressionResponse);
                 return;
             }
-            else if (this.fmHelper.Exists(false, compressionRequest.DestinationFileName))
+            else if (this.fmHelper.Exists(false, compressionRequest.DestinationFileName.Replace('#', ':')))
             {
                 compressionResponse.Status = CompressionOperationStatus.AlreadyExists;
                 await this.SendAsync(compressionResponse);
@@ -917,7 +915,7 @@ namespace VeltaLio.Device.Tools.FileManager
                 await this.SendAsync(compressionExResponse);
                 return;
             }
-            else if (this.fmHelper.Exists(false, compressionExRequest.DestinationFileName))
+            else if (this.fmHelper.Exists(false, compressionExRequest.DestinationFileName.Replace('#', ':')))
             {
                 compressionExResponse.Status = CompressionOperationStatus.AlreadyExists;
                 await this.SendAsync(compressionExResponse);
@@ -1075,7 +1073,7 @@ namespace VeltaLio.Device.Tools.FileManager
 
         /// <summary>
         /// Always returns the same fixed list: version 1.9, protocol 1.0, no authentication
-        /// required, auth mode 3, and Deflate as the only compression.
+        /// required, auth mode 3, and ZIP as the only compression.
         /// </summary>
         public FeatureCapability GetFeaturesSupported()
         {
@@ -1089,7 +1087,7 @@ namespace VeltaLio.Device.Tools.FileManager
             fc.AuthMode = 3;
 
             //// Compression
-            fc.compression.items.Add(FeatureCapability.Compression.CompressionEnum.Deflate);
+            fc.compression.items.Add(FeatureCapability.Compression.CompressionEnum.ZIP);
             Xml.Serialize(typeof(FeatureCapability), fc);
             return fc;
         }

@@ -9,6 +9,7 @@ using System.Text;
 using VeltaLio.Diagnostics;
 using VeltaLio.Utils;
 using VeltaLio.Tools.FileManager;
+using BearerMessages = VeltaLio.Tools.FileManager.BearerMessages;
 
 namespace VeltaLio.Device.Tools.FileManager
 {

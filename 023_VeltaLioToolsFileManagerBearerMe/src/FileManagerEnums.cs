@@ -31,6 +31,38 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
         COMPRESSION_RESUME,
         LIST_EX,
         COMPRESSION_EX,
+
+        // Names the file manager tool (010) uses for the class IDs above.
+        CLSID_FileManagerGetSystemDriveService = GET_SYSTEM_DRIVE,
+        CLSID_FileManagerGetHomePathService = GET_HOME_PATH,
+        CLSID_FileManagerListService = LIST,
+        CLSID_FileManagerCreateService = CREATE,
+        CLSID_FileManagerDeleteService = DELETE,
+        CLSID_FileManagerRenameService = RENAME,
+        CLSID_FileManagerGetFileService = GET_FILE,
+        CLSID_FileManagerPutFileService = PUT_FILE,
+        CLSID_FileManagerSegmentService = FILE_SEGMENT,
+        CLSID_FileManagerCopyAbortService = FILE_COPY_ABORT,
+        CLSID_FileManagerCopyCommitService = FILE_COPY_COMMIT,
+        CLSID_FileManagerResumeService = FILE_COPY_RESUME,
+        CLSID_FileManagerCopyLocalService = COPY_LOCAL,
+        CLSID_FileManagerAuthenticateService = AUTHENTICATION,
+        CLSID_FileManagerDisconnectService = DISCONNECT_REQUEST,
+        CLSID_FileManagerFeatureCapabilityService = FEATURE_CAPABILITY,
+        CLSID_FileManagerAuthenticate1_1Service = AUTHENTICATION1_1,
+        CLSID_FileManagerCompressionService = COMPRESSION,
+        CLSID_FileManagerCompressionAbortService = COMPRESSION_ABORT,
+        CLSID_FileManagerCompressionResumeService = COMPRESSION_RESUME,
+        CLSID_FileManagerListExService = LIST_EX,
+        CLSID_FileManagerCompressionExService = COMPRESSION_EX,
+
+        // The operation a file manager transfer session belongs to: the class ID of the request
+        // that started it.
+        StartCopyLocal = COPY_LOCAL,
+        FileGet = GET_FILE,
+        FilePut = PUT_FILE,
+        StartLocalCompress = COMPRESSION,
+        StartLocalCompressEx = COMPRESSION_EX,
     }
 
     /// <summary>
@@ -65,7 +97,20 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
         InSufficientStorage,
         InternalError,
         PermissionDenied,
-        AlreadyExist
+        AlreadyExist,
+
+        // Names the file manager tool and its helpers use for the values above. A compression
+        // request that is accepted is in progress until a post reports it complete; the wire has
+        // no cancelled code, so a compression that ends without its archive is an internal error.
+        Success = InProgress,
+        CompressDataSuccess = Complete,
+        COMPRESSION_COMPLETE = Complete,
+        DeviceFull = InSufficientStorage,
+        AlreadyExists = AlreadyExist,
+        MEMORY_EXHAUSTED = OutOfMemory,
+        IO_EXCEPTION = InternalError,
+        CompressDataInternalError = InternalError,
+        CompressDataCancelled = InternalError,
     }
 
     public enum CompressionResumeStatus
@@ -88,7 +133,19 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
         OutOfMemory,
         IntegrityError,
         SegmentMissing,
-        FileAlreadyExists
+        FileAlreadyExists,
+
+        // Names the file manager tool and its helpers use for the values above. DirAvail and
+        // DirQuotaExceeded are the native helper's "directory already there" and "no room" codes.
+        AccessDenied = PermissionDenied,
+        NotFound = FileNotFound,
+        AlreadyExists = FileAlreadyExists,
+        DirAvail = FileAlreadyExists,
+        DeviceFull = OutOfMemory,
+        DirQuotaExceeded = OutOfMemory,
+        InternalError = Failed,
+        GeneralError = Failed,
+        IntegrityCheckFailed = IntegrityError,
     }
 
     /// <summary>
@@ -99,5 +156,11 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
         None = 0,
         File = 1,
         Folder = 2,
+
+        // Names the file manager tool and its helpers use for the values above.
+        FILE = File,
+        DIRECT = Folder,
+        Directory = Folder,
+        DIRECTORY = Folder,
     }
 }
