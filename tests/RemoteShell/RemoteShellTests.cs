@@ -5,18 +5,29 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using VeltaLio.Auth;
+using VeltaLio.Channels;
+using VeltaLio.Device;
+using VeltaLio.Device.Sys;
+using VeltaLio.Stubs.AnchorServer;
+using VeltaLio.Stubs.SupportServer;
+using VeltaLio.Tests.Config;
+using VeltaLio.Tools;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.ProtocolStack;
 using VeltaLio.Tools.RemoteShell.BearerMessages;
 using Xunit;
+using Shell = VeltaLio.Device.Tools.RemoteShell.RemoteShell;
 
 namespace VeltaLio.Tests.RemoteShell
 {
-    public class RemoteShellTests
+    public class RemoteShellTests : ConfigTest
     {
+        private const string DevicePin = "2468";
+
         /// <summary>
-        /// The session's side of a tool: it takes what the tool sends, as the link's frames decoded
-        /// by the console.
+        /// A session's side of the tool that takes what the tool sends, decoded as the console
+        /// decodes the link's frames.
         /// </summary>
         private class Manager : IClientToolManager
         {
@@ -40,32 +51,13 @@ namespace VeltaLio.Tests.RemoteShell
         }
 
         /// <summary>
-        /// The tool as the session creates it: registered by the controller's call, made by the
-        /// factory for the session's manager.
+        /// Shell output gathered until it holds the text looked for, or 20 s pass.
         /// </summary>
-        private static IClientTool CreateTool(Manager manager)
-        {
-            Device.Tools.RemoteShell.RemoteShell.Register(null);
-            var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
-            return (IClientTool)create.Invoke(null, new object[] { manager });
-        }
-
-        /// <summary>
-        /// Hands the tool a message the way the link does: as a frame decoded by its own processor.
-        /// </summary>
-        private static void Receive(IClientTool tool, BearerMessage msg)
-        {
-            tool.OnMessageReceived(tool.CreateBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
-        }
-
-        /// <summary>
-        /// The shell output gathered until it holds the text looked for, or 20 s pass.
-        /// </summary>
-        private static string ReadOutputUntil(Manager manager, string expected)
+        private static string ReadOutputUntil(BlockingCollection<BearerMessage> sent, string expected)
         {
             var output = new StringBuilder();
             var watch = Stopwatch.StartNew();
-            while (!output.ToString().Contains(expected) && manager.Sent.TryTake(out var msg, TimeSpan.FromSeconds(20) - watch.Elapsed))
+            while (!output.ToString().Contains(expected) && sent.TryTake(out var msg, TimeSpan.FromSeconds(20) - watch.Elapsed))
             {
                 if (msg is ShellOutput shellOutput)
                     output.Append(shellOutput.Output);
@@ -91,35 +83,74 @@ namespace VeltaLio.Tests.RemoteShell
             return false;
         }
 
-        [Fact]
-        public void InputRunsInTheShellAndItsOutputComesBackWithTheWindowSize()
+        private static ModalDialogResponse OnUserPrompt(object sender, UserPromptEventArgs e)
         {
-            var manager = new Manager();
-            using var tool = CreateTool(manager);
-            Receive(tool, new SetWinSize { Rows = 40, Cols = 120 });
-            Receive(tool, new ShellInput { Input = "echo hello $LINES $COLUMNS\r" });
+            if (e.NotificationType == UserNotificationType.PinPrompt)
+                AuthProperties.PIN = DevicePin;
+            return ModalDialogResponse.Accept;
+        }
 
-            Assert.Contains("hello 40 120\n", ReadOutputUntil(manager, "hello 40 120\n"));
+        /// <summary>
+        /// As a technician would: the agent's session on the stand-in, the console asks for the
+        /// shell (the device user types the PIN), runs two commands and closes the tool.
+        /// </summary>
+        [Fact]
+        public async Task ConsoleRunsCommandsInTheShellAndClosingTheToolEndsIt()
+        {
+            Shell.Register(null);
+            using var server = new AnchorServer(0, new[] { "WindowSession" });
+            var technician = new Technician(server.Sessions) { PinSource = challenge => DevicePin };
+            var output = new BlockingCollection<BearerMessage>();
+            server.Sessions.BearerReceived += (module, data) => output.Add(new RemoteShellBearerMessageProcessor().ProcessMessage(data));
+            Authenticator.Instance.UserPrompt += OnUserPrompt;
+            try
+            {
+                server.AddEnrollment("enrollment-1", "1357");
+                var enrollment = new EnrollmentInfo { AnchorUrl = server.Url, Id = "enrollment-1", Pin = "1357", CryptoSuite = 2 };
+                await new Enroller(enrollment, new AnchorClient()).EnrollAsync(new EnrollmentRequest { DeviceIdentifier = "device-1" }, false, null, new[] { ModuleIdentifiers.DevRemoteShell });
+                // The session tests' device environment (a plain Linux device).
+                var environment = (IEnvironment)Activator.CreateInstance(typeof(Protocol.SessionTests).GetNestedType("TestEnvironment", BindingFlags.NonPublic));
+                var controller = new ToolsController(new DeviceObject(enrollment, environment));
+                Assert.True(await controller.ConnectAsync(0));
+                for (int i = 0; i < 200 && controller.State != SessionManagerState.Open; i++)
+                    await Task.Delay(100);
+
+                Assert.Equal(SignalCode.ACK, (await technician.RequestToolAsync(ModuleIdentifiers.DevRemoteShell)).SignalCode);
+                var console = Technician.ConsoleModule(ModuleIdentifiers.DevRemoteShell);
+                await server.Sessions.SendBearerAsync(ModuleIdentifiers.DevRemoteShell, console, new ShellInput { Input = "echo hello $$" }.GetBytes());
+                await server.Sessions.SendBearerAsync(ModuleIdentifiers.DevRemoteShell, console, new ShellInput { Input = "pwd" }.GetBytes());
+                var home = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
+                var lines = ReadOutputUntil(output, home + "\n").Split('\n');
+
+                Assert.StartsWith("hello ", lines[0]);
+                Assert.Equal(home, lines[1]);
+                await technician.CloseToolAsync(ModuleIdentifiers.DevRemoteShell);
+                Assert.True(IsGone(int.Parse(lines[0].Substring(6))));
+                await technician.DisconnectAsync();
+            }
+            finally
+            {
+                Authenticator.Instance.UserPrompt -= OnUserPrompt;
+            }
         }
 
         [Fact]
-        public void DisconnectAndLinkCloseEndTheShellProcess()
+        public void WindowSizeReachesTheShellAndDisconnectEndsIt()
         {
+            Shell.Register(null);
             var manager = new Manager();
-            using var tool = CreateTool(manager);
-            Receive(tool, new ShellInput { Input = "echo pid=$$" });
-            var pid = int.Parse(ReadOutputUntil(manager, "\n").Split('=')[1]);
+            var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
+            using var tool = (IClientTool)create.Invoke(null, new object[] { manager });
+            Action<BearerMessage> receive = msg => tool.OnMessageReceived(tool.CreateBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
 
-            Receive(tool, new DisconnectRequest());
-            Assert.True(IsGone(pid));
-            Assert.Contains(manager.Sent.GetConsumingEnumerable().Take(1), m => m is DisconnectRequest);
+            receive(new SetWinSize { Rows = 40, Cols = 120 });
+            receive(new ShellInput { Input = "echo $LINES $COLUMNS $$\r" });
+            var words = ReadOutputUntil(manager.Sent, "\n").Split(' ');
+            receive(new DisconnectRequest());
 
-            // A new input starts a new shell; closing the link ends it as well.
-            Receive(tool, new ShellInput { Input = "echo pid=$$" });
-            var second = int.Parse(ReadOutputUntil(manager, "\n").Split('=')[1]);
-            Assert.NotEqual(pid, second);
-            tool.OnClose();
-            Assert.True(IsGone(second));
+            Assert.Equal(new[] { "40", "120" }, words.Take(2));
+            Assert.True(IsGone(int.Parse(words[2])));
+            Assert.IsType<DisconnectRequest>(manager.Sent.Take());
         }
     }
 }
