@@ -176,6 +176,17 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
 
                             break;
                         }
+                    case FileManagerClassID.COMPRESSION_POST:
+                        {
+                            if (msgTypeInt == Messages.BearerMsgType.Post)
+                            {
+                                CompressionPost post = new CompressionPost();
+                                post.Parse(data);
+                                return post;
+                            }
+
+                            break;
+                        }
                     case FileManagerClassID.FILE_COPY_ABORT:
                         {
                             if (msgTypeInt == Messages.BearerMsgType.Request)

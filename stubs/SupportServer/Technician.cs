@@ -186,7 +186,7 @@ namespace VeltaLio.Stubs.SupportServer
 
         /// <summary>
         /// A bearer message of the tool's message classes by class name, with properties set from
-        /// Name=value words (byte[] values: @file or base64).
+        /// Name=value words (byte[] values: @file or base64; file lists: paths separated by ',', folders ending in '/').
         /// </summary>
         public static BearerMessage Build(ushort moduleId, string className, IEnumerable<string> assignments)
         {
@@ -202,6 +202,8 @@ namespace VeltaLio.Stubs.SupportServer
                     value = pair[1].StartsWith("@") ? File.ReadAllBytes(pair[1].Substring(1)) : Convert.FromBase64String(pair[1]);
                 else if (property.PropertyType.IsEnum)
                     value = Enum.Parse(property.PropertyType, pair[1], true);
+                else if (property.PropertyType == typeof(List<_File>))
+                    value = pair[1].Split(',').Select(p => new _File { Name = p.TrimEnd('/'), FileType = p.EndsWith("/") ? FileTypeEnum.Folder : FileTypeEnum.File }).ToList();
                 else
                     value = Convert.ChangeType(pair[1], property.PropertyType, CultureInfo.InvariantCulture);
                 property.SetValue(message, value);

@@ -239,7 +239,7 @@ namespace VeltaLio.Tests.FileManager
 
         /// <summary>
         /// The session side of the tool: creates it through the tool factory, delivers requests as
-        /// bytes through the tool's processor, and keeps what the tool sends.
+        /// bytes through the tool's processor, and keeps what the tool sends as the console decodes it.
         /// </summary>
         private sealed class Session : IClientToolManager
         {
@@ -268,7 +268,7 @@ namespace VeltaLio.Tests.FileManager
 
             public Task<bool> SendAsync(BearerMessage msg)
             {
-                this.sent.Add(msg);
+                this.sent.Add(this.Tool.CreateBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
                 return Task.FromResult(true);
             }
 
