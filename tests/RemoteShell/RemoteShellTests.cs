@@ -124,9 +124,16 @@ namespace VeltaLio.Tests.RemoteShell
 
                 Assert.StartsWith("hello ", lines[0]);
                 Assert.Equal(home, lines[1]);
+                var closed = new TaskCompletionSource<bool>();
+                controller.SessionManager.ToolClosed += (s, e) => closed.TrySetResult(true);
                 await technician.CloseToolAsync(ModuleIdentifiers.DevRemoteShell);
+                // The tool is closed (and its consent reset in the settings) once ToolClosed is raised.
+                Assert.Same(closed.Task, await Task.WhenAny(closed.Task, Task.Delay(10000)));
                 Assert.True(IsGone(int.Parse(lines[0].Substring(6))));
+                // The session ends before the test's settings folder goes.
                 await technician.DisconnectAsync();
+                for (int i = 0; i < 50 && controller.State != SessionManagerState.NONE; i++)
+                    await Task.Delay(100);
             }
             finally
             {
