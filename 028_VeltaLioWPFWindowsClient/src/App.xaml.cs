@@ -12,7 +12,7 @@ namespace VeltaLio.WPF.WindowsClient
     /// <summary>
     ///     Interaction logic for App.xaml
     /// </summary>
-    public partial class App : Application
+    public partial class App : System.Windows.Application
     {
         /// <summary>
         /// Registered by name, so every running copy gets the same message number to post and

@@ -1,4 +1,4 @@
-using VeltaLio.WPF.CustomControls.Localization;
+using LocalizationManager = VeltaLio.Application.Localization.InternationalizationManager;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 using VeltaLio.Application.Communication.Messages;
-using VeltaLio.WPF.CustomControls.Localization;
+using LocalizationManager = VeltaLio.Application.Localization.InternationalizationManager;
 using VeltaLio.WPF.CustomControls.Utils;
 using System;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using VeltaLio.Application.Communication.Models;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using VeltaLio.WPF.CustomControls;
 using VeltaLio.WPF.CustomControls.Utils;
 using System.Collections.Generic;

@@ -5,6 +5,9 @@ using System.Threading;
 
 namespace VeltaLio.WPF.WindowsClient.Model
 {
+    // Declared inside the namespace so that it is found before VeltaLio.GenericExtensions.
+    using GenericExtensions = VeltaLio.WPF.CustomControls.Utils.GenericExtensions;
+
     public class RemoteShellModel : ModelBase, IToolUI
     {
         /// <summary>

@@ -1,8 +1,7 @@
 using VeltaLio.Application.Communication.Messages;
 using VeltaLio.WPF.CustomControls;
-using VeltaLio.WPF.CustomControls.Controls;
 using VeltaLio.WPF.WindowsClient.Model;
-using VeltaLio.WPF.CustomControls.Localization;
+using LocalizationManager = VeltaLio.Application.Localization.InternationalizationManager;
 using VeltaLio.WPF.WindowsClient.Helper;
 using System;
 using System.IO;

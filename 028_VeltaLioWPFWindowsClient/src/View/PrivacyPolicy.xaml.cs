@@ -1,7 +1,7 @@
 using VeltaLio.Auth;
 using VeltaLio.Diagnostics;
 using VeltaLio.Net;
-using VeltaLio.WPF.CustomControls.Localization;
+using LocalizationManager = VeltaLio.Application.Localization.InternationalizationManager;
 using VeltaLio.WPF.WindowsClient.Helper;
 using VeltaLio.WPF.WindowsClient.Model;
 using System;
@@ -17,6 +17,9 @@ using System.Windows.Threading;
 
 namespace VeltaLio.WPF.WindowsClient.View
 {
+    // Declared inside the namespace so that it is found before the namespace VeltaLio.Utils.
+    using Utils = VeltaLio.WPF.WindowsClient.Helper.Utils;
+
     public partial class PrivacyPolicy : UserControl, IDisposable
     {
 

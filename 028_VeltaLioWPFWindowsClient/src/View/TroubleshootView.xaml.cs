@@ -1,6 +1,6 @@
 using VeltaLio.Application.Communication.Models;
 using VeltaLio.Net;
-using VeltaLio.WPF.CustomControls.Localization;
+using LocalizationManager = VeltaLio.Application.Localization.InternationalizationManager;
 using VeltaLio.WPF.WindowsClient.Helper;
 using System;
 using System.Windows;
@@ -25,12 +25,18 @@ namespace VeltaLio.WPF.WindowsClient.View
             InitializeComponent();
             Loaded += TroubleshootView_Loaded;
 
-            // The view is a singleton, so this check runs once. If the pipe is not open at that
-            // point, this view never receives agent replies.
+            // The view is a singleton, so this check runs once; a pipe client that connects
+            // later, also after a reconnect, is subscribed in AgentIPCClient_Connected.
             if (AgentIPCClient.PipeClient != null && AgentIPCClient.PipeClient.IsOpen)
             {
                 AgentIPCClient.PipeClient.Received += PipeClient_Received;
             }
+            AgentIPCClient.Connected += AgentIPCClient_Connected;
+        }
+
+        private void AgentIPCClient_Connected(object sender, EventArgs e)
+        {
+            AgentIPCClient.PipeClient.Received += PipeClient_Received;
         }
 
         private async void TroubleshootView_Loaded(object sender, RoutedEventArgs e)
@@ -116,6 +122,7 @@ namespace VeltaLio.WPF.WindowsClient.View
                 if (disposing)
                 {
                     Loaded -= TroubleshootView_Loaded;
+                    AgentIPCClient.Connected -= AgentIPCClient_Connected;
                     // Removing a handler that was never attached has no effect, so this runs
                     // whether or not the constructor subscribed.
                     if (AgentIPCClient.PipeClient != null)
