@@ -13,7 +13,10 @@ namespace VeltaLio.Tools
         Idle,
         Setup,
         Open,
-        Suspend
+        Suspend,
+        // Names the agent's controller uses.
+        NONE = Idle,
+        SUSPENDED = Suspend
     }
 }
 
@@ -40,7 +43,13 @@ namespace VeltaLio.Tools.Messages
     public enum CompressionAlgorithm : byte
     {
         None = 0,
-        GZip =1
+        GZip =1,
+        // Names callers use for the values above.
+        NONE = None,
+        NoCompression = None,
+        GZIP = GZip,
+        Gzip = GZip,
+        CompressionGZIP = GZip
     }
 
     /// <summary>
@@ -51,7 +60,14 @@ namespace VeltaLio.Tools.Messages
         NONE = 0,
         REQUEST,
         RESPONSE,
-        POST
+        POST,
+        // Names callers use for the values above.
+        GET = REQUEST,
+        GET_REQUEST = REQUEST,
+        Request = REQUEST,
+        GET_RESPONSE = RESPONSE,
+        Response = RESPONSE,
+        Post = POST
     }
 
     /// <summary>
@@ -93,7 +109,10 @@ namespace VeltaLio.Tools.Messages
         /// </summary>
         TOOL_JOIN_REQ = 20,
         TOOL_TRANSFER_REQ,
-        NEG_REQ = 32
+        NEG_REQ = 32,
+        // Names the agent's controller uses: a GET query's message and a session chat message.
+        GET_MESSAGE = GET,
+        SESSION_CHAT = MESSAGE
     }
     
     public delegate void SessionMessageEventHandler(object sender, SignalMessage message);
