@@ -106,7 +106,7 @@ namespace VeltaLio.Application.Agent.Services
         /// Returns true for both success and DISP_CHANGE_RESTART, where the mode only takes effect
         /// after a reboot. A null deviceName targets the primary display. displayId is not used.
         /// </summary>
-        public static bool SetDisplayResolution(DisplayResolution settings, string deviceName, int displayId = 0)
+        public static bool SetDisplayResolution(DisplayResolution settings, string deviceName = null, int displayId = 0)
         {
             // Find the actual enumerated mode so the DEVMODE fields (pelsHeight, pelsWidth,
             // bitDepth, displayFrequency) are consistent with the system. Modifying a
@@ -131,8 +131,8 @@ namespace VeltaLio.Application.Agent.Services
             // If applying with CDS_UPDATEREGISTRY fails, retry once with CDS_RESET only so that
             // the display mode is applied for the current session without persisting across
             // reboots.
-            if (result != DisplayChangeResult.DISP_CHANGE_SUCCESSFUL &&
-                result != DisplayChangeResult.DISP_CHANGE_RESTART)
+            if (result != DisplayChangeResult.Successful &&
+                result != DisplayChangeResult.Restart)
             {
                 Logger.LogWarning(LogCategory, nameof(SetDisplayResolution),
                     $"ChangeDisplaySettingsEx (registry+reset) failed with {result} for " +
@@ -146,16 +146,16 @@ namespace VeltaLio.Application.Agent.Services
             }
 
             // Failures are logged but never thrown, unlike the SystemParametersInfo setters.
-            if (result != DisplayChangeResult.DISP_CHANGE_SUCCESSFUL &&
-                result != DisplayChangeResult.DISP_CHANGE_RESTART)
+            if (result != DisplayChangeResult.Successful &&
+                result != DisplayChangeResult.Restart)
             {
                 Logger.LogWarning(LogCategory, nameof(SetDisplayResolution),
                     $"ChangeDisplaySettingsEx failed with {result} for {targetMode.dmPelsWidth}x{targetMode.dmPelsHeight} " +
                     $"@{targetMode.dmDisplayFrequency}Hz {targetMode.dmBitsPerPel}bpp on device '{deviceName ?? "(primary)"}'");
             }
 
-            return result == DisplayChangeResult.DISP_CHANGE_SUCCESSFUL ||
-                   result == DisplayChangeResult.DISP_CHANGE_RESTART;
+            return result == DisplayChangeResult.Successful ||
+                   result == DisplayChangeResult.Restart;
         }
 
         /// <summary>

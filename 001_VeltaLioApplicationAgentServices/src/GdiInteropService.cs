@@ -210,6 +210,62 @@ namespace VeltaLio.Application.Agent.Services
         } // CreateDeviceOutputDuplicationInfo
 
 
+        /// <summary>
+        /// Frees the native blocks handed out by GetMultideviceInfo and the display info calls and
+        /// forgets the last frame, so the next capture counts as new.
+        /// </summary>
+        public unsafe void Uninitialize()
+        {
+            if (multiDeviceInfo != IntPtr.Zero)
+                Marshal.FreeHGlobal(multiDeviceInfo);
+            multiDeviceInfo = IntPtr.Zero;
+            multiDeviceInfoCount = 0;
+
+            if (displayInfoPtr != null)
+                Marshal.FreeHGlobal((IntPtr)displayInfoPtr);
+            displayInfoPtr = null;
+
+            if (primaryDisplayInfoPtr != null)
+                Marshal.FreeHGlobal((IntPtr)primaryDisplayInfoPtr);
+            primaryDisplayInfoPtr = null;
+
+            lastImageHash = new byte[0];
+        }
+
+        /// <summary>
+        /// Info of the output set by InitWithParams; null when that output does not exist. The
+        /// block stays owned by this instance until Uninitialize.
+        /// </summary>
+        public unsafe DeviceOutputDuplicationInfo* GetDisplayInfo()
+        {
+            if (displayInfoPtr == null)
+                displayInfoPtr = AllocDisplayInfo(screens => (int)currentOutputId);
+            return displayInfoPtr;
+        }
+
+        /// <summary>
+        /// Info of the screen whose left edge is at 0, the same rule GetMultideviceInfo uses.
+        /// </summary>
+        public unsafe DeviceOutputDuplicationInfo* GetPrimaryDisplayInfo()
+        {
+            if (primaryDisplayInfoPtr == null)
+                primaryDisplayInfoPtr = AllocDisplayInfo(screens => screens.FindIndex(s => s.Item1.Left == 0));
+            return primaryDisplayInfoPtr;
+        }
+
+        private unsafe DeviceOutputDuplicationInfo* AllocDisplayInfo(Func<System.Collections.Generic.List<(GdiScreenCapture.Rect, string)>, int> select)
+        {
+            var screenInfo = GdiScreenCapture.GetAllScreenInfo();
+            int index = select(screenInfo);
+            if (index < 0 || index >= screenInfo.Count)
+                return null;
+
+            var item = CreateDeviceOutputDuplicationInfo(screenInfo[index], (int)currentAapterId, index, (byte)(screenInfo[index].Item1.Left == 0 ? 1 : 0));
+            var ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DeviceOutputDuplicationInfo)));
+            Marshal.StructureToPtr(item, ptr, false);
+            return (DeviceOutputDuplicationInfo*)ptr;
+        }
+
         public int DuplicateOutput(IntPtr buffer, int bufferSize)
         {
             // Capture runs on the desktop thread, because GDI needs the thread attached to the

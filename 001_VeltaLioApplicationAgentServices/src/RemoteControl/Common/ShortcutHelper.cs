@@ -123,10 +123,4 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl.Common
             }
         }
     }
-
-    public class ShortcutStructV1
-    {
-        public string path = "";
-        public string args = "";
-    }
 }

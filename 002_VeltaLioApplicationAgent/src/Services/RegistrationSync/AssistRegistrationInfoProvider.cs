@@ -24,7 +24,7 @@ namespace VeltaLio.Application.Agent.Services.RegistrationSync
         }
 
         /// <inheritdoc />
-        public Task<(bool result, RegistrationInfo registrationInfo)> TryGetRegistrationInfo(int timeoutMs = 3000)
+        public Task<(bool Success, RegistrationInfo Info)> TryGetRegistrationInfo(int timeoutMs = 3000)
         {
             Logger.LogEnter(nameof(AssistRegistrationInfoProvider), nameof(TryGetRegistrationInfo));
             try

@@ -11,7 +11,7 @@ namespace VeltaLio.Application.Agent.Services.RegistrationSync
     public abstract class HubRegistrationInfoProvider : IRegistrationInfoProvider
     {
         /// <inheritdoc />
-        public abstract Task<(bool result, RegistrationInfo registrationInfo)> TryGetRegistrationInfo(int timeoutMs = 3000);
+        public abstract Task<(bool Success, RegistrationInfo Info)> TryGetRegistrationInfo(int timeoutMs = 3000);
 
         /// <summary>
         /// Called to create an instance of the <see cref="IRegistrationInfoProvider" />.
@@ -78,11 +78,11 @@ namespace VeltaLio.Application.Agent.Services.RegistrationSync
         }
 
         /// <inheritdoc />
-        public override Task<(bool result, RegistrationInfo registrationInfo)> TryGetRegistrationInfo(int timeoutMs = 3000)
+        public override Task<(bool Success, RegistrationInfo Info)> TryGetRegistrationInfo(int timeoutMs = 3000)
         {
             // The pipe name, retry count and timeout are ignored here; this provider always
             // reports failure without any registration, so callers have to handle false on Linux.
-            return Task.FromResult<(bool result, RegistrationInfo registrationInfo)>((false, null));
+            return Task.FromResult<(bool Success, RegistrationInfo Info)>((false, null));
         }
     }
 
@@ -103,11 +103,11 @@ namespace VeltaLio.Application.Agent.Services.RegistrationSync
         }
 
         /// <inheritdoc />
-        public override Task<(bool result, RegistrationInfo registrationInfo)> TryGetRegistrationInfo(int timeoutMs = 3000)
+        public override Task<(bool Success, RegistrationInfo Info)> TryGetRegistrationInfo(int timeoutMs = 3000)
         {
             // The macOS provider behaves the same way: it always returns false and a null
             // registration, whatever the arguments.
-            return Task.FromResult<(bool result, RegistrationInfo registrationInfo)>((false, null));
+            return Task.FromResult<(bool Success, RegistrationInfo Info)>((false, null));
         }
     }
 }

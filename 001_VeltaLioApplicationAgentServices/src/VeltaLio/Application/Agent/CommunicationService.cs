@@ -9,19 +9,13 @@ using VeltaLio.Utils;
 using VeltaLio.Configuration;
 using VeltaLio.Device;
 using System.Runtime.InteropServices;
-using System.ServiceProcess;
 using VeltaLio.Device.Sys;
-using VeltaLio.Device.Tools.RemoteControl;
 using VeltaLio.Auth;
-using static VeltaLio.Device.Tools.RemoteControl.WindowsRemoteControl;
-using VeltaLio.Core;
-using static VeltaLio.Core.Actions;
 using VeltaLio.Device.Tools.FileManager;
 using VeltaLio.Windows.Utils;
 using System.Collections.Generic;
 using VeltaLio.Application.Communication;
 using VeltaLio.Application.Communication.Models;
-using VeltaLio.Device.Tools.RemoteShell;
 using Newtonsoft.Json;
 using VeltaLio.Serialization;
 
@@ -249,12 +243,26 @@ namespace VeltaLio.Application.Agent
         }
 
         /// <summary>
+        /// Proxy and PIN messages carry credentials, so only the action name is logged for them,
+        /// never the whole message.
+        /// </summary>
+        private static object DescribeForLog(JMessage message)
+        {
+            if (message != null && (message.Action == "view.ui.proxy" || message.Action == "view.pinprompt"))
+            {
+                return message.Action;
+            }
+
+            return message;
+        }
+
+        /// <summary>
         /// This is an async void event handler, so the outer catch is the only thing stopping an
         /// exception from reaching the thread pool. Every handler failure ends up logged there.
         /// </summary>
         private async void OnChannelMessageReceived(object sender, JMessage message)
         {
-            Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()}, JMessage: {message}");
+            Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()}, JMessage: {DescribeForLog(message)}");
 
             try
             {
@@ -347,7 +355,7 @@ namespace VeltaLio.Application.Agent
                 // Unbound or rejected channels get no response at all.
                 if (!this.clients.ContainsKey(jClient.GetHashCode()))
                 {
-                    Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()} Not Authenticated!, JMessage: {message}");
+                    Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()} Not Authenticated!, JMessage: {DescribeForLog(message)}");
                     return;
                 }
 
@@ -727,6 +735,13 @@ namespace VeltaLio.Application.Agent
                             await this.deviceController.SendChatAsync(msg).SuppressContextFlow();
                         }
                         break;
+                    case "view.ui.getlatestlocalepolicies":
+                        {
+                            string locale = message.GetData<LocaleInfo>()?.Locale;
+                            resp.SetData(new StatusInfo { Status = await this.deviceController.GetLatestLocalePoliciesAsync(locale).SuppressContextFlow() });
+                            await jClient.SendAsync(resp).SuppressContextFlow();
+                        }
+                        break;
                     case "view.clipboarddata":
                         {
                             var data = message.GetData<ClipboardData>();
@@ -739,7 +754,7 @@ namespace VeltaLio.Application.Agent
                         break;
                 }
 
-                Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()}, JMessage: {message}, Response {resp}");
+                Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel: {sender.GetHashCode()}, JMessage: {DescribeForLog(message)}, Response {resp}");
             }
             catch (Exception ex)
             {

@@ -5,12 +5,12 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl.Unicode
 {
     // SendInput operates with 4 different input structures.
 
+    /// <summary>
+    /// Sequential layout keeps field order for marshalling into the native mouse input record.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     public struct MOUSEINPUT
     {
-        /// <summary>
-        /// This struct has no StructLayout attribute; its field order and sizes must still match
-        /// the native mouse input record.
-        /// </summary>
         public int X;
         public int Y;
         public uint MouseData;
