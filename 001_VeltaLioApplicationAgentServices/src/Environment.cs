@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Management;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using VeltaLio.Device.Sys;
 using VeltaLio.Diagnostics;
 
@@ -250,8 +251,8 @@ namespace VeltaLio.Application.Agent.Services
         /// Despite the names, these fields sum the Size and FreeSpace of every logical disk,
         /// including removable and network drives that report them.
         /// </summary>
-        static string physicalMemory = GetTotalPhysicalMemory();
-        static string physicalMemAvailable = GetAvailablePhysicalMemory();
+        static string physicalMemory = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? GetTotalPhysicalMemory() : "0";
+        static string physicalMemAvailable = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? GetAvailablePhysicalMemory() : "0";
         static string physicalMemUsed = (Convert.ToInt64(physicalMemory, CultureInfo.InvariantCulture.NumberFormat) - Convert.ToInt64(physicalMemAvailable, CultureInfo.InvariantCulture.NumberFormat)).ToString();
 
         public string Total

@@ -18,8 +18,8 @@ using VeltaLio.Security;
 using VeltaLio.Tools;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Device.Tools;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using VeltaLio.Tools.ProtocolStack;
 
 using VeltaLio.Application.Communication;
@@ -38,8 +38,14 @@ namespace VeltaLio.Application.Agent
     public abstract class DeviceController : IDeviceController
     {
 
+        /// <summary>
+        /// The product name, also used to find the product's uninstall entry.
+        /// </summary>
+        protected const string PRODUCT_NAME = "Assist";
+
         private IEnroller enroller;
         private IEnrollmentInfo enrollmentInfo;
+        private IAnchorClient anchorClient;
         private ToolsController controller;
 
         protected IRemoteControlClientTool rc_tool;
@@ -78,9 +84,11 @@ namespace VeltaLio.Application.Agent
 
         public SessionManagerState SessionState { get; set; }
 
-        protected DeviceController(IEnrollmentInfo enrollmentInfo, IEnroller enroller)
+        public bool IsEnrolled => enrollmentInfo.IsEnrolled;
+
+        protected DeviceController(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
         {
-            Init(enrollmentInfo, enroller);
+            Init(enrollmentInfo, enroller, anchorClient);
         }
 
         protected abstract void OnWhiteBoardEvent(WhiteboardInfo obj);
@@ -92,7 +100,7 @@ namespace VeltaLio.Application.Agent
         protected abstract void OnClipboardEventEvent(ClipboardDataObject obj);
         public abstract Task<bool> AcquirePushNotificationHandleAsync();
 
-        protected virtual void Init(IEnrollmentInfo enrollmentInfo, IEnroller enroller)
+        protected virtual void Init(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
         {
             if (enrollmentInfo == null)
                 throw new ArgumentNullException("enrollmentInfo", "EnrollmentInfo cannot be null");
@@ -102,6 +110,7 @@ namespace VeltaLio.Application.Agent
 
             this.enroller = enroller;
             this.enrollmentInfo = enrollmentInfo;
+            this.anchorClient = anchorClient;
 
             // Registered before the tools controller is built, so that authentication can query
             // first-run status once sessions start.
@@ -128,6 +137,8 @@ namespace VeltaLio.Application.Agent
 
             WhiteBoardEvent.Event += OnWhiteBoardEvent;
             ClipboardEvent.Event += OnClipboardEventEvent;
+            LogHelper.Instance.LogStatusUpdated -= OnLogHelperUpdateLogStatus;
+            LogHelper.Instance.LogStatusUpdated += OnLogHelperUpdateLogStatus;
 
             Logger.LogVerbose("DeviceController", "DeviceController", "Auto upgrade check, IsDeviceInfoUpdated = " + SettingsDataContainer.Local.GetValue<bool>("IsDeviceInfoUpdated").ToString() + " IsEnrolled = " + SettingsDataContainer.Local.GetValue<bool>("IsEnrolled").ToString());
             // Fire-and-forget: Init does not wait for the device info check, and the async void
@@ -223,7 +234,7 @@ namespace VeltaLio.Application.Agent
 
                 // Blocks on .Result because the event handler is synchronous; the PIN is stored
                 // only after the server accepts it, and any failure or exception returns false.
-                if (Channels.AnchorClient.SetSessionAuthTokenAsync(enrollmentInfo.AnchorUrl, enrollmentInfo.Uuid, enrollmentInfo.Key, 4, pin, (int)e.ModuleId, e.SessionHandle).Result)
+                if (anchorClient.SetSessionAuthTokenAsync(enrollmentInfo.AnchorUrl, enrollmentInfo.Uuid, enrollmentInfo.Key, 4, pin, (int)e.ModuleId, e.SessionHandle).Result)
                 {
                     AuthProperties.PIN = pin;
                     return true;
@@ -1101,12 +1112,13 @@ namespace VeltaLio.Application.Agent
         }
 
         /// <summary>
-        /// The milliseconds argument is only logged; ConnectAsync is not given a timeout and the
-        /// method always returns true once it completes.
+        /// The milliseconds argument and the trace values are only logged; ConnectAsync is not
+        /// given a timeout and the method always returns true once it completes.
         /// </summary>
-        public async Task<bool> Connect(int deviceOwnership, int milliseconds = 180000)
+        public async Task<bool> Connect(DeviceConnectModel deviceConnectModel, int milliseconds = 180000)
         {
-            Logger.LogInformation("DeviceController", "Connect", string.Format("Enrollment.DeviceOwnership: {0}, deviceOwnership: {1}, milliseconds: {2}", EnrollmentInfo.DeviceOwnership, deviceOwnership, milliseconds));
+            int deviceOwnership = deviceConnectModel.DeviceOwnership;
+            Logger.LogInformation("DeviceController", "Connect", string.Format("Enrollment.DeviceOwnership: {0}, deviceOwnership: {1}, milliseconds: {2}, TraceCorrelationId: {3}, TraceSource: {4}", EnrollmentInfo.DeviceOwnership, deviceOwnership, milliseconds, deviceConnectModel.TraceCorrelationId, deviceConnectModel.TraceSource));
 
             WakeUpDisplay();
             await controller.ConnectAsync(deviceOwnership).SuppressContextFlow();
@@ -1380,6 +1392,14 @@ namespace VeltaLio.Application.Agent
             return model;
         }
 
+        /// <summary>
+        /// The tools the UI loads are the connected tools of the master data.
+        /// </summary>
+        public ViewModel LoadTools()
+        {
+            return GetMasterData();
+        }
+
         public void CloseInteractiveUI()
         {
             // Sent on the thread pool and not awaited, so callers on event threads do not block on
@@ -1403,6 +1423,15 @@ namespace VeltaLio.Application.Agent
             {
                 Logger.LogError(nameof(DeviceController), nameof(GetLatestLocalePoliciesAsync), e);
             }
+            return false;
+        }
+
+        /// <summary>
+        /// The code-signature check of a pipe peer belongs to the macOS agent; this agent trusts no
+        /// peer through it.
+        /// </summary>
+        public virtual bool ValidatePeerForSigningCertificate(IntPtr socketHandle)
+        {
             return false;
         }
 

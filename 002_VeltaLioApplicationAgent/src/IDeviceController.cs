@@ -75,5 +75,10 @@ namespace VeltaLio.Application.Agent
         List<ClipboardFormat> GetClipboardSupportedFormats();
 
         Task<bool> GetLatestLocalePoliciesAsync(string locale);
+
+        /// <summary>
+        /// macOS check of a pipe peer's code signature, given the peer's socket handle.
+        /// </summary>
+        bool ValidatePeerForSigningCertificate(System.IntPtr socketHandle);
     }
 }

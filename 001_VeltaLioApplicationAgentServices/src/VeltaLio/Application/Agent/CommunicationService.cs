@@ -199,8 +199,8 @@ namespace VeltaLio.Application.Agent
                 Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelConnected), $"Channel : {channel.GetHashCode()}");
                 channel.Received += OnChannelMessageReceived;
                 channel.Disconnected += OnChannelDisconnected;
-                // The receive task is not awaited. Messages arrive through the Received event.
-                _ = channel.Receive();
+                // Receive starts the read loop and returns. Messages arrive through the Received event.
+                channel.Receive();
             }
             else
             {
