@@ -2,7 +2,8 @@
  * agent services (001 DeviceSettings, InteropServiceBase). This machine has no Windows desktop, so
  * the settings live in this process: SystemParametersInfo keeps what is set, the display has one
  * mode (1920x1080, 32 bit, 60 Hz) that ChangeDisplaySettingsEx replaces, there is no foreground
- * window, and mouse input goes nowhere. */
+ * window, injected input (002 MouseInput, KeyboardInput) is taken and goes nowhere, and keyboard
+ * layouts are the US layout. */
 #include <stdint.h>
 #include <string.h>
 #include <wchar.h>
@@ -103,4 +104,33 @@ void *GetForegroundWindow(void)
 int PostMessageW(void *hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam)
 {
     return hwnd != NULL;
+}
+
+unsigned int SendInput(unsigned int nInputs, void *inputs, int cbSize)
+{
+    return inputs != NULL && cbSize > 0 ? nInputs : 0;
+}
+
+void *LoadKeyboardLayoutW(const uint16_t *klid, uint32_t flags)
+{
+    return klid != NULL && klid[0] ? (void *)0x04090409 : NULL;
+}
+
+uint32_t MapVirtualKeyExW(uint32_t code, uint32_t mapType, void *layout)
+{
+    return code;
+}
+
+/* US layout without modifiers: digits, letters (lower case) and space. */
+int ToUnicodeEx(uint32_t vk, uint32_t scan, const uint8_t *keyState, uint16_t *buffer, int size, uint32_t flags, void *layout)
+{
+    uint16_t c = 0;
+    if (vk == 0x20 || (vk >= '0' && vk <= '9'))
+        c = (uint16_t)vk;
+    else if (vk >= 'A' && vk <= 'Z')
+        c = (uint16_t)(vk - 'A' + 'a');
+    if (c == 0 || size < 1)
+        return 0;
+    buffer[0] = c;
+    return 1;
 }
