@@ -188,7 +188,7 @@ namespace VeltaLio.Application.Agent.Services
             // Encode 30 frames
             using (var frame = Frame.Create())
             {
-                frame.SetBuffer(0, PixelFormat.Bgra32, new Size(dInfo.width, dInfo.height), tmpBuffer);
+                frame.SetBuffer(0, PixelFormat.Bgra8, new Size(dInfo.width, dInfo.height), tmpBuffer);
                 var itr = 0;
                 var encodedSize = 0;
                 // The post-increment makes itr run from 1 to 30, so frames 5, 10, …, 30 force a
