@@ -11,13 +11,13 @@ using VeltaLio.Device;
 using System.Runtime.InteropServices;
 using VeltaLio.Device.Sys;
 using VeltaLio.Auth;
-using VeltaLio.Device.Tools.FileManager;
 using VeltaLio.Windows.Utils;
 using System.Collections.Generic;
 using VeltaLio.Application.Communication;
 using VeltaLio.Application.Communication.Models;
 using Newtonsoft.Json;
 using VeltaLio.Serialization;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 
 namespace VeltaLio.Application.Agent
 {
