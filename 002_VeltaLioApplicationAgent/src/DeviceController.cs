@@ -928,7 +928,11 @@ namespace VeltaLio.Application.Agent
             Net.Http.CustomHTTPHeaderCollection = DeviceMeta.GetHTTPHeaderCollection();
         }
 
-        public async Task<EnrollmentStatus> RegisterAsync(RegistrationInfo registrationInfo)
+        /// <summary>
+        /// Status is StatusResults.Success once the device is enrolled with the given server,
+        /// tenant and EMM id, otherwise StatusResults.Failure.
+        /// </summary>
+        public async Task<VeltaLio.Net.Pipes.ActionStatus> RegisterAsync(RegistrationInfo registrationInfo)
         {
             Logger.LogInformation("DeviceController", "RegisterAsync", string.Format("RegistrationInfo: {0}", registrationInfo));
 
@@ -936,7 +940,7 @@ namespace VeltaLio.Application.Agent
             {
                 if (string.IsNullOrEmpty(registrationInfo.Server))
                 {
-                    return EnrollmentStatus.Failed;
+                    return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Failure };
                 }
 
                 if (!string.IsNullOrEmpty(registrationInfo.EmmId))
@@ -971,7 +975,7 @@ namespace VeltaLio.Application.Agent
                     if (await AcquirePushNotificationHandleAsync().SuppressContextFlow())
                         Logger.LogInformation(nameof(DeviceController), nameof(RegisterAsync), "Already Enrolled. AcquirePushNotificationHandleAsync Complete!");
 
-                    return EnrollmentStatus.Success;
+                    return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Success };
                 }
 
                 // The enrollment info is changed before EnrollAsync runs, so a failed enrollment
@@ -1003,7 +1007,9 @@ namespace VeltaLio.Application.Agent
                 IEnvironment env = Services.Environment.GetEnvironment();
 
                 var status = await enroller.EnrollAsync(request, false, env, toolIdentifiers).SuppressContextFlow();
-                if (status == EnrollmentStatus.Success && !string.IsNullOrEmpty(registrationInfo.EmmId))
+                // The enroller reports the server's status code; OK means the device is enrolled.
+                bool enrolled = status?.Item1 == (int)Channels.StatusCodes.OK;
+                if (enrolled && !string.IsNullOrEmpty(registrationInfo.EmmId))
                 {
                     ClientPolicyInformation.EMMID = registrationInfo.EmmId;
                     SetHttpHeaders();
@@ -1023,7 +1029,7 @@ namespace VeltaLio.Application.Agent
                         await CheckUpdateDeviceInfoAsync();
                     }
                 }
-                return status;
+                return new VeltaLio.Net.Pipes.ActionStatus() { Status = enrolled ? StatusResults.Success : StatusResults.Failure };
             }
             catch (Exception e)
             {
@@ -1034,7 +1040,7 @@ namespace VeltaLio.Application.Agent
                 TroubleshootingDataContainer.Local.UpdatePushNotificationChannel();
             }
 
-            return EnrollmentStatus.Failed;
+            return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Failure };
         }
 
         /// <summary>

@@ -10,8 +10,7 @@ using Xunit;
 
 namespace VeltaLio.Tests.Agent
 {
-    [Collection("Agent")]
-    public class LogHelperTests
+    public class LogHelperTests : AgentTest
     {
         [Fact]
         public void ExportZipsTheLogsOfTheLastDays()
@@ -66,13 +65,5 @@ namespace VeltaLio.Tests.Agent
                 LogHelper.Instance.LogStatusUpdated -= listener;
             }
         }
-    }
-
-    /// <summary>
-    /// The agent's settings, logs and controller are process-wide, so its tests run on their own.
-    /// </summary>
-    [CollectionDefinition("Agent", DisableParallelization = true)]
-    public class AgentCollection
-    {
     }
 }
