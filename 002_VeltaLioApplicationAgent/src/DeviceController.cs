@@ -27,6 +27,7 @@ using VeltaLio.Application.Communication.Models;
 using VeltaLio.Application.Localization;
 using VeltaLio.Application.Communication.Messages;
 using VeltaLio.Configuration.Troubleshooting;
+using GetMessage = VeltaLio.Tools.Messages.GetMessage;
 
 namespace VeltaLio.Application.Agent
 {
@@ -202,9 +203,9 @@ namespace VeltaLio.Application.Agent
         /// ConnectionType is read from the local setting "AuthenticationMode" and not from the
         /// enrollment info.
         /// </summary>
-        public EnrollmentInfo GetEnrollmentInfo()
+        public VeltaLio.Net.Pipes.EnrollmentInfo GetEnrollmentInfo()
         {
-            return new EnrollmentInfo()
+            return new VeltaLio.Net.Pipes.EnrollmentInfo()
             {
                 AnchorUrl = EnrollmentInfo.AnchorUrl,
                 ConnectionType = SettingsDataContainer.Local.GetValue<int>("AuthenticationMode"),

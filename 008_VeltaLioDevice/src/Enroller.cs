@@ -111,6 +111,16 @@ namespace VeltaLio.Device
         }
 
         /// <summary>
+        /// The enrollment server has no call that hands out user-interface policies, so there are
+        /// never newer ones to fetch.
+        /// </summary>
+        public Task<bool> GetLatestPolicyAsync(string locale)
+        {
+            Logger.LogInformation(nameof(Enroller), nameof(GetLatestPolicyAsync), $"No policies to fetch for {locale}");
+            return Task.FromResult(false);
+        }
+
+        /// <summary>
         /// Sends the device information once per enrollment.
         /// </summary>
         public async Task<bool> CheckUpdateDeviceInfoAsync(IEnvironment environment, IEnumerable<ushort> registeredTools)

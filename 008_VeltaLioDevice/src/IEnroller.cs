@@ -24,5 +24,9 @@ namespace VeltaLio.Device
         /// </summary>
         Task<bool> UpdateDeviceInfoAsync_V2(IEnvironment environment, IEnumerable<ushort> registeredTools);
         Task<bool> VerifyEnrollmentAsync();
+        /// <summary>
+        /// Fetches the newest user-interface policies in the locale; true when newer ones came.
+        /// </summary>
+        Task<bool> GetLatestPolicyAsync(string locale);
     }
 }

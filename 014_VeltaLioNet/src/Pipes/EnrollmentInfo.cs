@@ -11,6 +11,8 @@ namespace VeltaLio.Net.Pipes
 
         public int ConnectionType { get; set; }
 
+        public int DeviceOwnership { get; set; }
+
         public string TenantId { get; set; }
     }
 }

@@ -11,11 +11,13 @@ using VeltaLio.Device.Sys;
 using VeltaLio.Device.Tools;
 using VeltaLio.Diagnostics;
 using VeltaLio.Serialization;
+using VeltaLio.Tools.RemoteControl.Alerts;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
 using VeltaLio.Tools.RemoteControl.DeviceInformation;
 using VeltaLio.Windows.Utils.Helper;
 using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
-using CodecParameters = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo.CodecParameters;
+using CodecParameters = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecParameters;
+using CurtainModes = VeltaLio.Tools.RemoteControl.BearerMessages.CurtainModes;
 
 namespace VeltaLio.Application.Agent.Services.RemoteControl
 {
@@ -323,7 +325,7 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl
 
         private void OnDisplaySettingsChanged(object sender, EventArgs e)
         {
-            DisplayChanged?.Invoke(this, new DisplayChangedEventArgs(DisplayChangedReason.Reset, null));
+            DisplayChanged?.Invoke(this, new DisplayChangedEventArgs(VeltaLio.Device.Tools.DisplayChangedReason.Reset, null));
         }
 
         public void Dispose()
