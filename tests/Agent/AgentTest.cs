@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using VeltaLio.Configuration;
 using VeltaLio.Configuration.Troubleshooting;
@@ -15,22 +14,24 @@ namespace VeltaLio.Tests.Agent
     }
 
     /// <summary>
-    /// Each test gets its own settings and troubleshooting folder.
+    /// The agent keeps one settings and troubleshooting folder (its enrollment record holds on to
+    /// it); the next run clears it.
     /// </summary>
     [Collection("Agent")]
-    public abstract class AgentTest : IDisposable
+    public abstract class AgentTest
     {
-        protected readonly string Folder = Path.Combine(Path.GetTempPath(), "veltalio-agent-tests", Path.GetRandomFileName());
+        protected static readonly string Folder = Path.Combine(Path.GetTempPath(), "veltalio-agent-tests");
+
+        static AgentTest()
+        {
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+        }
 
         protected AgentTest()
         {
             SettingsDataContainer.SetLocalContainer(Folder);
             TroubleshootingDataContainer.SetLocalContainer(Folder);
-        }
-
-        public virtual void Dispose()
-        {
-            Directory.Delete(Folder, true);
         }
     }
 }
