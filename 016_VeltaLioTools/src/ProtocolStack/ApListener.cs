@@ -2,7 +2,6 @@ using VeltaLio.Auth;
 using VeltaLio.Auth.SecurityDescriptor;
 using VeltaLio.Configuration;
 using VeltaLio.Configuration.Troubleshooting;
-using VeltaLio.Device.Enroller;
 using VeltaLio.Device.Sys;
 using VeltaLio.Diagnostics;
 using VeltaLio.Tools.Messages;
