@@ -54,6 +54,7 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
         MacEnableFirewallVaultAdvice = 46, // macOS disk encryption is off
 
         MacSecurityPermissionForInputInjection = 47, // The device does not allow input injection
+        IndicationMessage = 48, // Information for the device user, such as a participant joining
 
         Storyboard = 100
     }

@@ -325,7 +325,7 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl
 
         private void OnDisplaySettingsChanged(object sender, EventArgs e)
         {
-            DisplayChanged?.Invoke(this, new DisplayChangedEventArgs(VeltaLio.Device.Tools.DisplayChangedReason.Reset, null));
+            DisplayChanged?.Invoke(this, new DisplayChangedEventArgs(DisplayChangedReason.Reset, null));
         }
 
         public void Dispose()
