@@ -212,19 +212,6 @@ namespace VeltaLio.Application.Agent.Services
             return result.FrameSize;
         }
 
-        public unsafe int GetDirtyRects(out int itemCount, byte* frameBufferAddr, out Rectangles* RectList)
-        {
-            (int Result, int ItemCount, IntPtr RectList) result = desktopThreadHandler.EnsureDesktopContext<(int, int, IntPtr)>(() =>
-            {
-                var hr = GetDirtyRectsFunc(out var count, frameBufferAddr, out var rects);
-                return (hr, count, (IntPtr)rects);
-            });
-
-            itemCount = result.ItemCount;
-            RectList = (Rectangles*)result.RectList;
-            return result.Result;
-        }
-
         public int GetCurrentFrameRate()
         {
             return desktopThreadHandler.EnsureDesktopContext<int>(() => GetCurrentFrameRateFunc());

@@ -233,37 +233,24 @@ namespace VeltaLio.Application.Agent.Services
         }
 
         /// <summary>
-        /// Info of the output set by InitWithParams; null when that output does not exist. The
-        /// block stays owned by this instance until Uninitialize.
-        /// </summary>
-        public unsafe DeviceOutputDuplicationInfo* GetDisplayInfo()
-        {
-            if (displayInfoPtr == null)
-                displayInfoPtr = AllocDisplayInfo(screens => (int)currentOutputId);
-            return displayInfoPtr;
-        }
-
-        /// <summary>
-        /// Info of the screen whose left edge is at 0, the same rule GetMultideviceInfo uses.
+        /// Info of the screen whose left edge is at 0, the same rule GetMultideviceInfo uses; null
+        /// when there is none. The block stays owned by this instance until Uninitialize.
         /// </summary>
         public unsafe DeviceOutputDuplicationInfo* GetPrimaryDisplayInfo()
         {
-            if (primaryDisplayInfoPtr == null)
-                primaryDisplayInfoPtr = AllocDisplayInfo(screens => screens.FindIndex(s => s.Item1.Left == 0));
-            return primaryDisplayInfoPtr;
-        }
+            if (primaryDisplayInfoPtr != null)
+                return primaryDisplayInfoPtr;
 
-        private unsafe DeviceOutputDuplicationInfo* AllocDisplayInfo(Func<System.Collections.Generic.List<(GdiScreenCapture.Rect, string)>, int> select)
-        {
             var screenInfo = GdiScreenCapture.GetAllScreenInfo();
-            int index = select(screenInfo);
-            if (index < 0 || index >= screenInfo.Count)
+            int index = screenInfo.FindIndex(s => s.Item1.Left == 0);
+            if (index < 0)
                 return null;
 
-            var item = CreateDeviceOutputDuplicationInfo(screenInfo[index], (int)currentAapterId, index, (byte)(screenInfo[index].Item1.Left == 0 ? 1 : 0));
+            var item = CreateDeviceOutputDuplicationInfo(screenInfo[index], (int)currentAapterId, index, 1);
             var ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DeviceOutputDuplicationInfo)));
             Marshal.StructureToPtr(item, ptr, false);
-            return (DeviceOutputDuplicationInfo*)ptr;
+            primaryDisplayInfoPtr = (DeviceOutputDuplicationInfo*)ptr;
+            return primaryDisplayInfoPtr;
         }
 
         public int DuplicateOutput(IntPtr buffer, int bufferSize)

@@ -10,8 +10,6 @@ namespace VeltaLio.Application.Agent.Services
     /// </summary>
     public interface IInteropService : IInterop
     {
-        DesktopThreadHandler DesktopThreadHandler { get; }
-
         int InitWithParams(InitParams initParams);
 
         bool QueryH264HardEncodingSupport(uint adapterId, uint outputId);
@@ -22,27 +20,13 @@ namespace VeltaLio.Application.Agent.Services
 
         bool GetMultideviceInfo(float scale, out IntPtr items, out int itemCount);
 
-        unsafe DeviceOutputDuplicationInfo* GetDisplayInfo();
-
         unsafe DeviceOutputDuplicationInfo* GetPrimaryDisplayInfo();
 
         int DuplicateOutput(IntPtr buffer, int bufferSize);
 
-        unsafe int DuplicateOutputAndEncode(byte* buffer, bool fullFrameRequired, out int encodedSize);
-
-        unsafe int GetDirtyRects(out int itemCount, byte* frameBufferAddr, out Rectangles* RectList);
-
-        int GetCurrentFrameRate();
-
-        int SetCurrentFrameRate(int frameRate);
-
-        int GetCurrentBitrate();
-
         int SetCurrentBitrate(int bitrate);
 
         void StopDesktopHandler();
-
-        bool PowerUpMonitor();
 
         bool StartPreventSleep();
 
