@@ -141,7 +141,7 @@ namespace VeltaLio.Application.Agent
             LogHelper.Instance.LogStatusUpdated -= OnLogHelperUpdateLogStatus;
             LogHelper.Instance.LogStatusUpdated += OnLogHelperUpdateLogStatus;
 
-            Logger.LogVerbose("DeviceController", "DeviceController", "Auto upgrade check, IsDeviceInfoUpdated = " + SettingsDataContainer.Local.GetValue<bool>("IsDeviceInfoUpdated").ToString() + " IsEnrolled = " + SettingsDataContainer.Local.GetValue<bool>("IsEnrolled").ToString());
+            Logger.LogVerbose("DeviceController", "DeviceController", "Auto upgrade check, IsDeviceInfoUpdated = " + SettingsDataContainer.Local.GetValue<bool>("DeviceInfoUpdated").ToString() + " IsEnrolled = " + SettingsDataContainer.Local.GetValue<bool>("IsEnrolled").ToString());
             // Fire-and-forget: Init does not wait for the device info check, and the async void
             // wrapper gives its exceptions no caller to reach.
             UpdateDeviceInfoAsync();
