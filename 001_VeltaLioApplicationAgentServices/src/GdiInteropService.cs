@@ -210,6 +210,49 @@ namespace VeltaLio.Application.Agent.Services
         } // CreateDeviceOutputDuplicationInfo
 
 
+        /// <summary>
+        /// Frees the native blocks handed out by GetMultideviceInfo and the display info calls and
+        /// forgets the last frame, so the next capture counts as new.
+        /// </summary>
+        public unsafe void Uninitialize()
+        {
+            if (multiDeviceInfo != IntPtr.Zero)
+                Marshal.FreeHGlobal(multiDeviceInfo);
+            multiDeviceInfo = IntPtr.Zero;
+            multiDeviceInfoCount = 0;
+
+            if (displayInfoPtr != null)
+                Marshal.FreeHGlobal((IntPtr)displayInfoPtr);
+            displayInfoPtr = null;
+
+            if (primaryDisplayInfoPtr != null)
+                Marshal.FreeHGlobal((IntPtr)primaryDisplayInfoPtr);
+            primaryDisplayInfoPtr = null;
+
+            lastImageHash = new byte[0];
+        }
+
+        /// <summary>
+        /// Info of the screen whose left edge is at 0, the same rule GetMultideviceInfo uses; null
+        /// when there is none. The block stays owned by this instance until Uninitialize.
+        /// </summary>
+        public unsafe DeviceOutputDuplicationInfo* GetPrimaryDisplayInfo()
+        {
+            if (primaryDisplayInfoPtr != null)
+                return primaryDisplayInfoPtr;
+
+            var screenInfo = GdiScreenCapture.GetAllScreenInfo();
+            int index = screenInfo.FindIndex(s => s.Item1.Left == 0);
+            if (index < 0)
+                return null;
+
+            var item = CreateDeviceOutputDuplicationInfo(screenInfo[index], (int)currentAapterId, index, 1);
+            var ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DeviceOutputDuplicationInfo)));
+            Marshal.StructureToPtr(item, ptr, false);
+            primaryDisplayInfoPtr = (DeviceOutputDuplicationInfo*)ptr;
+            return primaryDisplayInfoPtr;
+        }
+
         public int DuplicateOutput(IntPtr buffer, int bufferSize)
         {
             // Capture runs on the desktop thread, because GDI needs the thread attached to the

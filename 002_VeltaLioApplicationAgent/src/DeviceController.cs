@@ -18,8 +18,8 @@ using VeltaLio.Security;
 using VeltaLio.Tools;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Device.Tools;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecInfo;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using VeltaLio.Tools.ProtocolStack;
 
 using VeltaLio.Application.Communication;
@@ -27,6 +27,7 @@ using VeltaLio.Application.Communication.Models;
 using VeltaLio.Application.Localization;
 using VeltaLio.Application.Communication.Messages;
 using VeltaLio.Configuration.Troubleshooting;
+using GetMessage = VeltaLio.Tools.Messages.GetMessage;
 
 namespace VeltaLio.Application.Agent
 {
@@ -38,8 +39,14 @@ namespace VeltaLio.Application.Agent
     public abstract class DeviceController : IDeviceController
     {
 
+        /// <summary>
+        /// The product name, also used to find the product's uninstall entry.
+        /// </summary>
+        protected const string PRODUCT_NAME = "Assist";
+
         private IEnroller enroller;
         private IEnrollmentInfo enrollmentInfo;
+        private IAnchorClient anchorClient;
         private ToolsController controller;
 
         protected IRemoteControlClientTool rc_tool;
@@ -78,9 +85,11 @@ namespace VeltaLio.Application.Agent
 
         public SessionManagerState SessionState { get; set; }
 
-        protected DeviceController(IEnrollmentInfo enrollmentInfo, IEnroller enroller)
+        public bool IsEnrolled => enrollmentInfo.IsEnrolled;
+
+        protected DeviceController(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
         {
-            Init(enrollmentInfo, enroller);
+            Init(enrollmentInfo, enroller, anchorClient);
         }
 
         protected abstract void OnWhiteBoardEvent(WhiteboardInfo obj);
@@ -92,7 +101,7 @@ namespace VeltaLio.Application.Agent
         protected abstract void OnClipboardEventEvent(ClipboardDataObject obj);
         public abstract Task<bool> AcquirePushNotificationHandleAsync();
 
-        protected virtual void Init(IEnrollmentInfo enrollmentInfo, IEnroller enroller)
+        protected virtual void Init(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
         {
             if (enrollmentInfo == null)
                 throw new ArgumentNullException("enrollmentInfo", "EnrollmentInfo cannot be null");
@@ -102,6 +111,7 @@ namespace VeltaLio.Application.Agent
 
             this.enroller = enroller;
             this.enrollmentInfo = enrollmentInfo;
+            this.anchorClient = anchorClient;
 
             // Registered before the tools controller is built, so that authentication can query
             // first-run status once sessions start.
@@ -128,8 +138,10 @@ namespace VeltaLio.Application.Agent
 
             WhiteBoardEvent.Event += OnWhiteBoardEvent;
             ClipboardEvent.Event += OnClipboardEventEvent;
+            LogHelper.Instance.LogStatusUpdated -= OnLogHelperUpdateLogStatus;
+            LogHelper.Instance.LogStatusUpdated += OnLogHelperUpdateLogStatus;
 
-            Logger.LogVerbose("DeviceController", "DeviceController", "Auto upgrade check, IsDeviceInfoUpdated = " + SettingsDataContainer.Local.GetValue<bool>("IsDeviceInfoUpdated").ToString() + " IsEnrolled = " + SettingsDataContainer.Local.GetValue<bool>("IsEnrolled").ToString());
+            Logger.LogVerbose("DeviceController", "DeviceController", "Auto upgrade check, IsDeviceInfoUpdated = " + SettingsDataContainer.Local.GetValue<bool>("DeviceInfoUpdated").ToString() + " IsEnrolled = " + SettingsDataContainer.Local.GetValue<bool>("IsEnrolled").ToString());
             // Fire-and-forget: Init does not wait for the device info check, and the async void
             // wrapper gives its exceptions no caller to reach.
             UpdateDeviceInfoAsync();
@@ -191,9 +203,9 @@ namespace VeltaLio.Application.Agent
         /// ConnectionType is read from the local setting "AuthenticationMode" and not from the
         /// enrollment info.
         /// </summary>
-        public EnrollmentInfo GetEnrollmentInfo()
+        public VeltaLio.Net.Pipes.EnrollmentInfo GetEnrollmentInfo()
         {
-            return new EnrollmentInfo()
+            return new VeltaLio.Net.Pipes.EnrollmentInfo()
             {
                 AnchorUrl = EnrollmentInfo.AnchorUrl,
                 ConnectionType = SettingsDataContainer.Local.GetValue<int>("AuthenticationMode"),
@@ -223,7 +235,7 @@ namespace VeltaLio.Application.Agent
 
                 // Blocks on .Result because the event handler is synchronous; the PIN is stored
                 // only after the server accepts it, and any failure or exception returns false.
-                if (Channels.AnchorClient.SetSessionAuthTokenAsync(enrollmentInfo.AnchorUrl, enrollmentInfo.Uuid, enrollmentInfo.Key, 4, pin, (int)e.ModuleId, e.SessionHandle).Result)
+                if (anchorClient.SetSessionAuthTokenAsync(enrollmentInfo.AnchorUrl, enrollmentInfo.Uuid, enrollmentInfo.Key, 4, pin, (int)e.ModuleId, e.SessionHandle).Result)
                 {
                     AuthProperties.PIN = pin;
                     return true;
@@ -917,7 +929,11 @@ namespace VeltaLio.Application.Agent
             Net.Http.CustomHTTPHeaderCollection = DeviceMeta.GetHTTPHeaderCollection();
         }
 
-        public async Task<EnrollmentStatus> RegisterAsync(RegistrationInfo registrationInfo)
+        /// <summary>
+        /// Status is StatusResults.Success once the device is enrolled with the given server,
+        /// tenant and EMM id, otherwise StatusResults.Failure.
+        /// </summary>
+        public async Task<VeltaLio.Net.Pipes.ActionStatus> RegisterAsync(RegistrationInfo registrationInfo)
         {
             Logger.LogInformation("DeviceController", "RegisterAsync", string.Format("RegistrationInfo: {0}", registrationInfo));
 
@@ -925,7 +941,7 @@ namespace VeltaLio.Application.Agent
             {
                 if (string.IsNullOrEmpty(registrationInfo.Server))
                 {
-                    return EnrollmentStatus.Failed;
+                    return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Failure };
                 }
 
                 if (!string.IsNullOrEmpty(registrationInfo.EmmId))
@@ -960,7 +976,7 @@ namespace VeltaLio.Application.Agent
                     if (await AcquirePushNotificationHandleAsync().SuppressContextFlow())
                         Logger.LogInformation(nameof(DeviceController), nameof(RegisterAsync), "Already Enrolled. AcquirePushNotificationHandleAsync Complete!");
 
-                    return EnrollmentStatus.Success;
+                    return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Success };
                 }
 
                 // The enrollment info is changed before EnrollAsync runs, so a failed enrollment
@@ -992,7 +1008,9 @@ namespace VeltaLio.Application.Agent
                 IEnvironment env = Services.Environment.GetEnvironment();
 
                 var status = await enroller.EnrollAsync(request, false, env, toolIdentifiers).SuppressContextFlow();
-                if (status == EnrollmentStatus.Success && !string.IsNullOrEmpty(registrationInfo.EmmId))
+                // The enroller reports the server's status code; OK means the device is enrolled.
+                bool enrolled = status?.Item1 == (int)Channels.StatusCodes.OK;
+                if (enrolled && !string.IsNullOrEmpty(registrationInfo.EmmId))
                 {
                     ClientPolicyInformation.EMMID = registrationInfo.EmmId;
                     SetHttpHeaders();
@@ -1012,7 +1030,7 @@ namespace VeltaLio.Application.Agent
                         await CheckUpdateDeviceInfoAsync();
                     }
                 }
-                return status;
+                return new VeltaLio.Net.Pipes.ActionStatus() { Status = enrolled ? StatusResults.Success : StatusResults.Failure };
             }
             catch (Exception e)
             {
@@ -1023,7 +1041,7 @@ namespace VeltaLio.Application.Agent
                 TroubleshootingDataContainer.Local.UpdatePushNotificationChannel();
             }
 
-            return EnrollmentStatus.Failed;
+            return new VeltaLio.Net.Pipes.ActionStatus() { Status = StatusResults.Failure };
         }
 
         /// <summary>
@@ -1101,12 +1119,13 @@ namespace VeltaLio.Application.Agent
         }
 
         /// <summary>
-        /// The milliseconds argument is only logged; ConnectAsync is not given a timeout and the
-        /// method always returns true once it completes.
+        /// The milliseconds argument and the trace values are only logged; ConnectAsync is not
+        /// given a timeout and the method always returns true once it completes.
         /// </summary>
-        public async Task<bool> Connect(int deviceOwnership, int milliseconds = 180000)
+        public async Task<bool> Connect(DeviceConnectModel deviceConnectModel, int milliseconds = 180000)
         {
-            Logger.LogInformation("DeviceController", "Connect", string.Format("Enrollment.DeviceOwnership: {0}, deviceOwnership: {1}, milliseconds: {2}", EnrollmentInfo.DeviceOwnership, deviceOwnership, milliseconds));
+            int deviceOwnership = deviceConnectModel.DeviceOwnership;
+            Logger.LogInformation("DeviceController", "Connect", string.Format("Enrollment.DeviceOwnership: {0}, deviceOwnership: {1}, milliseconds: {2}, TraceCorrelationId: {3}, TraceSource: {4}", EnrollmentInfo.DeviceOwnership, deviceOwnership, milliseconds, deviceConnectModel.TraceCorrelationId, deviceConnectModel.TraceSource));
 
             WakeUpDisplay();
             await controller.ConnectAsync(deviceOwnership).SuppressContextFlow();
@@ -1380,6 +1399,14 @@ namespace VeltaLio.Application.Agent
             return model;
         }
 
+        /// <summary>
+        /// The tools the UI loads are the connected tools of the master data.
+        /// </summary>
+        public ViewModel LoadTools()
+        {
+            return GetMasterData();
+        }
+
         public void CloseInteractiveUI()
         {
             // Sent on the thread pool and not awaited, so callers on event threads do not block on
@@ -1403,6 +1430,15 @@ namespace VeltaLio.Application.Agent
             {
                 Logger.LogError(nameof(DeviceController), nameof(GetLatestLocalePoliciesAsync), e);
             }
+            return false;
+        }
+
+        /// <summary>
+        /// The code-signature check of a pipe peer belongs to the macOS agent; this agent trusts no
+        /// peer through it.
+        /// </summary>
+        public virtual bool ValidatePeerForSigningCertificate(IntPtr socketHandle)
+        {
             return false;
         }
 
