@@ -9,7 +9,7 @@ namespace VeltaLio.Windows.Utils.Helper
     /// A process held by its handle, to wait for it and read its exit code. Dispose closes the
     /// handle; the process keeps running.
     /// </summary>
-    public class WinProcess : IDisposable
+    public partial class WinProcess : IDisposable
     {
         private IntPtr _processHandle;
 

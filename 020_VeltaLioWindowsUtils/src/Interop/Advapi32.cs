@@ -6,7 +6,7 @@ namespace VeltaLio.Windows.Utils.Interop
     /// <summary>
     /// advapi32.dll functions: tokens.
     /// </summary>
-    public static class Advapi32
+    public static partial class Advapi32
     {
         public enum TOKEN_INFORMATION_CLASS
         {

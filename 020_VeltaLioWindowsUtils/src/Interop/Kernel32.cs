@@ -6,7 +6,7 @@ namespace VeltaLio.Windows.Utils.Interop
     /// <summary>
     /// kernel32.dll functions: package information, process waits and sessions.
     /// </summary>
-    public static class Kernel32
+    public static partial class Kernel32
     {
         public const uint SYNCHRONIZE = 0x00100000;
         public const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;

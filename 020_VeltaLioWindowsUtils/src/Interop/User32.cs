@@ -7,7 +7,7 @@ namespace VeltaLio.Windows.Utils.Interop
     /// <summary>
     /// user32.dll functions: desktops.
     /// </summary>
-    public static class User32
+    public static partial class User32
     {
         [DllImport("user32.dll", SetLastError = true)]
         public static extern IntPtr GetThreadDesktop(uint threadId);

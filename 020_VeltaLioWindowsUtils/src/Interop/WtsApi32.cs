@@ -6,7 +6,7 @@ namespace VeltaLio.Windows.Utils.Interop
     /// <summary>
     /// wtsapi32.dll functions: terminal sessions.
     /// </summary>
-    public static class WtsApi32
+    public static partial class WtsApi32
     {
         /// <summary>
         /// The token of the user logged on to the session; the caller closes it. Only SYSTEM may ask.
