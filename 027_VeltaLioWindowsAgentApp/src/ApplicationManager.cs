@@ -180,11 +180,11 @@ namespace VeltaLio.Windows.Agent.App
                     return;
                 }
 
-                int deviceOwnership = SettingsDataContainer.Local.GetValue<int>(nameof(DeviceSettings.DeviceOwnership));
+                int deviceOwnership = SettingsDataContainer.Local.GetValue<int>("DeviceOwnership");
                 // The ownership read from local settings is stored globally so later transactions
                 // use the same value.
                 DeviceMode.Instance.DeviceOwnership = deviceOwnership;  // Store and use it for all other transaction 
-                var deviceConnectModel = new DeviceConnectModel(deviceOwnership, wakeUpReason: "agent_startup");
+                var deviceConnectModel = new DeviceConnectModel(deviceOwnership, traceSource: "agent_startup");
 
                 Logger.LogVerbose(nameof(ApplicationManager), nameof(RunOnce), $"RunOnce - DeviceOwnership: {deviceOwnership}; TraceCorrelationId: {deviceConnectModel.TraceCorrelationId}; WakeUpReason: {deviceConnectModel.TraceSource}");
 
@@ -229,7 +229,7 @@ namespace VeltaLio.Windows.Agent.App
         {
             // Reads the stored IsEnrolled setting directly rather than the device controller's
             // enrollment info.
-            if (!SettingsDataContainer.Local.GetValue<bool>(nameof(DeviceSettings.IsEnrolled)))
+            if (!SettingsDataContainer.Local.GetValue<bool>("IsEnrolled"))
                 return EnrollmentStatus.NotEnrolled;
 
             return EnrollmentStatus.Enrolled;
@@ -247,10 +247,10 @@ namespace VeltaLio.Windows.Agent.App
             {
                 enrollmentInfo = new VeltaLio.Net.Pipes.EnrollmentInfo
                 {
-                    AnchorUrl = SettingsDataContainer.Local.GetValue<string>(nameof(DeviceSettings.AnchorUrl)),
-                    IsEnrolled = SettingsDataContainer.Local.GetValue<bool>(nameof(DeviceSettings.IsEnrolled)),
-                    ConnectionType = Convert.ToInt32(SettingsDataContainer.Local.GetValue<string>(nameof(DeviceSettings.AuthenticationMode))),
-                    TenantId = SettingsDataContainer.Local.GetValue<String>(nameof(DeviceSettings.TenantId))
+                    AnchorUrl = SettingsDataContainer.Local.GetValue<string>("AnchorUrl"),
+                    IsEnrolled = SettingsDataContainer.Local.GetValue<bool>("IsEnrolled"),
+                    ConnectionType = Convert.ToInt32(SettingsDataContainer.Local.GetValue<string>("AuthenticationMode")),
+                    TenantId = SettingsDataContainer.Local.GetValue<String>("TenantId")
                 };
             }
             catch (Exception ex)

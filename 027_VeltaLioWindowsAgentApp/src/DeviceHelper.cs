@@ -4,15 +4,12 @@ using VeltaLio.Application.Communication.Models;
 using VeltaLio.Application.Communication;
 using VeltaLio.Auth;
 using VeltaLio.Channels.AnchorChannel;
-using VeltaLio.Device.FileSystem;
 using VeltaLio.Device.Tools;
-using VeltaLio.Device.Tools.RemoteControl;
 using VeltaLio.Device;
 using VeltaLio.Diagnostics.Audit;
 using VeltaLio.Diagnostics;
 using VeltaLio.Net.Pipes;
 using VeltaLio.Net;
-using VeltaLio.Utilities;
 using VeltaLio.Windows.Net.Pipes;
 using VeltaLio.Windows.Utils.Helper;
 using VeltaLio.Windows.Utils.Interop;
@@ -51,8 +48,7 @@ namespace VeltaLio.Windows.Agent.App
         readonly string _notificationDir = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}{Path.DirectorySeparatorChar}Assist-NS";
         readonly string _msixLauncherExecutableName = "VeltaLio.MSIX.Launcher.exe";
         /// <summary>
-        /// Private so that callers go through CreateDeviceHelper, which runs Init after
-        /// construction.
+        /// Private so that callers go through CreateDeviceHelper; the base constructor runs Init.
         /// </summary>
         private DeviceHelper(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
             : base(enrollmentInfo, enroller, anchorClient)
@@ -76,9 +72,7 @@ namespace VeltaLio.Windows.Agent.App
 
         public static DeviceHelper CreateDeviceHelper(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)
         {
-            DeviceHelper dh = new DeviceHelper(enrollmentInfo, enroller, anchorClient);
-            dh.Init(enrollmentInfo, enroller, anchorClient);
-            return dh;
+            return new DeviceHelper(enrollmentInfo, enroller, anchorClient);
         }
 
         protected override void Init(IEnrollmentInfo enrollmentInfo, IEnroller enroller, IAnchorClient anchorClient)

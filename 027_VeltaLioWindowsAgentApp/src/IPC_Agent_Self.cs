@@ -7,11 +7,7 @@ using VeltaLio.Net;
 using VeltaLio.Device;
 using VeltaLio.Diagnostics;
 using VeltaLio.Windows.Agent.App;
-using VeltaLio.Utilities.Serialization;
-using VeltaLio.Net.Models;
-using VeltaLio.Utilities.DataCommands.CommonData;
 using VeltaLio.Windows.Utils.Interop;
-using VeltaLio.Windows.IPC;
 
 namespace VeltaLio.Windows.Agent.App
 {

@@ -10,7 +10,7 @@ using VeltaLio.Application.Communication;
 using VeltaLio.Diagnostics.Audit;
 using VeltaLio.Windows.Net.Pipes;
 using System.Collections.Generic;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using JMessage = VeltaLio.Net.JMessage;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;

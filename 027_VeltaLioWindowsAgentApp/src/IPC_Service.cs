@@ -252,12 +252,11 @@ namespace VeltaLio.Windows.Agent.App
                         Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelMessageReceived), $"Sending Unregister response: {response}");
                         await (sender as JPipeRemoteClient).SendAsync(response).SuppressContextFlow();
                         break;
-                    // A status is set on the response, but no reply is sent back to the client for
-                    // this action.
                     case "launchui":
                         await ApplicationManager.Instance.ShowUI();
                         response.SetData(new ActionStatus() { Status = StatusResults.Success });
                         Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelMessageReceived), $"Sending LaunchUI response: {response}");
+                        await (sender as JPipeRemoteClient).SendAsync(response).SuppressContextFlow();
                         break;
 
 

@@ -14,19 +14,16 @@ using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
 using VeltaLio.Serialization;
 using VeltaLio.Tools;
-using VeltaLio.Windows.BITS;
 using VeltaLio.Windows.Net;
 using VeltaLio.Windows.Utils.Interop;
 using VeltaLio.Tools.RemoteControl;
-using VeltaLio.Device.Tools.RemoteControl;
-using VeltaLio.Tools.RemoteControl.Capture.DXGI;
-using VeltaLio.Windows.Utils.Interop.Enum;
 using VeltaLio.Windows.Utils.Interop.Natives;
 using VeltaLio.Windows.Utils.Monitor;
 using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
@@ -142,7 +139,10 @@ namespace VeltaLio.Windows.Agent.App
             securitySettings.AddAccessRule(allowEveryoneRule);
             // Granting Everyone full control lets instances started under other accounts or
             // sessions open the same mutex.
-            mutex.SetAccessControl(securitySettings);
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                mutex.SetAccessControl(securitySettings);
+            }
             // A second instance signals the running agent through IPC_Agent_Self and exits without
             // starting servers or hooks.
             if (!createdNew)
@@ -160,7 +160,10 @@ namespace VeltaLio.Windows.Agent.App
             using EventWaitHandle shutdown = new EventWaitHandle(false, EventResetMode.ManualReset, shutdownEventName);
             // The same Everyone rule is applied so processes under other accounts can open and set
             // the shutdown event.
-            shutdown.SetAccessControl(eventWaitHandleSecurity);
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            {
+                shutdown.SetAccessControl(eventWaitHandleSecurity);
+            }
             var mainDispatcher = Dispatcher.CurrentDispatcher;
             // Timeout -1 waits forever and executeOnlyOnce is true, so the callback runs at most
             // once; it posts shutdown to the main dispatcher because it runs on a pool thread.
