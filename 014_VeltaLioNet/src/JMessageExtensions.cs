@@ -67,8 +67,9 @@ namespace VeltaLio.Net
                     }
                 }
 
-                // Unresolvable type — use raw data as is
-                return message.Data;
+                // Unresolvable type — use raw data as is. A copy: adding Data itself to the log
+                // object would make that object its parent, and Data.Root the whole log line.
+                return message.Data.DeepClone();
             }
             catch (Exception ex)
             {

@@ -12,6 +12,7 @@ using VeltaLio.Device.Sys;
 using VeltaLio.Diagnostics;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Serialization;
 using VeltaLio.Windows.Agent.App;
 using Newtonsoft.Json;

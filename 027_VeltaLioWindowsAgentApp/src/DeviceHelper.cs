@@ -9,6 +9,7 @@ using VeltaLio.Device;
 using VeltaLio.Diagnostics.Audit;
 using VeltaLio.Diagnostics;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Net;
 using VeltaLio.Windows.Net.Pipes;
 using VeltaLio.Windows.Utils.Helper;

@@ -14,6 +14,7 @@ using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC
 using JMessage = VeltaLio.Net.JMessage;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Configuration;
 using VeltaLio.Auth;
 using VeltaLio.Application.Communication.Models;

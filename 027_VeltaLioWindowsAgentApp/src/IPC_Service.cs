@@ -10,6 +10,7 @@ using VeltaLio.Diagnostics;
 using VeltaLio.Diagnostics.Device;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Windows.Net.Pipes;
 using Newtonsoft.Json;
 using VeltaLio.Application.Communication.Models;
