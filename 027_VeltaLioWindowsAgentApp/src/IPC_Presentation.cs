@@ -235,13 +235,16 @@ namespace VeltaLio.Windows.Agent.App
 
                     case "enrollmentinfo":
                         var enrollInfo = ApplicationManager.Instance.GetEnrollmentInfo();
-                        // SetData below replaces this failure status, so a null enrolment result
-                        // is what reaches the caller.
+                        // With no enrollment info the client gets a Failure ActionStatus, as on the
+                        // service pipe.
                         if (enrollInfo == null)
                         {
                             resp.SetData(new ActionStatus() { Status = StatusResults.Failure });
                         }
-                        resp.SetData(enrollInfo);
+                        else
+                        {
+                            resp.SetData(enrollInfo);
+                        }
                         await pipeClient.SendAsync(resp);
                         Logger.LogVerbose(nameof(IPC_Presentation), nameof(OnChannelMessageReceived), $"EnrollmentInfo : {resp}");
                         break;
