@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using VeltaLio.Auth;
 using VeltaLio.Auth.SecurityDescriptor;
+using VeltaLio.Channels;
 using VeltaLio.Channels.AnchorChannel;
 using VeltaLio.Device;
 using VeltaLio.Diagnostics;
