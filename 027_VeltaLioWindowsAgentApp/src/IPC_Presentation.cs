@@ -10,10 +10,11 @@ using VeltaLio.Application.Communication;
 using VeltaLio.Diagnostics.Audit;
 using VeltaLio.Windows.Net.Pipes;
 using System.Collections.Generic;
-using VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
+using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.Clipboard;
 using JMessage = VeltaLio.Net.JMessage;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Configuration;
 using VeltaLio.Auth;
 using VeltaLio.Application.Communication.Models;
@@ -234,13 +235,16 @@ namespace VeltaLio.Windows.Agent.App
 
                     case "enrollmentinfo":
                         var enrollInfo = ApplicationManager.Instance.GetEnrollmentInfo();
-                        // SetData below replaces this failure status, so a null enrolment result
-                        // is what reaches the caller.
+                        // With no enrollment info the client gets a Failure ActionStatus, as on the
+                        // service pipe.
                         if (enrollInfo == null)
                         {
                             resp.SetData(new ActionStatus() { Status = StatusResults.Failure });
                         }
-                        resp.SetData(enrollInfo);
+                        else
+                        {
+                            resp.SetData(enrollInfo);
+                        }
                         await pipeClient.SendAsync(resp);
                         Logger.LogVerbose(nameof(IPC_Presentation), nameof(OnChannelMessageReceived), $"EnrollmentInfo : {resp}");
                         break;

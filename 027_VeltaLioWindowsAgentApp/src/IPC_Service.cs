@@ -10,6 +10,7 @@ using VeltaLio.Diagnostics;
 using VeltaLio.Diagnostics.Device;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
+using ActionStatus = VeltaLio.Net.Pipes.ActionStatus;
 using VeltaLio.Windows.Net.Pipes;
 using Newtonsoft.Json;
 using VeltaLio.Application.Communication.Models;
@@ -252,12 +253,11 @@ namespace VeltaLio.Windows.Agent.App
                         Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelMessageReceived), $"Sending Unregister response: {response}");
                         await (sender as JPipeRemoteClient).SendAsync(response).SuppressContextFlow();
                         break;
-                    // A status is set on the response, but no reply is sent back to the client for
-                    // this action.
                     case "launchui":
                         await ApplicationManager.Instance.ShowUI();
                         response.SetData(new ActionStatus() { Status = StatusResults.Success });
                         Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelMessageReceived), $"Sending LaunchUI response: {response}");
+                        await (sender as JPipeRemoteClient).SendAsync(response).SuppressContextFlow();
                         break;
 
 
