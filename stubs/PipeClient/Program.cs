@@ -4,9 +4,11 @@
 // It connects to the pipe through the project's own WindowsPipeClient, sends the action with the data and prints
 // the reply ("reply: <message>", or "no reply" after the timeout, 5000 ms by default). Without an action on the
 // command line, the actions come on stdin, one "<action> [<JSON data>]" a line, until its end. Messages the agent pushes are printed as "push: <message>" while it runs;
-// --listen keeps it running that long after the last action. Built and signed like the repo's programs, so the
+// --listen keeps it running that long after the last action. A prompt the agent pushes and waits on is answered, as
+// the user would, by the stdin line "reply <its sequence-number> [<JSON data>]". Built and signed like the repo's programs, so the
 // agent's peer check admits it.
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,6 +20,7 @@ namespace VeltaLio.Stubs.PipeClient
     public static class Program
     {
         private static readonly object Output = new object();
+        private static readonly ConcurrentDictionary<int, JMessage> Pushes = new ConcurrentDictionary<int, JMessage>();
 
         public static int Main(string[] args)
         {
@@ -37,7 +40,11 @@ namespace VeltaLio.Stubs.PipeClient
 
             using (var client = new WindowsPipeClient())
             {
-                client.Received += (sender, message) => Print("push: " + JsonConvert.SerializeObject(message));
+                client.Received += (sender, message) =>
+                {
+                    Pushes[message.SequenceNumber] = message;
+                    Print("push: " + JsonConvert.SerializeObject(message));
+                };
                 client.Disconnected += (sender, e) => Print("disconnected");
                 if (!client.Connect(".", args[0], timeout))
                 {
@@ -56,7 +63,9 @@ namespace VeltaLio.Stubs.PipeClient
                     while ((line = Console.In.ReadLine()) != null)
                     {
                         var words = line.Trim().Split(new[] { ' ' }, 2);
-                        if (words[0].Length > 0)
+                        if (words[0] == "reply" && words.Length > 1)
+                            Reply(client, words[1]);
+                        else if (words[0].Length > 0)
                             Send(client, words[0], words.Length > 1 ? words[1] : null, timeout);
                     }
                 }
@@ -72,6 +81,21 @@ namespace VeltaLio.Stubs.PipeClient
                 message.Data = JObject.Parse(data);
             var reply = client.SendWaitAsync(message, timeout).GetAwaiter().GetResult();
             Print(reply == null ? "no reply: " + action : "reply: " + JsonConvert.SerializeObject(reply));
+        }
+
+        private static void Reply(WindowsPipeClient client, string words)
+        {
+            var sequenceAndData = words.Trim().Split(new[] { ' ' }, 2);
+            if (!int.TryParse(sequenceAndData[0], out var sequenceNumber) || !Pushes.TryRemove(sequenceNumber, out var push))
+            {
+                Print("no push: " + sequenceAndData[0]);
+                return;
+            }
+            var response = push.CreateResponse();
+            if (sequenceAndData.Length > 1)
+                response.Data = JObject.Parse(sequenceAndData[1]);
+            client.SendAsync(response).GetAwaiter().GetResult();
+            Print("replied: " + JsonConvert.SerializeObject(response));
         }
 
         private static void Print(string text)

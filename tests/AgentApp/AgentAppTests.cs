@@ -1,0 +1,145 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+using static VeltaLio.Tests.AgentApp.AgentRun;
+
+namespace VeltaLio.Tests.AgentApp
+{
+    /// <summary>
+    /// The agent program's IPC jobs, one family a test, through the service and presentation pipes that
+    /// ProgramManager opens. Status -1 is success, -2 failure.
+    /// </summary>
+    [Collection("Programs")]
+    public class AgentAppTests
+    {
+        [Fact]
+        public void ServicePipeRegistersReportsAndUnregisters()
+        {
+            using (var run = new AgentRun())
+            {
+                Assert.Equal(-2, (int)run.Register("0000")["data"]["Status"]);
+                Assert.Equal(-1, (int)run.Register()["data"]["Status"]);
+                var info = run.Call(ServicePipe, "enrollmentinfo")["data"];
+                Assert.True((bool)info["IsEnrolled"]);
+                Assert.Equal(run.AnchorUrl, (string)info["AnchorUrl"]);
+                Assert.Equal(-1, (int)run.Call(ServicePipe, "status")["data"]["Status"]);
+
+                Assert.Equal(-1, (int)run.Call(ServicePipe, "unregister")["data"]["Status"]);
+                Assert.Equal(-2, (int)run.Call(ServicePipe, "status")["data"]["Status"]);
+            }
+        }
+
+        [Fact]
+        public void ConnectOpensASessionWhereTheUserAnswersTheEligibilityPrompt()
+        {
+            using (var run = new AgentRun("--acl FileTransfer"))
+            using (var ui = run.Open(UiPipe))
+            {
+                run.Register();
+                Assert.Equal(-1, (int)run.Call(ServicePipe, "connect")["data"]["Status"]);
+                run.Console.WaitFor("[server] session open");
+
+                // Denied: the tool is refused.
+                run.Console.Send("tool FileManager");
+                var prompt = ui.WaitForMessage("push", "view.ui.eligibility");
+                ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":1}}");
+                Assert.Contains("NAK", run.Console.WaitFor("[tool] "));
+
+                // The agent takes the refused tool out of its list only after the NAK has gone, by module id: a request
+                // for the same tool right after the NAK would be taken out with it.
+                Thread.Sleep(2000);
+
+                // Approved: the technician is asked for the session PIN the agent set, and the tool starts.
+                run.Console.Send("tool FileManager");
+                prompt = ui.WaitForMessage("push", "view.ui.eligibility");
+                ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":0}}");
+                Match sessionPin;
+                while (!(sessionPin = Regex.Match(run.Console.WaitFor("session PIN: "), @"^session PIN: (\d+) \(")).Success)
+                {
+                }
+                run.Console.Send(sessionPin.Groups[1].Value);
+                Assert.Contains("ACK", run.Console.WaitFor("[tool] "));
+            }
+        }
+
+        [Fact]
+        public void PresentationPipeBringsUpTheUiAndGivesTheDeviceState()
+        {
+            using (var run = new AgentRun())
+            {
+                run.Register();
+                Assert.Equal(-1, (int)run.Call(UiPipe, "launchui")["data"]["Status"]);
+                var state = run.Call(UiPipe, "device.masterdata")["data"];
+                Assert.Equal(run.AnchorUrl, (string)state["Device"]["AnchorUrl"]);
+            }
+        }
+
+        [Fact]
+        public void LogsAreSwitchedFoundAndExported()
+        {
+            using (var run = new AgentRun())
+            using (var ui = run.Open(UiPipe))
+            {
+                ui.Send("view.setlogstatus {\"IsDebugEnabled\":true,\"DebugLogEnabledTime\":\"now\"}");
+                Assert.True((bool)ui.WaitForMessage("push", "view.getlogstatus")["data"]["IsDebugEnabled"]);
+                ui.Send("view.getlogstatus {}");
+                Assert.True((bool)ui.WaitForMessage("reply", "view.getlogstatus")["data"]["IsDebugEnabled"]);
+
+                ui.Send("view.ui.getlogsfolder {\"LogType\":1}");
+                Assert.True(Directory.Exists((string)ui.WaitForMessage("reply", "view.ui.getlogsfolder")["data"]["FolderPath"]));
+                ui.Send("view.exportlogfiles {\"NumberOfDays\":7}");
+                Assert.True(File.Exists((string)ui.WaitForMessage("reply", "view.exportlogfiles")["data"]["DownloadFilePath"]));
+            }
+        }
+
+        [Fact]
+        public void ProxyCredentialsAreTakenOnlyWhenGiven()
+        {
+            using (var run = new AgentRun())
+            {
+                Assert.Equal(-1, (int)run.Call(UiPipe, "view.ui.proxy", "{\"UserName\":\"user\",\"Password\":\"secret\"}")["data"]["Status"]);
+                Assert.Equal(-2, (int)run.Call(UiPipe, "view.ui.proxy")["data"]["Status"]);
+            }
+        }
+
+        [Fact]
+        public void ChatGoesBothWaysBetweenUserAndTechnician()
+        {
+            using (var run = new AgentRun())
+            using (var ui = run.Open(UiPipe))
+            {
+                run.Register();
+                run.Call(ServicePipe, "connect");
+                run.Console.WaitFor("[server] session open");
+
+                ui.Send("view.ui.chat {\"To\":1,\"MessageType\":1,\"Payload\":\"aABpAA==\"}");
+                run.Console.WaitFor("MESSAGE");
+                run.Console.Send("chat hello");
+                Assert.NotNull(ui.WaitForMessage("push", "view.ui.chat")["data"]);
+            }
+        }
+
+        [Fact]
+        public void PauseResumeAndToolDisconnectAreDone()
+        {
+            using (var run = new AgentRun())
+            {
+                Assert.Equal(-1, (int)run.Call(UiPipe, "device.pause", "{\"Id\":0}")["data"]["Status"]);
+                Assert.Equal(-1, (int)run.Call(UiPipe, "device.resume", "{\"Id\":0}")["data"]["Status"]);
+                Assert.Equal(-1, (int)run.Call(UiPipe, "tool.disconnect", "{\"ToolId\":32774}")["data"]["Status"]);
+            }
+        }
+
+        [Fact]
+        public void CloseAgentEndsTheAgent()
+        {
+            using (var run = new AgentRun())
+            {
+                Assert.Null(run.Call(ServicePipe, "closeagent", timeout: 3000));
+                Assert.True(run.Agent.WaitForExit(30000));
+                Assert.Equal(0, run.Agent.ExitCode);
+            }
+        }
+    }
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace VeltaLio.Tests.AgentApp
+{
+    /// <summary>
+    /// The agent program (027) as its own process, with the enrollment/support server stand-in and the technician's
+    /// console (AnchorServer.exe), and its pipe peers played by the signed PipeClient.exe, so the agent's peer check
+    /// admits them. Each run has its own data folder and temp folder (where the pipes are).
+    /// </summary>
+    internal sealed class AgentRun : IDisposable
+    {
+        public const string ServicePipe = "VeltaLio.IPC.Windows.Agent.Server";
+        public const string UiPipe = "VeltaLio.IPC.Windows.Agent.Presentation.Server";
+
+        private readonly string folder = Path.Combine(Programs.Programs.TempRoot, "agent-" + Path.GetRandomFileName());
+
+        public Peer Console { get; }
+        public Process Agent { get; }
+        public string AnchorUrl { get; }
+
+        public AgentRun(string consoleArguments = "", string settings = "{}")
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "Assist", "Data"));
+            File.WriteAllText(Path.Combine(folder, "Assist", "Data", "settings.json"), settings);
+            Console = new Peer(Start("AnchorServer.exe", "--enrollment enr-1:2468 " + consoleArguments, true));
+            AnchorUrl = Console.WaitFor("anchor url: ").Substring("anchor url: ".Length);
+            Agent = Start("VeltaLio.Windows.Agent.App.exe", "", false);
+        }
+
+        public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
+            $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+
+        /// <summary>Sends one action on a new connection; the reply, or null when none comes.</summary>
+        public JObject Call(string pipe, string action, string data = null, int timeout = 30000)
+        {
+            using (var process = Start("PipeClient.exe", $"{pipe} --timeout {timeout} {action} {Quote(data)}", false, true))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                var reply = output.Split('\n').FirstOrDefault(line => line.StartsWith("reply: "));
+                return reply == null ? null : JObject.Parse(reply.Substring("reply: ".Length));
+            }
+        }
+
+        /// <summary>A peer that stays connected: actions and replies to the agent's prompts go on its stdin.</summary>
+        public Peer Open(string pipe) => new Peer(Start("PipeClient.exe", $"{pipe} --timeout 30000", true));
+
+        private Process Start(string exe, string arguments, bool input, bool output = false)
+        {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Programs.Programs.TestDir, exe)}\" {arguments}")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = input,
+                RedirectStandardOutput = input || output,
+                WorkingDirectory = Programs.Programs.TestDir
+            };
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = Programs.Programs.TestDir;
+            info.EnvironmentVariables["TMPDIR"] = folder;
+            info.EnvironmentVariables["SNAP_USER_DATA"] = folder;
+            return Process.Start(info);
+        }
+
+        private static string Quote(string data) => data == null ? "" : "\"" + data.Replace("\"", "\\\"") + "\"";
+
+        public void Dispose()
+        {
+            foreach (var process in new[] { Agent, Console.Process })
+            {
+                if (!process.HasExited)
+                    process.Kill();
+                process.Dispose();
+            }
+        }
+
+        /// <summary>A process whose output lines are read as they come.</summary>
+        internal sealed class Peer : IDisposable
+        {
+            private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+
+            public Process Process { get; }
+
+            public Peer(Process process)
+            {
+                Process = process;
+                process.OutputDataReceived += (sender, e) =>
+                {
+                    if (e.Data != null)
+                        lines.Add(e.Data);
+                };
+                process.BeginOutputReadLine();
+            }
+
+            public void Send(string line)
+            {
+                Process.StandardInput.WriteLine(line);
+                Process.StandardInput.Flush();
+            }
+
+            /// <summary>The first line from now on that holds the text; lines before it are passed over.</summary>
+            public string WaitFor(string text, int timeout = 60000)
+            {
+                var until = DateTime.UtcNow.AddMilliseconds(timeout);
+                while (lines.TryTake(out var line, Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+                {
+                    if (line.Contains(text))
+                        return line.Substring(line.IndexOf(text, StringComparison.Ordinal));
+                }
+                throw new TimeoutException("no line with: " + text);
+            }
+
+            /// <summary>The next message printed as "push: …" or "reply: …" (kind) for the action.</summary>
+            public JObject WaitForMessage(string kind, string action)
+            {
+                while (true)
+                {
+                    var message = JObject.Parse(WaitFor(kind + ": {").Substring(kind.Length + 2));
+                    if ((string)message["action"] == action)
+                        return message;
+                }
+            }
+
+            public void Dispose()
+            {
+                if (!Process.HasExited)
+                    Process.Kill();
+                Process.Dispose();
+            }
+        }
+    }
+}
