@@ -50,8 +50,9 @@ namespace VeltaLio.Tests.AgentApp
                 // for the same tool right after the NAK would be taken out with it.
                 Thread.Sleep(2000);
 
-                // Approved: the technician is asked for the session PIN the agent set, and the tool starts.
-                run.Console.Send("tool FileManager");
+                // Approved: the technician is asked for the session PIN the agent set, and the tool starts on its own
+                // bearer link, where it answers.
+                run.Console.Send("tool FileManager bearer");
                 prompt = ui.WaitForMessage("push", "view.ui.eligibility");
                 ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":0}}");
                 Match sessionPin;
@@ -60,6 +61,8 @@ namespace VeltaLio.Tests.AgentApp
                 }
                 run.Console.Send(sessionPin.Groups[1].Value);
                 Assert.Contains("ACK", run.Console.WaitFor("[tool] "));
+                run.Console.Send("send FileManager ListRequest FullPath=" + Path.GetTempPath());
+                Assert.Contains("\"CommandResponse\":1", run.Console.WaitFor("[reply] ListResponse"));
             }
         }
 

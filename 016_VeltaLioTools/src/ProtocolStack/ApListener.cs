@@ -826,8 +826,9 @@ namespace VeltaLio.Tools.ProtocolStack
                     req.AddParameter(linkTpe);
 
                     authSeqNo = req.SequenceNumber;
-                    await this.bearerLink.SendMessageAsync(req).SuppressContextFlow();
+                    // Set before sending: the server's reply can arrive before the send completes.
                     authStatus = AuthStatus.Sent;
+                    await this.bearerLink.SendMessageAsync(req).SuppressContextFlow();
                 }
                 catch (Exception e)
                 {
