@@ -135,6 +135,20 @@ namespace VeltaLio.Tests.AgentApp
         }
 
         [Fact]
+        public void RestoreRunEndsWhileAGpuPreferenceRunGoesOnAsTheAgent()
+        {
+            using (var run = new AgentRun(agentArguments: "-restoreDesktopSettings"))
+            {
+                Assert.True(run.Agent.WaitForExit(30000));
+                Assert.Equal(0, run.Agent.ExitCode);
+            }
+            using (var run = new AgentRun(agentArguments: "-setGpuPreference"))
+            {
+                Assert.Equal(-2, (int)run.Call(ServicePipe, "status")["data"]["Status"]);
+            }
+        }
+
+        [Fact]
         public void CloseAgentEndsTheAgent()
         {
             using (var run = new AgentRun())

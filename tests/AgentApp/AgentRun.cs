@@ -23,13 +23,12 @@ namespace VeltaLio.Tests.AgentApp
         public Process Agent { get; }
         public string AnchorUrl { get; }
 
-        public AgentRun(string consoleArguments = "", string settings = "{}")
+        public AgentRun(string consoleArguments = "", string agentArguments = "")
         {
-            Directory.CreateDirectory(Path.Combine(folder, "Assist", "Data"));
-            File.WriteAllText(Path.Combine(folder, "Assist", "Data", "settings.json"), settings);
+            Directory.CreateDirectory(folder);
             Console = new Peer(Start("AnchorServer.exe", "--enrollment enr-1:2468 " + consoleArguments, true));
             AnchorUrl = Console.WaitFor("anchor url: ").Substring("anchor url: ".Length);
-            Agent = Start("VeltaLio.Windows.Agent.App.exe", "", false);
+            Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false);
         }
 
         public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
