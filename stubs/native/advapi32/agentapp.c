@@ -2,7 +2,7 @@
  * starts a program for the logged-on user. The user of a token (see programs.c) is the user this process
  * runs as, so the program is started as a child of this process: in the given directory, with the command
  * line split as Windows splits it, a .exe under mono, a relative program looked up in that directory first.
- * The process handle is the record the kernel32 stand-in waits on ({"PROC", pid}); there is no thread
+ * The process handle is the record the kernel32 stand-in waits on (../shared.h); there is no thread
  * handle. */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -14,18 +14,14 @@
 #include <sys/types.h>
 #include <unistd.h>
 
+#include "../shared.h"
+
 typedef int32_t BOOL;
 typedef uint32_t DWORD;
 typedef uint16_t WCHAR;
 typedef void *HANDLE;
 
-#define PROCESS_RECORD_MAGIC 0x434f5250u /* "PROC", as stubs/native/kernel32/programs.c */
 #define MAX_ARGS 64
-
-struct process_record {
-    uint32_t magic;
-    pid_t pid;
-};
 
 typedef struct {
     HANDLE hProcess, hThread;
@@ -39,25 +35,6 @@ BOOL DuplicateTokenEx(HANDLE token, DWORD access, void *attributes, int level, i
         return 0;
     *new_token = token;
     return 1;
-}
-
-static void to_utf8(const WCHAR *text, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; text && *text && n + 4 < size; text++) {
-        WCHAR c = *text;
-        if (c < 0x80) {
-            out[n++] = (char)c;
-        } else if (c < 0x800) {
-            out[n++] = (char)(0xC0 | (c >> 6));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        } else {
-            out[n++] = (char)(0xE0 | (c >> 12));
-            out[n++] = (char)(0x80 | ((c >> 6) & 0x3F));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        }
-    }
-    out[n] = '\0';
 }
 
 /* Splits in place at spaces outside double quotes, dropping the quotes. */

@@ -6,13 +6,10 @@
  * Under Mono a named pipe is a Unix socket and a SafePipeHandle holds its file descriptor. The
  * process at the other end comes from SO_PEERCRED; an accepted socket (the server end) has the
  * socket path as its own address, a connecting one (the client end) has none. A process handle
- * is a small allocated record holding the process id. A process running a managed program is
+ * is the record of ../shared.h, holding the process id. A process running a managed program is
  * the Mono runtime, so the image reported for it is the program Mono runs (the first argument
  * that is not an option, taken relative to the process's working directory), as Windows would
- * report that program's .exe.
- *
- * OpenProcess and CloseHandle are weak, so another kernel32 stand-in may define them; CloseHandle
- * here frees only records made by this OpenProcess.
+ * report that program's .exe. CloseHandle frees only such records (programs.c waits on them).
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -26,17 +23,13 @@
 #include <sys/un.h>
 #include <unistd.h>
 
+#include "../shared.h"
+
 typedef int32_t BOOL;
 typedef uint32_t DWORD;
 typedef uint16_t WCHAR;
 typedef void *HANDLE;
 
-#define PROCESS_RECORD_MAGIC 0x434f5250u /* "PROC" */
-
-struct process_record {
-    uint32_t magic;
-    pid_t pid;
-};
 
 static int is_server_end(int fd)
 {
@@ -77,7 +70,7 @@ BOOL GetNamedPipeServerProcessId(HANDLE pipe, DWORD *server_process_id)
     return pipe_end_process_id(pipe, 1, server_process_id);
 }
 
-__attribute__((weak)) HANDLE OpenProcess(DWORD desired_access, BOOL inherit_handle, DWORD process_id)
+HANDLE OpenProcess(DWORD desired_access, BOOL inherit_handle, DWORD process_id)
 {
     char path[64];
     struct process_record *record;
@@ -95,7 +88,7 @@ __attribute__((weak)) HANDLE OpenProcess(DWORD desired_access, BOOL inherit_hand
     return record;
 }
 
-__attribute__((weak)) BOOL CloseHandle(HANDLE handle)
+BOOL CloseHandle(HANDLE handle)
 {
     struct process_record *record = handle;
     if (record == NULL || record->magic != PROCESS_RECORD_MAGIC)

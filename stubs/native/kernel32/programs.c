@@ -1,15 +1,11 @@
 /*
  * Stand-in for Windows kernel32.dll: the package-information calls (OpenPackageInfoByFullName,
  * GetPackageApplicationIds, ClosePackageInfo), waiting for a process and reading its exit code
- * (OpenProcess, WaitForSingleObject, GetExitCodeProcess, CloseHandle), WTSGetActiveConsoleSessionId and
+ * (WaitForSingleObject, GetExitCodeProcess; OpenProcess and CloseHandle are in pipes.c), WTSGetActiveConsoleSessionId and
  * GetCurrentThreadId, as 020's helpers call them for the programs 013 and 019.
  *
- * Packages come from the package list of the WinRT stand-in (stubs/WinRT/PackageStore.cs):
- * $WINRT_PACKAGE_STORE/packages.tsv (default /var/lib/windowsapps), one tab-separated line per package:
- * FullName, Name, PublisherId, Version, Architecture, InstalledPath, Applications (Id=Executable,...), ...
- *
- * A process handle is a small record holding the process id, laid out as in stubs/native/kernel32/pipes.c;
- * OpenProcess and CloseHandle are weak in both files, so either may serve. A process started by this one
+ * Packages come from the package list of the WinRT stand-in (see ../shared.h), and a process handle is the
+ * record of ../shared.h, holding the process id. A process started by this one
  * (as the ole32 stand-in's activation does) is reaped when waited for; its exit status is its exit code,
  * of which Unix keeps only the low 8 bits. There is one session, the console session 1.
  */
@@ -26,6 +22,8 @@
 #include <time.h>
 #include <unistd.h>
 
+#include "../shared.h"
+
 typedef int32_t BOOL;
 typedef int32_t LONG;
 typedef uint32_t DWORD;
@@ -41,13 +39,6 @@ typedef void *HANDLE;
 #define WAIT_FAILED 0xFFFFFFFFu
 #define INFINITE 0xFFFFFFFFu
 #define STILL_ACTIVE 259u
-#define PROCESS_RECORD_MAGIC 0x434f5250u /* "PROC" */
-#define PACKAGE_FIELDS 9
-
-struct process_record {
-    uint32_t magic;
-    pid_t pid;
-};
 
 struct package_info {
     char family[512];
@@ -56,49 +47,18 @@ struct package_info {
 
 /* ---- packages ---- */
 
-static void to_utf8(const WCHAR *text, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; text && *text && n + 4 < size; text++) {
-        WCHAR c = *text;
-        if (c < 0x80) {
-            out[n++] = (char)c;
-        } else if (c < 0x800) {
-            out[n++] = (char)(0xC0 | (c >> 6));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        } else {
-            out[n++] = (char)(0xE0 | (c >> 12));
-            out[n++] = (char)(0x80 | ((c >> 6) & 0x3F));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        }
-    }
-    out[n] = '\0';
-}
-
 /* Reads the package whose full name is given into info; 1 if found. */
 static int read_package(const char *full_name, struct package_info *info)
 {
-    const char *root = getenv("WINRT_PACKAGE_STORE");
-    char path[4096], line[8192];
+    char line[8192];
     char *fields[PACKAGE_FIELDS];
     int found = 0;
-    FILE *list;
+    FILE *list = open_package_list();
 
-    snprintf(path, sizeof(path), "%s/packages.tsv", root && *root ? root : "/var/lib/windowsapps");
-    list = fopen(path, "r");
     if (list == NULL)
         return 0;
     while (!found && fgets(line, sizeof(line), list)) {
-        char *cursor = line;
-        int count = 0;
-        line[strcspn(line, "\r\n")] = '\0';
-        while (count < PACKAGE_FIELDS && cursor) {
-            fields[count++] = cursor;
-            cursor = strchr(cursor, '\t');
-            if (cursor)
-                *cursor++ = '\0';
-        }
-        if (count == PACKAGE_FIELDS && strcmp(fields[0], full_name) == 0) {
+        if (split_package_line(line, fields) && strcmp(fields[0], full_name) == 0) {
             snprintf(info->family, sizeof(info->family), "%s_%s", fields[1], fields[2]);
             snprintf(info->applications, sizeof(info->applications), "%s", fields[6]);
             found = 1;
@@ -204,34 +164,6 @@ static int reap(pid_t pid, DWORD *code)
     exits[exits_next].code = WIFEXITED(status) ? (DWORD)WEXITSTATUS(status) : 128u + (DWORD)WTERMSIG(status);
     *code = exits[exits_next].code;
     exits_next = (exits_next + 1) % 64;
-    return 1;
-}
-
-__attribute__((weak)) HANDLE OpenProcess(DWORD desired_access, BOOL inherit_handle, DWORD process_id)
-{
-    char path[64];
-    struct process_record *record;
-
-    (void)desired_access;
-    (void)inherit_handle;
-    snprintf(path, sizeof(path), "/proc/%u", process_id);
-    if (access(path, F_OK) != 0)
-        return NULL;
-    record = malloc(sizeof(*record));
-    if (record == NULL)
-        return NULL;
-    record->magic = PROCESS_RECORD_MAGIC;
-    record->pid = (pid_t)process_id;
-    return record;
-}
-
-__attribute__((weak)) BOOL CloseHandle(HANDLE handle)
-{
-    struct process_record *record = handle;
-    if (record == NULL || record->magic != PROCESS_RECORD_MAGIC)
-        return 0;
-    record->magic = 0;
-    free(record);
     return 1;
 }
 

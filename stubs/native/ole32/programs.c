@@ -14,6 +14,8 @@
 #include <string.h>
 #include <sys/types.h>
 
+#include "../shared.h"
+
 typedef int32_t HRESULT;
 typedef uint32_t DWORD;
 typedef uint16_t WCHAR;
@@ -25,7 +27,6 @@ typedef uint16_t WCHAR;
 #define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
 #define HRESULT_FILE_NOT_FOUND ((HRESULT)0x80070002)
 #define HRESULT_NOT_FOUND ((HRESULT)0x80070490)
-#define PACKAGE_FIELDS 9
 
 extern char **environ;
 
@@ -61,49 +62,19 @@ static uint32_t release(struct activation_manager *self)
     return left;
 }
 
-static void to_utf8(const WCHAR *text, char *out, size_t size)
-{
-    size_t n = 0;
-    for (; text && *text && n + 4 < size; text++) {
-        WCHAR c = *text;
-        if (c < 0x80) {
-            out[n++] = (char)c;
-        } else if (c < 0x800) {
-            out[n++] = (char)(0xC0 | (c >> 6));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        } else {
-            out[n++] = (char)(0xE0 | (c >> 12));
-            out[n++] = (char)(0x80 | ((c >> 6) & 0x3F));
-            out[n++] = (char)(0x80 | (c & 0x3F));
-        }
-    }
-    out[n] = '\0';
-}
-
 /* Finds the application's folder and executable; 1 if the package family has it. */
 static int find_application(const char *family, const char *application, char *folder, char *executable, size_t size)
 {
-    const char *root = getenv("WINRT_PACKAGE_STORE");
-    char path[4096], line[8192], name[1024];
+    char line[8192], name[1024];
     char *fields[PACKAGE_FIELDS];
     int found = 0;
-    FILE *list;
+    FILE *list = open_package_list();
 
-    snprintf(path, sizeof(path), "%s/packages.tsv", root && *root ? root : "/var/lib/windowsapps");
-    list = fopen(path, "r");
     if (list == NULL)
         return 0;
     while (!found && fgets(line, sizeof(line), list)) {
-        char *cursor = line, *app;
-        int count = 0;
-        line[strcspn(line, "\r\n")] = '\0';
-        while (count < PACKAGE_FIELDS && cursor) {
-            fields[count++] = cursor;
-            cursor = strchr(cursor, '\t');
-            if (cursor)
-                *cursor++ = '\0';
-        }
-        if (count != PACKAGE_FIELDS)
+        char *app;
+        if (!split_package_line(line, fields))
             continue;
         snprintf(name, sizeof(name), "%s_%s", fields[1], fields[2]);
         if (strcmp(name, family) != 0)
