@@ -51,14 +51,10 @@ namespace VeltaLio.Tests.AgentApp
 
         private Process Start(string exe, string arguments, bool input, bool output = false)
         {
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(Programs.Programs.TestDir, exe)}\" {arguments}")
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = input,
-                RedirectStandardOutput = input || output,
-                WorkingDirectory = Programs.Programs.TestDir
-            };
-            info.EnvironmentVariables["LD_LIBRARY_PATH"] = Programs.Programs.TestDir;
+            var info = Programs.Programs.StartInfo(exe, arguments);
+            info.RedirectStandardInput = input;
+            info.RedirectStandardOutput = input || output;
+            info.WorkingDirectory = Programs.Programs.TestDir;
             info.EnvironmentVariables["TMPDIR"] = folder;
             info.EnvironmentVariables["SNAP_USER_DATA"] = folder;
             return Process.Start(info);

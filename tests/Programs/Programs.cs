@@ -33,12 +33,18 @@ namespace VeltaLio.Tests.Programs
         public static object Main(string assembly, params string[] args) =>
             Assembly.Load(assembly).EntryPoint.Invoke(null, new object[] { args });
 
-        /// <summary>Runs the program as its own process (mono), with the stand-in libraries on the library path.</summary>
+        /// <summary>The program as its own process (mono), with the stand-in libraries on the library path.</summary>
+        public static ProcessStartInfo StartInfo(string exe, string arguments)
+        {
+            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(TestDir, exe)}\" {arguments}") { UseShellExecute = false };
+            info.EnvironmentVariables["LD_LIBRARY_PATH"] = TestDir;
+            return info;
+        }
+
+        /// <summary>Runs the program as its own process and waits for its exit code.</summary>
         public static int Run(string exe, params string[] args)
         {
-            var info = new ProcessStartInfo("mono", $"\"{Path.Combine(TestDir, exe)}\" {string.Join(" ", args)}") { UseShellExecute = false };
-            info.EnvironmentVariables["LD_LIBRARY_PATH"] = TestDir;
-            using (var process = Process.Start(info))
+            using (var process = Process.Start(StartInfo(exe, string.Join(" ", args))))
             {
                 process.WaitForExit();
                 return process.ExitCode;
