@@ -1085,8 +1085,8 @@ namespace VeltaLio.Device.Tools.FileManager
         {
             switch (nativeStatus)
             {
-                // Native codes 1 to 3 map to specific statuses. Code 4 and any unknown value
-                // become GeneralError.
+                // Native codes 1 to 3 and 5 map to specific statuses. Code 4 and any unknown
+                // value become GeneralError.
                 case 1: // NOT_FOUND
                     return BearerMessages.FileOperationStatus.FileNotFound;
                 case 2: // DIR_AVAIL
@@ -1095,6 +1095,8 @@ namespace VeltaLio.Device.Tools.FileManager
                     return BearerMessages.FileOperationStatus.DirQuotaExceeded;
                 case 4:
                     return BearerMessages.FileOperationStatus.GeneralError;
+                case 5: // MD5 mismatch
+                    return BearerMessages.FileOperationStatus.IntegrityCheckFailed;
                 default:
                     return BearerMessages.FileOperationStatus.GeneralError;
             }

@@ -166,7 +166,7 @@ namespace VeltaLio.Tests.FileManager
             var destination = PathOf("bad.bin");
             Upload("bad", destination, data);
             var commit = this.session.Send<FileCopyCommitResponse>(new FileCopyCommitRequest { SessionID = "bad", Offset = data.Length, MD5Hash = MD5.Create().ComputeHash(new byte[1]) });
-            Assert.NotEqual(FileOperationStatus.Success, commit.CommandResponse);
+            Assert.Equal(FileOperationStatus.IntegrityCheckFailed, commit.CommandResponse);
             Assert.Contains("Integrity", commit.Message);
             Assert.False(File.Exists(destination));
             Assert.Empty(Directory.GetFiles(this.dir));

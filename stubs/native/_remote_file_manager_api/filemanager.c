@@ -10,7 +10,7 @@
  *   drive and record arrays with fm_free_drives/fm_free_records; strings and the commit result's
  *   md5/message stay owned here (valid until the calling thread's next call of the same function);
  * - fm_create/fm_delete report FileOperationStatus values (the helper casts them), fm_rename and
- *   fm_commit the native codes it maps: 1 not found, 2 already there, 3 no room, 4 other;
+ *   fm_commit the native codes it maps: 1 not found, 2 already there, 3 no room, 4 other, 5 integrity;
  * - a local copy's session keeps its data in <destination>.tmp, the file the helper's copy loop
  *   writes; commit moves it to the destination, as it moves an upload's temp file;
  * - fm_resume answers a FileTransferSession as JSON (enums as numbers), or NULL for an unknown
@@ -37,7 +37,7 @@
 /* FileOperationStatus (023) */
 enum { ST_NONE = 0, ST_PERMISSION_DENIED = 2, ST_NOT_FOUND = 3, ST_FAILED = 4, ST_OUT_OF_SPACE = 5, ST_ALREADY_EXISTS = 8 };
 /* native codes of fm_rename/fm_commit */
-enum { NC_NOT_FOUND = 1, NC_EXISTS = 2, NC_NO_ROOM = 3, NC_OTHER = 4 };
+enum { NC_NOT_FOUND = 1, NC_EXISTS = 2, NC_NO_ROOM = 3, NC_OTHER = 4, NC_INTEGRITY = 5 };
 /* TransferMode and FileManagerClassID operation ids (010/023) */
 enum { MODE_READ = 1, MODE_WRITE = 2, MODE_READWRITE = 3 };
 enum { OP_GET_FILE = 7, OP_PUT_FILE = 8, OP_COPY_LOCAL = 14 };
@@ -662,7 +662,7 @@ fm_commit_result fm_commit(const char *session_id, int64_t offset, const unsigne
             result.status = native_code(errno ? errno : ENOENT);
         }
     } else if (s->mode == MODE_WRITE && (!md5 || md5_len != 16 || !md5_file(s->temp, offset, digest) || memcmp(digest, md5, 16) != 0)) {
-        result.status = NC_OTHER;
+        result.status = NC_INTEGRITY;
         result.message = keep(&message, strdup("Integrity check failed: the MD5 of the data received does not match"));
     } else {
         result.status = move_into_place(s->temp, s->destination);
