@@ -3,7 +3,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Text;
 using VeltaLio.Diagnostics;
@@ -25,6 +27,12 @@ namespace VeltaLio.Device.Tools.FileManager
         private static readonly IntPtr s_libPtr = LoadNativeLibrary();
         private bool _disposed;
         private readonly FileManager fmManager;
+
+        /// <summary>
+        /// The zips this helper runs in managed code, which the native library does not know, by session id: the
+        /// post that tells the zip's end (its Status stays None while it runs) and the token that aborts it.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, (BearerMessages.CompressionPost Post, CancellationTokenSource Abort)> compressions = new ConcurrentDictionary<string, (BearerMessages.CompressionPost, CancellationTokenSource)>();
         public const int DefaultSegmentSize = 64 * 1024;
 
         /// <summary>
@@ -1186,6 +1194,7 @@ namespace VeltaLio.Device.Tools.FileManager
             Logger.LogWarning("IpcFileManagerHelper", "Abort", $"ENTRY sessionId={sessionId}");
             // An empty or null session id is rejected before any native call.
             if (string.IsNullOrEmpty(sessionId)) throw new ArgumentNullException(nameof(sessionId));
+            if (compressions.TryGetValue(sessionId, out var zip)) zip.Abort.Cancel();
             var fn = EnsureAbort();
             IntPtr p = IntPtr.Zero;
             try
@@ -1243,6 +1252,8 @@ namespace VeltaLio.Device.Tools.FileManager
                 SessionID = compressionExRequest.SessionID,
                 TotalBytes = totalCompressionFileSize
             };
+            var abort = new CancellationTokenSource();
+            compressions[compressionExRequest.SessionID] = (compressionPost, abort);
 
             try
             {
@@ -1257,6 +1268,7 @@ namespace VeltaLio.Device.Tools.FileManager
                     {
                         foreach (BearerMessages._File file in compressionExRequest.FilesAndFolderList)
                         {
+                            abort.Token.ThrowIfCancellationRequested();
                             string fileFolderName = file.Name;
                             Logger.LogWarning("IpcFileManagerHelper", "StartLocalCompressEx", $"Processing {(file.FileType == BearerMessages.FileTypeEnum.DIRECTORY ? "folder" : "file")}: {fileFolderName}");
                             if (file.FileType == BearerMessages.FileTypeEnum.DIRECTORY)
@@ -1288,6 +1300,7 @@ namespace VeltaLio.Device.Tools.FileManager
                         }
                     }
 
+                    abort.Token.ThrowIfCancellationRequested();
                     // Every '#' in the destination name becomes ':'. For example "C#\out\a.zip" is
                     // written as "C:\out\a.zip". FileMode.Create overwrites any existing file.
                     using (FileStream out2 = new FileStream(compressionExRequest.DestinationFileName.Replace('#', ':'), FileMode.Create))
@@ -1300,12 +1313,23 @@ namespace VeltaLio.Device.Tools.FileManager
                 }
 
                 Logger.LogWarning("IpcFileManagerHelper", "StartLocalCompressEx", "Compression complete sessionId=" + compressionPost.SessionID);
+                compressionPost.NoOfBytesProcessed = totalCompressionFileSize;
                 compressionPost.Status = BearerMessages.CompressionOperationStatus.COMPRESSION_COMPLETE;
                 if (listener != null)
                 {
                     _ = listener.SendAsync(compressionPost).SuppressContextFlow();
                 }
                 Logger.LogWarning("IpcFileManagerHelper", "StartLocalCompressEx", "EXIT SUCCESS");
+            }
+            catch (OperationCanceledException)
+            {
+                // Aborted: no archive is written, and the cancelled status is posted.
+                compressionPost.Status = BearerMessages.CompressionOperationStatus.CompressDataCancelled;
+                if (listener != null)
+                {
+                    _ = listener.SendAsync(compressionPost).SuppressContextFlow();
+                }
+                Logger.LogWarning("IpcFileManagerHelper", "StartLocalCompressEx", "EXIT CANCELLED");
             }
             catch (OutOfMemoryException ex)
             {
@@ -1359,6 +1383,16 @@ namespace VeltaLio.Device.Tools.FileManager
         public Task<FileTransferSession> CompressionResume(string sessionId, FileManager fileManager)
         {
             Logger.LogWarning("IpcFileManagerHelper", "CompressionResume", $"ENTRY sessionId={sessionId}");
+            // A zip that runs here resumes while it runs, and once complete posts its completion again; one that
+            // failed or was aborted does not resume. Other sessions are the native library's.
+            if (compressions.TryGetValue(sessionId, out var zip))
+            {
+                var status = zip.Post.Status;
+                if (status == BearerMessages.CompressionOperationStatus.COMPRESSION_COMPLETE)
+                    _ = fileManager.SendAsync(new BearerMessages.CompressionPost { SessionID = sessionId, Status = status, TotalBytes = zip.Post.TotalBytes, NoOfBytesProcessed = zip.Post.NoOfBytesProcessed }).SuppressContextFlow();
+                return Task.FromResult(status == BearerMessages.CompressionOperationStatus.None || status == BearerMessages.CompressionOperationStatus.COMPRESSION_COMPLETE
+                    ? new FileTransferSession { SessionId = sessionId, State = status == BearerMessages.CompressionOperationStatus.None ? TransferState.InProgress : TransferState.Completed } : null);
+            }
             var fn = EnsureCompressResume();
             IntPtr sid = IntPtr.Zero;
             try

@@ -225,7 +225,10 @@ namespace VeltaLio.Tests.FileManager
             var response = this.session.Send<CompressionResponse>(request);
             Assert.Equal(CompressionOperationStatus.Success, response.Status);
             Assert.Equal(14, response.TotalBytes);
-            Assert.Equal(CompressionOperationStatus.Complete, this.session.Next<CompressionPost>().Status);
+            Assert.Equal(14, this.session.Next<CompressionPost>().NoOfBytesProcessed);
+            // A complete zip resumes by posting its completion again.
+            Assert.Equal(CompressionOperationStatus.Complete, this.session.Send<CompressionPost>(new CompressionResumeRequest { SessionID = "zip" }).Status);
+            Assert.Equal(CompressionResumeStatus.Success, this.session.Next<CompressionResumeResponse>().ResumeStatus);
 
             // The archive's name is written with '#' as ':'.
             using (var zip = ZipFile.OpenRead(PathOf("out:1.zip")))
@@ -235,6 +238,30 @@ namespace VeltaLio.Tests.FileManager
             }
 
             Assert.Equal(CompressionOperationStatus.AlreadyExists, this.session.Send<CompressionResponse>(request).Status);
+        }
+
+        [Fact]
+        public void AbortsARunningZipWhichThenNoLongerResumes()
+        {
+            Directory.CreateDirectory(PathOf("big"));
+            var data = RandomBytes(5000000);
+            for (int i = 0; i < 4; i++)
+            {
+                File.WriteAllBytes(PathOf($"big/{i}.bin"), data);
+            }
+
+            var request = new CompressionRequest { SessionID = "zip", DestinationFileName = PathOf("big.zip") };
+            request.AddFile(new _File { Name = PathOf("big"), FileType = FileTypeEnum.Folder });
+            // The tool zips on the thread that hands it the request, so that one runs beside the test.
+            var zipping = Task.Run(() => this.session.Tool.OnMessageReceived(this.session.Tool.CreateBearerMessageProcessor().ProcessMessage(request.GetBytes())));
+            Assert.Equal(CompressionOperationStatus.Success, this.session.Next<CompressionResponse>().Status);
+            Assert.Equal(CompressionResumeStatus.Success, this.session.Send<CompressionResumeResponse>(new CompressionResumeRequest { SessionID = "zip" }).ResumeStatus);
+
+            Assert.Equal(CompressionAbortStatus.Success, this.session.Send<CompressionAbortResponse>(new CompressionAbortRequest { SessionID = "zip" }).Status);
+            Assert.Equal(CompressionOperationStatus.CompressDataCancelled, this.session.Next<CompressionPost>().Status);
+            zipping.Wait();
+            Assert.False(File.Exists(PathOf("big.zip")));
+            Assert.Equal(CompressionResumeStatus.Failed, this.session.Send<CompressionResumeResponse>(new CompressionResumeRequest { SessionID = "zip" }).ResumeStatus);
         }
 
         /// <summary>
