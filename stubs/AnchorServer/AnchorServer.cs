@@ -1,6 +1,6 @@
 // Stand-in for the enrollment ("anchor") server that the agent's AnchorClient (006) talks to: HTTP on 127.0.0.1, the
 // same XML requests and replies. It keeps in memory the enrollments it was given (id and PIN), the enrolled devices
-// with their keys, the device information they send, the session handles it issues and the session PINs the devices
+// with their keys (an unenrolled one's kept to tell it so), the device information they send, the session handles it issues and the session PINs the devices
 // set, and answers each call from that state. The access list it sends with a session handle is the one it was started
 // with; without one it answers as a server of the default API version, which sends none. A session handle points at
 // its support server (stubs/SupportServer), which takes the agent's session link.
@@ -29,6 +29,7 @@ namespace VeltaLio.Stubs.AnchorServer
         private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, string> enrollments = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, Device> devices = new ConcurrentDictionary<string, Device>();
+        private readonly ConcurrentDictionary<string, Device> unenrolled = new ConcurrentDictionary<string, Device>();
         private readonly List<AccessControlEntry> accessControlList;
 
         /// <summary>
@@ -170,7 +171,8 @@ namespace VeltaLio.Stubs.AnchorServer
         private uint Call(HttpListenerContext context, string operation, XElement request, XElement reply)
         {
             var uuid = (string)request.Element("Uuid");
-            if (uuid == null || !devices.TryGetValue(uuid, out var device))
+            // An unenrolled device may still ask whether it is enrolled or valid, and hears that it is not.
+            if (uuid == null || !devices.TryGetValue(uuid, out var device) && !((operation == "validity" || operation == "certificate") && unenrolled.TryGetValue(uuid, out device)))
                 return ErrorStatus | 404;
 
             var iv = Convert.FromBase64String((string)request.Element("Iv"));
@@ -214,10 +216,11 @@ namespace VeltaLio.Stubs.AnchorServer
                     break;
                 case "unenroll":
                     devices.TryRemove(uuid, out _);
+                    unenrolled[uuid] = device;
                     Console.WriteLine($"anchor: unenrolled {uuid}");
                     break;
                 case "validity":
-                    answer["valid"] = true;
+                    answer["valid"] = devices.ContainsKey(uuid);
                     break;
                 default:
                     return ErrorStatus | 404;
