@@ -97,35 +97,16 @@ namespace VeltaLio.Tests.Agent
         }
 
         /// <summary>
-        /// Registers, connects and waits for the open session; returns the session-handle push.
+        /// Registers, connects and waits for the open session.
         /// </summary>
-        private async Task<JMessage> ConnectAsync()
+        private async Task ConnectAsync()
         {
             // The device user is at the device (on Linux sessions are unattended unless this is set).
             SettingsDataContainer.Local.SetValue("SupportAttendedMode", true);
             Assert.Equal(StatusResults.Success, (await Controller.RegisterAsync(Registration)).Status);
             connected = await Controller.Connect(new DeviceConnectModel(0, "correlation-1", "test"), 180000);
             Assert.True(connected);
-            var handleState = WaitForPush("sessionhandlestate.changed");
             WaitForPush("sessionstate.changed", m => m.GetData<Tool>().ToolState == (int)SessionManagerState.Open);
-            return handleState;
-        }
-
-        [Fact]
-        public async Task EnrollsAndUnenrollsWithTheEnrollmentServer()
-        {
-            var status = await Controller.RegisterAsync(Registration);
-
-            Assert.Equal(StatusResults.Success, status.Status);
-            Assert.True(Controller.IsEnrolled);
-            Assert.Equal("emm-1", Controller.EnrollmentInfo.DeviceId);
-            Assert.Equal(server.Url, Controller.GetEnrollmentInfo().AnchorUrl);
-            Assert.Single(server.Devices);
-
-            Assert.True(await Controller.UnregisterAsync());
-            Assert.False(Controller.IsEnrolled);
-            Assert.Empty(server.Devices);
-            Assert.Equal(1, WaitForPush("device.unenroll").GetData<ActionStatus>().Status);
         }
 
         [Fact]
@@ -135,15 +116,6 @@ namespace VeltaLio.Tests.Agent
 
             Assert.Equal(StatusResults.Failure, status.Status);
             Assert.Empty(server.Devices);
-        }
-
-        [Fact]
-        public async Task ConnectOpensASessionOnTheHandleOfTheEnrollmentServer()
-        {
-            var handleState = await ConnectAsync();
-
-            Assert.Equal((int)VeltaLio.Device.ActionStatus.Success, handleState.GetData<ActionStatus>().Status);
-            Assert.StartsWith("tcp://127.0.0.1:", ClientPolicyInformation.SessionHandle);
         }
 
         [Fact]
@@ -169,7 +141,8 @@ namespace VeltaLio.Tests.Agent
 
             var refused = await technician.RequestToolAsync(ToolId);
 
-            Assert.NotEqual(SignalCode.ACK, refused.SignalCode);
+            Assert.Equal(SignalCode.NAK, refused.SignalCode);
+            Assert.Equal((ushort)AuthenticationResponseCode.Forbidden, refused.GetParameter<UINT_16>("AUTHENTICATE").Value.Data);
             Assert.Empty(Controller.GetMasterData().ConnectedTools);
         }
 

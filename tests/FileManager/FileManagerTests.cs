@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using VeltaLio.Diagnostics.Audit;
 using VeltaLio.Tools.FileManager.BearerMessages;
 using VeltaLio.Tools.Messages;
-using VeltaLio.Tools.ProtocolStack;
 using VeltaLio.Utils;
 using Xunit;
 using FileManagerTool = VeltaLio.Device.Tools.FileManager.FileManager;
@@ -25,10 +23,12 @@ namespace VeltaLio.Tests.FileManager
     public class FileManagerTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "veltalio-fm-" + Path.GetRandomFileName());
-        private readonly Session session = new Session();
+        private readonly ToolSession session;
 
         public FileManagerTests()
         {
+            FileManagerTool.Register(() => null);
+            this.session = new ToolSession(32774);
             Directory.CreateDirectory(this.dir);
         }
 
@@ -253,7 +253,7 @@ namespace VeltaLio.Tests.FileManager
             var request = new CompressionRequest { SessionID = "zip", DestinationFileName = PathOf("big.zip") };
             request.AddFile(new _File { Name = PathOf("big"), FileType = FileTypeEnum.Folder });
             // The tool zips on the thread that hands it the request, so that one runs beside the test.
-            var zipping = Task.Run(() => this.session.Tool.OnMessageReceived(this.session.Tool.CreateBearerMessageProcessor().ProcessMessage(request.GetBytes())));
+            var zipping = Task.Run(() => this.session.Receive(request));
             Assert.Equal(CompressionOperationStatus.Success, this.session.Next<CompressionResponse>().Status);
             Assert.Equal(CompressionResumeStatus.Success, this.session.Send<CompressionResumeResponse>(new CompressionResumeRequest { SessionID = "zip" }).ResumeStatus);
 
@@ -262,66 +262,6 @@ namespace VeltaLio.Tests.FileManager
             zipping.Wait();
             Assert.False(File.Exists(PathOf("big.zip")));
             Assert.Equal(CompressionResumeStatus.Failed, this.session.Send<CompressionResumeResponse>(new CompressionResumeRequest { SessionID = "zip" }).ResumeStatus);
-        }
-
-        /// <summary>
-        /// The session side of the tool: creates it through the tool factory, delivers requests as
-        /// bytes through the tool's processor, and keeps what the tool sends as the console decodes it.
-        /// </summary>
-        private sealed class Session : IClientToolManager
-        {
-            private readonly BlockingCollection<BearerMessage> sent = new BlockingCollection<BearerMessage>();
-
-            public Session()
-            {
-                FileManagerTool.Register(() => null);
-                var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
-                this.Tool = (IClientTool)create.Invoke(null, new object[] { this });
-            }
-
-            public IClientTool Tool { get; }
-
-            public T Send<T>(BearerMessage request) where T : BearerMessage
-            {
-                this.Tool.OnMessageReceived(this.Tool.CreateBearerMessageProcessor().ProcessMessage(request.GetBytes()));
-                return this.Next<T>();
-            }
-
-            public T Next<T>() where T : BearerMessage
-            {
-                Assert.True(this.sent.TryTake(out var message, TimeSpan.FromSeconds(20)), "no message from the tool");
-                return Assert.IsType<T>(message);
-            }
-
-            public Task<bool> SendAsync(BearerMessage msg)
-            {
-                this.sent.Add(this.Tool.CreateBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
-                return Task.FromResult(true);
-            }
-
-            public string SessionHandle => "test-session";
-
-            public ushort ModuleId => 32774;
-
-            public bool IsActive => true;
-
-            public bool IsTSRAuthentication => true;
-
-            public Task<bool> SendSignalAsync(SignalMessage msg) => Task.FromResult(true);
-
-            public Task<bool> RelaySignalAsync(SignalMessage msg) => Task.FromResult(true);
-
-            public Task<bool> SendAlertCodeAsync(int alertCode) => Task.FromResult(true);
-
-            public Task<bool> SendAlertCodeInMessageAsync(int alertCode) => Task.FromResult(true);
-
-            public void Suspended()
-            {
-            }
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

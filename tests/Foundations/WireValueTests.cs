@@ -32,7 +32,9 @@ namespace VeltaLio.Tests.Foundations
         [Fact]
         public void ShortDataIsRefused()
         {
-            Assert.ThrowsAny<System.Exception>(() => new STRING_UNICODE().Parse(new byte[] { 0, 0 }));
+            // Too short for the length header, or for the length the header gives.
+            Assert.Equal("Insufficient Data Length", Assert.Throws<System.Exception>(() => new STRING_UNICODE().Parse(new byte[] { 0, 0 })).Message);
+            Assert.Equal("Insufficient Data Length", Assert.Throws<System.Exception>(() => new STRING_UNICODE().Parse(new byte[] { 0, 0, 0, 8, 0, (byte)'H' })).Message);
         }
     }
 }

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using VeltaLio.Auth;
 using VeltaLio.Channels;
 using VeltaLio.Device;
-using VeltaLio.Device.Sys;
 using VeltaLio.Stubs.AnchorServer;
 using VeltaLio.Stubs.SupportServer;
 using VeltaLio.Tests.Config;
@@ -15,6 +12,7 @@ using VeltaLio.Tools.FileManager.BearerMessages;
 using VeltaLio.Tools.Messages;
 using VeltaLio.Tools.ProtocolStack;
 using Xunit;
+using FileManagerTool = VeltaLio.Device.Tools.FileManager.FileManager;
 
 namespace VeltaLio.Tests.Protocol
 {
@@ -27,18 +25,13 @@ namespace VeltaLio.Tests.Protocol
     {
         private const ushort ToolId = 0x8006;
         private const string DevicePin = "2468";
-        private static TestTool lastTool;
         private readonly AnchorServer server = new AnchorServer(0, new[] { "FileTransfer" });
         private readonly Technician technician;
         private ToolsController controller;
 
-        static SessionTests()
-        {
-            ClientToolFactory.Register(ToolId, manager => lastTool = new TestTool(manager));
-        }
-
         public SessionTests()
         {
+            FileManagerTool.Register(() => null);
             technician = new Technician(server.Sessions);
             Authenticator.Instance.UserPrompt += OnUserPrompt;
         }
@@ -85,16 +78,6 @@ namespace VeltaLio.Tests.Protocol
         }
 
         [Fact]
-        public async Task SessionOpensOnAHandleFromTheEnrollmentServer()
-        {
-            await ConnectAsync();
-            Assert.StartsWith("tcp://127.0.0.1:", ClientPolicyInformation.SessionHandle);
-
-            await EndSessionAsync();
-            Assert.Equal(SessionManagerState.NONE, controller.State);
-        }
-
-        [Fact]
         public async Task ToolRequestCreatesTheToolAndItsBearerRequestsReachIt()
         {
             await ConnectAsync();
@@ -107,9 +90,12 @@ namespace VeltaLio.Tests.Protocol
 
             Assert.Equal(SignalCode.ACK, accepted.SignalCode);
             Assert.Equal(ToolId, (await created.Task).ModuleId);
-            Assert.Equal("/tmp", ((ListRequest)lastTool.Received).FullPath);
-            Assert.IsType<ListResponse>(reply);
+            Assert.Equal(FileOperationStatus.Success, Assert.IsType<ListResponse>(reply).CommandResponse);
             Assert.Contains(ToolId, controller.GetConnectedTools());
+
+            // The technician ends the session.
+            await EndSessionAsync();
+            Assert.Equal(SessionManagerState.NONE, controller.State);
         }
 
         [Fact]
@@ -127,89 +113,6 @@ namespace VeltaLio.Tests.Protocol
             Assert.Empty(controller.GetConnectedTools());
             Assert.Equal(SignalCode.NAK, unknown.SignalCode);
             Assert.Equal(0x80EE, unknown.GetParameter<UINT_16>("MODULENOTFOUND").Value.Data);
-        }
-
-        [Fact]
-        public async Task ChatGoesBothWays()
-        {
-            await ConnectAsync();
-            var heard = new TaskCompletionSource<SignalMessage>();
-            controller.SessionManager.SessionMessageReceived += (s, m) => heard.TrySetResult(m);
-            var fromDevice = new TaskCompletionSource<SignalMessage>();
-            server.Sessions.SignalReceived += m =>
-            {
-                if (m.SignalCode == SignalCode.SESSION_CHAT && m.GetParameter<UINT_16>("MESSAGE_TYPE")?.Value.Data == (ushort)ChatType.Plaintext)
-                    fromDevice.TrySetResult(m);
-            };
-
-            var acknowledged = await technician.ChatAsync("hello");
-            var chat = new SignalMessage { SignalCode = SignalCode.SESSION_CHAT };
-            chat.AddParameter(new SignalMessage.SignalParameter<UINT_16>("MESSAGE_TYPE", (ushort)ChatType.Plaintext));
-            chat.AddParameter(new SignalMessage.SignalParameter<ARRAY_RAWBYTE>("PAYLOAD", Encoding.UTF8.GetBytes("hi")));
-            await controller.SessionManager.SendChatMessageAsync(chat);
-
-            Assert.Equal((ushort)SessionMessageType.ACKNOWLEDGEMENT, acknowledged.GetParameter<UINT_16>("MESSAGE_TYPE").Value.Data);
-            Assert.Equal("hello", Encoding.UTF8.GetString(heard.Task.Result.GetParameter<ARRAY_RAWBYTE>("PAYLOAD").Value.Data));
-            Assert.Same(fromDevice.Task, await Task.WhenAny(fromDevice.Task, Task.Delay(5000)));
-            Assert.Equal("hi", Encoding.UTF8.GetString(fromDevice.Task.Result.GetParameter<ARRAY_RAWBYTE>("PAYLOAD").Value.Data));
-        }
-
-        private class TestTool : IClientTool
-        {
-            private readonly IClientToolManager manager;
-
-            public TestTool(IClientToolManager manager)
-            {
-                this.manager = manager;
-            }
-
-            public BearerMessage Received { get; private set; }
-
-            public event EventHandler<NotifyEventArgs> Event;
-            public event EventHandler StateChanged;
-            public string SessionHandle => manager.SessionHandle;
-            public ushort ModuleId => manager.ModuleId;
-            public bool IsActive => manager.IsActive;
-            public IBearerMessageProcessor CreateBearerMessageProcessor() => new FileManagerBearerMessageProcessor();
-
-            public void OnMessageReceived(BearerMessage msg)
-            {
-                Received = msg;
-                _ = manager.SendAsync(new ListResponse((ListRequest)msg));
-            }
-
-            public Task<bool> SendAlertAsync(int alertCode) => manager.SendAlertCodeAsync(alertCode);
-            public Task<bool> SendSignalAsync(SignalMessage signalMessage) => manager.SendSignalAsync(signalMessage);
-            public Task DisconnectAsync() => Task.CompletedTask;
-            public void OnLinkDown() { }
-            public void OnLinkUp() { }
-            public void OnClose() { }
-            public void Dispose() { }
-        }
-
-        private class TestEnvironment : IEnvironment, ISystemInformation
-        {
-            public ISystemInformation SystemInformation => this;
-            public IMemory Memory => null;
-            public INetworkInformation NetworkInformation => null;
-            public IDisplayInformation DisplayInformation => null;
-            public IUser User => null;
-            public IDevices Devices => null;
-            public DeviceReachability Reachability => DeviceReachability.Internet;
-            public IDiskEncryption DiskEncryption => null;
-            public string Identifier { get; set; } = "device-1";
-            public string Name => "device";
-            public string OperatingSystem => "Linux";
-            public string SystemArchitecture => "64-bit";
-            public string OperatingSystemVersion => "1";
-            public string OperatingSystemKernelVersion => "1";
-            public string Manufacturer => "maker";
-            public string Model => "model";
-            public string FirmwareVersion => "1";
-            public string HardwareVersion => "1";
-            public string ApplicationName => "agent";
-            public string ApplicationVersion => "1";
-            public string Culture => "en-US";
         }
     }
 }

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using VeltaLio.Auth;
 using VeltaLio.Channels;
 using VeltaLio.Device;
-using VeltaLio.Device.Sys;
 using VeltaLio.Stubs.AnchorServer;
 using VeltaLio.Stubs.SupportServer;
 using VeltaLio.Tests.Config;
@@ -26,38 +24,14 @@ namespace VeltaLio.Tests.RemoteShell
         private const string DevicePin = "2468";
 
         /// <summary>
-        /// A session's side of the tool that takes what the tool sends, decoded as the console
-        /// decodes the link's frames.
-        /// </summary>
-        private class Manager : IClientToolManager
-        {
-            public readonly BlockingCollection<BearerMessage> Sent = new BlockingCollection<BearerMessage>();
-            public string SessionHandle => "session";
-            public ushort ModuleId => ModuleIdentifiers.DevRemoteShell;
-            public bool IsActive => true;
-            public bool IsTSRAuthentication => true;
-            public IClientTool Tool => null;
-            public Task<bool> SendAsync(BearerMessage msg)
-            {
-                Sent.Add(new RemoteShellBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
-                return Task.FromResult(true);
-            }
-            public Task<bool> SendSignalAsync(SignalMessage msg) => Task.FromResult(true);
-            public Task<bool> RelaySignalAsync(SignalMessage msg) => Task.FromResult(true);
-            public Task<bool> SendAlertCodeAsync(int alertCode) => Task.FromResult(true);
-            public Task<bool> SendAlertCodeInMessageAsync(int alertCode) => Task.FromResult(true);
-            public void Suspended() { }
-            public void Dispose() { }
-        }
-
-        /// <summary>
         /// Shell output gathered until it holds the text looked for, or 20 s pass.
         /// </summary>
-        private static string ReadOutputUntil(BlockingCollection<BearerMessage> sent, string expected)
+        private static string ReadOutputUntil(Func<TimeSpan, BearerMessage> next, string expected)
         {
             var output = new StringBuilder();
             var watch = Stopwatch.StartNew();
-            while (!output.ToString().Contains(expected) && sent.TryTake(out var msg, TimeSpan.FromSeconds(20) - watch.Elapsed))
+            BearerMessage msg;
+            while (!output.ToString().Contains(expected) && (msg = next(TimeSpan.FromSeconds(20) - watch.Elapsed)) != null)
             {
                 if (msg is ShellOutput shellOutput)
                     output.Append(shellOutput.Output);
@@ -108,9 +82,7 @@ namespace VeltaLio.Tests.RemoteShell
                 server.AddEnrollment("enrollment-1", "1357");
                 var enrollment = new EnrollmentInfo { AnchorUrl = server.Url, Id = "enrollment-1", Pin = "1357", CryptoSuite = 2 };
                 await new Enroller(enrollment, new AnchorClient()).EnrollAsync(new EnrollmentRequest { DeviceIdentifier = "device-1" }, false, null, new[] { ModuleIdentifiers.DevRemoteShell });
-                // The session tests' device environment (a plain Linux device).
-                var environment = (IEnvironment)Activator.CreateInstance(typeof(Protocol.SessionTests).GetNestedType("TestEnvironment", BindingFlags.NonPublic));
-                var controller = new ToolsController(new DeviceObject(enrollment, environment));
+                var controller = new ToolsController(new DeviceObject(enrollment, new TestEnvironment()));
                 Assert.True(await controller.ConnectAsync(0));
                 for (int i = 0; i < 200 && controller.State != SessionManagerState.Open; i++)
                     await Task.Delay(100);
@@ -120,7 +92,7 @@ namespace VeltaLio.Tests.RemoteShell
                 await server.Sessions.SendBearerAsync(ModuleIdentifiers.DevRemoteShell, console, new ShellInput { Input = "echo hello $$" }.GetBytes());
                 await server.Sessions.SendBearerAsync(ModuleIdentifiers.DevRemoteShell, console, new ShellInput { Input = "pwd" }.GetBytes());
                 var home = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
-                var lines = ReadOutputUntil(output, home + "\n").Split('\n');
+                var lines = ReadOutputUntil(timeout => output.TryTake(out var msg, timeout) ? msg : null, home + "\n").Split('\n');
 
                 Assert.StartsWith("hello ", lines[0]);
                 Assert.Equal(home, lines[1]);
@@ -145,19 +117,18 @@ namespace VeltaLio.Tests.RemoteShell
         public void WindowSizeReachesTheShellAndDisconnectEndsIt()
         {
             Shell.Register(null);
-            var manager = new Manager();
-            var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
-            using var tool = (IClientTool)create.Invoke(null, new object[] { manager });
-            Action<BearerMessage> receive = msg => tool.OnMessageReceived(tool.CreateBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
+            var session = new ToolSession(ModuleIdentifiers.DevRemoteShell);
+            using var tool = session.Tool;
+            Action<BearerMessage> receive = session.Receive;
 
             receive(new SetWinSize { Rows = 40, Cols = 120 });
             receive(new ShellInput { Input = "echo $LINES $COLUMNS $$\r" });
-            var words = ReadOutputUntil(manager.Sent, "\n").Split(' ');
+            var words = ReadOutputUntil(timeout => session.Next<ShellOutput>((int)timeout.TotalMilliseconds), "\n").Split(' ');
             receive(new DisconnectRequest());
 
             Assert.Equal(new[] { "40", "120" }, words.Take(2));
             Assert.True(IsGone(int.Parse(words[2])));
-            Assert.IsType<DisconnectRequest>(manager.Sent.Take());
+            Assert.NotNull(session.Next<DisconnectRequest>());
         }
     }
 }
