@@ -270,8 +270,10 @@ namespace VeltaLio.Stubs.SupportServer
 
         private void OnSignalReceived(SignalMessage message)
         {
+            // A chat's text (UTF-8) is shown after the message, as the console shows it to the technician.
+            var chat = message.SignalCode == SignalCode.MESSAGE ? message.GetParameter<ARRAY_RAWBYTE>("PAYLOAD")?.Value.Data : null;
             if (message.SignalCode != SignalCode.BoS)
-                Console.WriteLine("[device] " + message);
+                Console.WriteLine("[device] " + message + (chat == null ? "" : ", text: " + Encoding.UTF8.GetString(chat)));
             Deliver(message);
         }
 

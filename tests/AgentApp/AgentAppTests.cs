@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -52,15 +54,7 @@ namespace VeltaLio.Tests.AgentApp
 
                 // Approved: the technician is asked for the session PIN the agent set, and the tool starts on its own
                 // bearer link, where it answers.
-                run.Console.Send("tool FileManager bearer");
-                prompt = ui.WaitForMessage("push", "view.ui.eligibility");
-                ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":0}}");
-                Match sessionPin;
-                while (!(sessionPin = Regex.Match(run.Console.WaitFor("session PIN: "), @"^session PIN: (\d+) \(")).Success)
-                {
-                }
-                run.Console.Send(sessionPin.Groups[1].Value);
-                Assert.Contains("ACK", run.Console.WaitFor("[tool] "));
+                Assert.Contains("ACK", run.StartTool(ui, "FileManager bearer"));
                 run.Console.Send("send FileManager ListRequest FullPath=" + Path.GetTempPath());
                 Assert.Contains("\"CommandResponse\":1", run.Console.WaitFor("[reply] ListResponse"));
             }
@@ -116,21 +110,37 @@ namespace VeltaLio.Tests.AgentApp
                 run.Call(ServicePipe, "connect");
                 run.Console.WaitFor("[server] session open");
 
-                ui.Send("view.ui.chat {\"To\":1,\"MessageType\":1,\"Payload\":\"aABpAA==\"}");
-                run.Console.WaitFor("MESSAGE");
-                run.Console.Send("chat hello");
-                Assert.NotNull(ui.WaitForMessage("push", "view.ui.chat")["data"]);
+                ui.Send("view.ui.chat {\"To\":1,\"MessageType\":1,\"Payload\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("hello technician")) + "\"}");
+                Assert.EndsWith("text: hello technician", run.Console.WaitFor("[device] MESSAGE"));
+                run.Console.Send("chat hello device user");
+                Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes("hello device user")), (string)ui.WaitForMessage("push", "view.ui.chat")["data"]["Payload"]);
             }
         }
 
         [Fact]
-        public void PauseResumeAndToolDisconnectAreDone()
+        public void PauseResumeAndToolDisconnectReachTheTechnician()
         {
-            using (var run = new AgentRun())
+            using (var run = new AgentRun("--acl ScreenView,FileTransfer", withDisplay: true))
+            using (var ui = run.Open(UiPipe))
             {
-                Assert.Equal(-1, (int)run.Call(UiPipe, "device.pause", "{\"Id\":0}")["data"]["Status"]);
-                Assert.Equal(-1, (int)run.Call(UiPipe, "device.resume", "{\"Id\":0}")["data"]["Status"]);
-                Assert.Equal(-1, (int)run.Call(UiPipe, "tool.disconnect", "{\"ToolId\":32774}")["data"]["Status"]);
+                run.Register();
+                run.Call(ServicePipe, "connect");
+                run.Console.WaitFor("[server] session open");
+                Assert.Contains("ACK", run.StartTool(ui, "RemoteControl"));
+                // A second tool in the session is neither prompted for nor challenged.
+                run.Console.Send("tool FileManager");
+                Assert.Contains("ACK", run.Console.WaitFor("[tool] "));
+
+                // The requests reach the technician even when nothing is streaming.
+                foreach (var (action, request) in new[] { ("device.pause", "PauseStreamingRequest"), ("device.resume", "ResumeStreamingRequest") })
+                {
+                    ui.Send(action + " {\"Id\":0}");
+                    Assert.Equal(-1, (int)ui.WaitForMessage("reply", action)["data"]["Status"]);
+                    Assert.Contains("\"DisplayId\":0", run.Console.WaitFor("[tool 8001] " + request));
+                }
+                ui.Send("tool.disconnect {\"ToolId\":32774}");
+                Assert.Equal(-1, (int)ui.WaitForMessage("reply", "tool.disconnect")["data"]["Status"]);
+                run.Console.WaitFor("[tool 8006] DisconnectRequest");
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace VeltaLio.Tests.AgentApp
@@ -17,15 +18,24 @@ namespace VeltaLio.Tests.AgentApp
         public const string ServicePipe = "VeltaLio.IPC.Windows.Agent.Server";
         public const string UiPipe = "VeltaLio.IPC.Windows.Agent.Presentation.Server";
 
+        private readonly string displayName;
         private readonly string folder = Path.Combine(Programs.Programs.TempRoot, "agent-" + Path.GetRandomFileName());
 
         public Peer Console { get; }
         public Process Agent { get; }
         public string AnchorUrl { get; }
 
-        public AgentRun(string consoleArguments = "", string agentArguments = "")
+        /// <summary>An X display of its own (Xvfb), for the remote-control tool's screens.</summary>
+        private readonly Process display;
+
+        public AgentRun(string consoleArguments = "", string agentArguments = "", bool withDisplay = false)
         {
             Directory.CreateDirectory(folder);
+            if (withDisplay)
+            {
+                display = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 640x480x24 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true });
+                displayName = ":" + display.StandardOutput.ReadLine();
+            }
             Console = new Peer(Start("AnchorServer.exe", "--enrollment enr-1:2468 " + consoleArguments, true));
             AnchorUrl = Console.WaitFor("anchor url: ").Substring("anchor url: ".Length);
             Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false);
@@ -33,6 +43,23 @@ namespace VeltaLio.Tests.AgentApp
 
         public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
             $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+
+        /// <summary>
+        /// The technician asks for the tool, the device user (on the UI's connection) approves it, and the technician
+        /// types the session PIN the agent set; the console's answer to the request.
+        /// </summary>
+        public string StartTool(Peer ui, string tool)
+        {
+            Console.Send("tool " + tool);
+            var prompt = ui.WaitForMessage("push", "view.ui.eligibility");
+            ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":0}}");
+            Match sessionPin;
+            while (!(sessionPin = Regex.Match(Console.WaitFor("session PIN: "), @"^session PIN: (\d+) \(")).Success)
+            {
+            }
+            Console.Send(sessionPin.Groups[1].Value);
+            return Console.WaitFor("[tool] ");
+        }
 
         /// <summary>Sends one action on a new connection; the reply, or null when none comes.</summary>
         public JObject Call(string pipe, string action, string data = null, int timeout = 30000)
@@ -57,6 +84,8 @@ namespace VeltaLio.Tests.AgentApp
             info.WorkingDirectory = Programs.Programs.TestDir;
             info.EnvironmentVariables["TMPDIR"] = folder;
             info.EnvironmentVariables["SNAP_USER_DATA"] = folder;
+            if (displayName != null)
+                info.EnvironmentVariables["DISPLAY"] = displayName;
             return Process.Start(info);
         }
 
@@ -64,7 +93,7 @@ namespace VeltaLio.Tests.AgentApp
 
         public void Dispose()
         {
-            foreach (var process in new[] { Agent, Console.Process })
+            foreach (var process in new[] { Agent, Console.Process, display }.Where(p => p != null))
             {
                 if (!process.HasExited)
                     process.Kill();
