@@ -14,8 +14,8 @@ namespace VeltaLio.Net
         private static readonly ConcurrentDictionary<string, Type> _resolvedTypeCache = new ConcurrentDictionary<string, Type>();
 
         /// <summary>
-        /// Tries to find a Type whose Name matches the last segment of <paramref name="fullName"/>.
-        /// For example: "VeltaLio.Core.QRCodeRequest" → a type named QRCodeRequest.
+        /// Tries to find a Type whose FullName is <paramref name="fullName"/>, else one whose Name matches its last
+        /// segment. For example: "VeltaLio.Core.QRCodeRequest" → a type named QRCodeRequest.
         /// Returns null if no matching type is found in any loaded assembly.
         /// </summary>
         public static Type Resolve(string fullName)
@@ -29,19 +29,20 @@ namespace VeltaLio.Net
 
             // Take only the last segment as the class name (e.g. "QRCodeRequest")
             var segments = fullName.Split('.');
-            // The namespace is ignored, so the first type with that simple name wins, in assembly
+            // Without a full-name match, the first type with that simple name wins, in assembly
             // order. A nested name like "A.Outer+Inner" leaves "Outer+Inner", which matches no
-            // Name.
+            // Name, so it is found by its full name only.
             var className = segments[segments.Length - 1];
 
-            var foundType = AppDomain.CurrentDomain.GetAssemblies()
+            var types = AppDomain.CurrentDomain.GetAssemblies()
                 .SelectMany(assembly =>
                 {
                     // An assembly whose types can't all be loaded is skipped entirely.
                     try { return assembly.GetTypes(); }
                     catch { return Array.Empty<Type>(); }
                 })
-                .FirstOrDefault(type => type.Name == className);
+                .ToList();
+            var foundType = types.FirstOrDefault(type => type.FullName == fullName) ?? types.FirstOrDefault(type => type.Name == className);
 
             if (foundType != null)
             {
