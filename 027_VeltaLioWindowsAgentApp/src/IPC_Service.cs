@@ -248,8 +248,8 @@ namespace VeltaLio.Windows.Agent.App
                         break;
 
                     case "unregister":
-                        ApplicationManager.Instance.Unregister();
-                        response.SetData(new ActionStatus() { Status = StatusResults.Success });
+                        var unregistered = ApplicationManager.Instance.Unregister();
+                        response.SetData(new ActionStatus() { Status = unregistered ? StatusResults.Success : StatusResults.Failure });
                         Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelMessageReceived), $"Sending Unregister response: {response}");
                         await (sender as JPipeRemoteClient).SendAsync(response).SuppressContextFlow();
                         break;
