@@ -95,6 +95,8 @@ namespace VeltaLio.Windows.Agent.App
 
             // *Logging* Create a text file channel.
             Logger.AddChannel(new TextFileLoggingChannel("aplog", JsonPersistentDataContainerBase.GetAppLogsFolder(), logLevel));
+            // Audit records go to the audit logger's default channel, in the audit folder set just above.
+            ClientPolicyInformation.AuditLogFileName = VeltaLio.Diagnostics.Audit.EventLogger.DefaultChannelName;
             VeltaLio.Application.Agent.LogHelper.Instance.DefaultLogLevel = logLevel;
             VeltaLio.Application.Agent.LogHelper.Instance.Init();
             // Get version of Assist playfield.
