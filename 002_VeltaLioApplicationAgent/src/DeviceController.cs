@@ -169,7 +169,7 @@ namespace VeltaLio.Application.Agent
         /// and proxyReferenceId remain set until a response arrives, so GetMasterData can show the
         /// pending prompt again to a UI that reconnects.
         /// </summary>
-        private async void OnHttpProxyAuthenticationRequired(object sender, ProxyAuthenticationRequiredEventArgs e)
+        private void OnHttpProxyAuthenticationRequired(object sender, ProxyAuthenticationRequiredEventArgs e)
         {
             Logger.LogInformation("DeviceController", "OnHttpProxyAuthenticationRequired", "");
 
@@ -183,7 +183,7 @@ namespace VeltaLio.Application.Agent
 
             var client = GetPresentationClient();
             if (client != null)
-                response = await client.SendWaitAsync(request, 900000).SuppressContextFlow();
+                response = client.SendWaitAsync(request, 900000).GetAwaiter().GetResult();
 
             if (response != null)
             {

@@ -15,7 +15,7 @@ namespace VeltaLio.Net
     /// <summary>
     /// Static HTTP helper shared by the whole process. It holds one lazily built HttpClient, a
     /// process-wide bearer token and a custom header set. The GET helpers throw on a non-success
-    /// status, while PostAsync returns the body whatever the status.
+    /// status, while PostAsync returns the body whatever the status but a 407.
     /// </summary>
     public static class Http
     {
@@ -113,7 +113,7 @@ namespace VeltaLio.Net
 			if (WebRequest.DefaultWebProxy != null)
 			{
 				// The handler keeps this proxy object, so a later SetWebProxy is seen only after
-				// RefreshHttpClient. Credentials changed on the same object apply at once.
+				// RefreshHttpClient, as are credentials changed on it once a request was sent.
 				handler.Proxy = WebRequest.DefaultWebProxy;
 				handler.UseProxy = true;
 
@@ -362,10 +362,12 @@ namespace VeltaLio.Net
 						// Add custom headers
 						AddCustomHeaders(request);
 
-						// There is no status check here, so error responses come back as content
-						// and are not retried.
+						// Only a 407 throws here, to reach the proxy branch of InvokeHttpMethodAsync;
+						// other error responses come back as content and are not retried.
 						using (var response = await _httpClient.Value.SendAsync(request, cancellationToken))
 						{
+							if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+								response.EnsureSuccessStatusCode();
 							// Extract response headers
 							var responseHeaders = ExtractHeaders(response);
 							var responseContent = await response.Content.ReadAsStringAsync();

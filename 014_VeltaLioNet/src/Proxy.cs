@@ -48,6 +48,9 @@ namespace VeltaLio.Net
             proxyCredentials = new NetworkCredential(userName, password);
             // Applied through GetCredentials so the default proxy and GetCredentials always agree.
             WebRequest.DefaultWebProxy.Credentials = Proxy.GetCredentials();
+            // A client already built may keep the credentials it was first sent with (Mono does), so the next
+            // request goes through a new one.
+            Http.RefreshHttpClient();
         }
 
         /// <summary>
