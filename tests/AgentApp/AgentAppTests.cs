@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using static VeltaLio.Tests.AgentApp.AgentRun;
 
@@ -23,10 +24,12 @@ namespace VeltaLio.Tests.AgentApp
                 var info = run.Call(ServicePipe, "enrollmentinfo")["data"];
                 Assert.True((bool)info["IsEnrolled"]);
                 Assert.Equal(run.AnchorUrl, (string)info["AnchorUrl"]);
+                Assert.Equal(1, (int)run.Setting("DeviceOwnership"));
                 Assert.Equal(-1, (int)run.Call(ServicePipe, "status")["data"]["Status"]);
 
                 Assert.Equal(-1, (int)run.Call(ServicePipe, "unregister")["data"]["Status"]);
                 Assert.Equal(-2, (int)run.Call(ServicePipe, "status")["data"]["Status"]);
+                Assert.Equal(-2, (int)run.Call(ServicePipe, "unregister")["data"]["Status"]);
             }
         }
 
@@ -99,10 +102,33 @@ namespace VeltaLio.Tests.AgentApp
         [Fact]
         public void ProxyCredentialsAreTakenOnlyWhenGiven()
         {
-            using (var run = new AgentRun())
+            using (var proxy = new CredentialProxy())
+            using (var run = new AgentRun(proxy: proxy.Url))
             {
-                Assert.Equal(-1, (int)run.Call(UiPipe, "view.ui.proxy", "{\"UserName\":\"user\",\"Password\":\"secret\"}")["data"]["Status"]);
+                // The first registration goes straight to the loopback server; the HTTP client it builds must take the
+                // credentials given later.
+                run.Register();
                 Assert.Equal(-2, (int)run.Call(UiPipe, "view.ui.proxy")["data"]["Status"]);
+                Assert.Equal(-1, (int)run.Call(UiPipe, "view.ui.proxy", "{\"UserName\":\"user\",\"Password\":\"secret\"}")["data"]["Status"]);
+                Assert.Equal(-1, (int)run.Register(server: run.AnchorUrl.Replace("127.0.0.1", "anchor.test"))["data"]["Status"]);
+                Assert.NotEqual(0, proxy.Passed);
+            }
+        }
+
+        [Fact]
+        public void AProxyAskingForCredentialsPromptsTheUserAndTheRequestIsRetriedWithTheAnswer()
+        {
+            using (var proxy = new CredentialProxy())
+            using (var run = new AgentRun(proxy: proxy.Url))
+            using (var ui = run.Open(UiPipe))
+            {
+                ui.Send("view.getlogstatus {}");
+                ui.WaitForMessage("reply", "view.getlogstatus");
+                var registration = Task.Run(() => run.Register(server: run.AnchorUrl.Replace("127.0.0.1", "anchor.test")));
+                var prompt = ui.WaitForMessage("push", "view.ui.proxy");
+                ui.Send($"reply {prompt["sequence-number"]} {{\"UserName\":\"user\",\"Password\":\"secret\"}}");
+                Assert.Equal(-1, (int)registration.Result["data"]["Status"]);
+                Assert.NotEqual(0, proxy.Passed);
             }
         }
 

@@ -23,16 +23,17 @@ namespace VeltaLio.Tests.AgentApp
         public Process Agent { get; }
         public string AnchorUrl { get; }
 
-        public AgentRun(string consoleArguments = "", string agentArguments = "")
+        /// <param name="proxy">The agent's http_proxy; loopback addresses go around it.</param>
+        public AgentRun(string consoleArguments = "", string agentArguments = "", string proxy = null)
         {
             Directory.CreateDirectory(folder);
             Console = new Peer(Start("AnchorServer.exe", "--enrollment enr-1:2468 " + consoleArguments, true));
             AnchorUrl = Console.WaitFor("anchor url: ").Substring("anchor url: ".Length);
-            Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false);
+            Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false, proxy: proxy);
         }
 
-        public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
-            $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+        public JObject Register(string pin = "2468", string server = null) => Call(ServicePipe, "register",
+            $"{{\"Server\":\"{server ?? AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
 
         /// <summary>Sends one action on a new connection; the reply, or null when none comes.</summary>
         public JObject Call(string pipe, string action, string data = null, int timeout = 30000)
@@ -49,7 +50,10 @@ namespace VeltaLio.Tests.AgentApp
         /// <summary>A peer that stays connected: actions and replies to the agent's prompts go on its stdin.</summary>
         public Peer Open(string pipe) => new Peer(Start("PipeClient.exe", $"{pipe} --timeout 30000", true));
 
-        private Process Start(string exe, string arguments, bool input, bool output = false)
+        /// <summary>The agent's stored setting of that name.</summary>
+        public JToken Setting(string name) => JObject.Parse(File.ReadAllText(Path.Combine(folder, "Assist", "Data", "settings.json")))[name];
+
+        private Process Start(string exe, string arguments, bool input, bool output = false, string proxy = null)
         {
             var info = Programs.Programs.StartInfo(exe, arguments);
             info.RedirectStandardInput = input;
@@ -57,6 +61,8 @@ namespace VeltaLio.Tests.AgentApp
             info.WorkingDirectory = Programs.Programs.TestDir;
             info.EnvironmentVariables["TMPDIR"] = folder;
             info.EnvironmentVariables["SNAP_USER_DATA"] = folder;
+            if (proxy != null)
+                info.EnvironmentVariables["http_proxy"] = proxy;
             return Process.Start(info);
         }
 
