@@ -28,7 +28,8 @@ namespace VeltaLio.Tests.AgentApp
         /// <summary>An X display of its own (Xvfb), for the remote-control tool's screens.</summary>
         private readonly Process display;
 
-        public AgentRun(string consoleArguments = "", string agentArguments = "", bool withDisplay = false)
+        /// <param name="proxy">The agent's http_proxy; loopback addresses go around it.</param>
+        public AgentRun(string consoleArguments = "", string agentArguments = "", string proxy = null, bool withDisplay = false)
         {
             Directory.CreateDirectory(folder);
             if (withDisplay)
@@ -38,11 +39,11 @@ namespace VeltaLio.Tests.AgentApp
             }
             Console = new Peer(Start("AnchorServer.exe", "--enrollment enr-1:2468 " + consoleArguments, true));
             AnchorUrl = Console.WaitFor("anchor url: ").Substring("anchor url: ".Length);
-            Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false);
+            Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false, proxy: proxy);
         }
 
-        public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
-            $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+        public JObject Register(string pin = "2468", string server = null) => Call(ServicePipe, "register",
+            $"{{\"Server\":\"{server ?? AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
 
         /// <summary>
         /// The technician asks for the tool, the device user (on the UI's connection) approves it, and the technician
@@ -76,7 +77,10 @@ namespace VeltaLio.Tests.AgentApp
         /// <summary>A peer that stays connected: actions and replies to the agent's prompts go on its stdin.</summary>
         public Peer Open(string pipe) => new Peer(Start("PipeClient.exe", $"{pipe} --timeout 30000", true));
 
-        private Process Start(string exe, string arguments, bool input, bool output = false)
+        /// <summary>The agent's stored setting of that name.</summary>
+        public JToken Setting(string name) => JObject.Parse(File.ReadAllText(Path.Combine(folder, "Assist", "Data", "settings.json")))[name];
+
+        private Process Start(string exe, string arguments, bool input, bool output = false, string proxy = null)
         {
             var info = Programs.Programs.StartInfo(exe, arguments);
             info.RedirectStandardInput = input;
@@ -86,6 +90,8 @@ namespace VeltaLio.Tests.AgentApp
             info.EnvironmentVariables["SNAP_USER_DATA"] = folder;
             if (displayName != null)
                 info.EnvironmentVariables["DISPLAY"] = displayName;
+            if (proxy != null)
+                info.EnvironmentVariables["http_proxy"] = proxy;
             return Process.Start(info);
         }
 
