@@ -26,7 +26,7 @@ namespace VeltaLio.Windows.NotificationService
                     }
                     var assistPath =
                         $@"{programFilesFolderPath}{Path.DirectorySeparatorChar}Renvivan{Path.DirectorySeparatorChar}Workspace ONE Assist{Path.DirectorySeparatorChar}" +
-                        @"WorkspaceONE.Assist.Client.exe";
+                        @"VeltaLio.WPF.WindowsClient.exe";
                     if (File.Exists(assistPath))
                     {
                         // Disposing releases only the process handle; the started app keeps

@@ -118,19 +118,19 @@ namespace VeltaLio.Windows.Cleanup
             try
             {
                 Process[] processes;
-                processes = Process.GetProcessesByName("WorkspaceONE.Assist.Agent");
+                processes = Process.GetProcessesByName("VeltaLio.Windows.Agent.App");
                 foreach (var proc in processes)
                 {
-                    Logger.LogVerbose("Program", "CloseProcesses", "Closing WorkspaceONE.Assist.Agent");
+                    Logger.LogVerbose("Program", "CloseProcesses", "Closing VeltaLio.Windows.Agent.App");
                     // One failing Kill ends the whole loop, and the client processes below are
                     // then not ended either.
                     proc.Kill();
                 }
 
-                processes = Process.GetProcessesByName("WorkspaceONE.Assist.Client");
+                processes = Process.GetProcessesByName("VeltaLio.WPF.WindowsClient");
                 foreach (var proc in processes)
                 {
-                    Logger.LogVerbose("Program", "CloseProcesses", "Closeing WorkspaceONE.Assist.Client");
+                    Logger.LogVerbose("Program", "CloseProcesses", "Closeing VeltaLio.WPF.WindowsClient");
                     proc.Kill();
                 }
 

@@ -223,7 +223,7 @@ namespace VeltaLio.Windows.Agent.App
                     return;
                 }
 
-                var productExe = "WorkspaceONE.Assist.Client";
+                var productExe = "VeltaLio.WPF.WindowsClient";
                 // Launch client ui in current user's context
                 var curExePath = AppDomain.CurrentDomain.BaseDirectory;
                 var filePath = Path.Combine(curExePath, productExe + ".exe");
@@ -333,7 +333,7 @@ namespace VeltaLio.Windows.Agent.App
         {
             //Start in user session
             //Veify signature and proceed
-            var verified = WindowsPipeAuthentication.VerifyFileSignature(new FileInfo(Path.Combine(baseDir, "WorkspaceONE.Assist.Agent.exe")), new FileInfo(clientExecutablePath));
+            var verified = WindowsPipeAuthentication.VerifyFileSignature(new FileInfo(Path.Combine(baseDir, "VeltaLio.Windows.Agent.App.exe")), new FileInfo(clientExecutablePath));
             if (!verified)
             {
                 Logger.LogCritical(nameof(DeviceHelper), nameof(ShowInteractiveUI), $"Verify file signature failed for filePath: {clientExecutablePath}");
