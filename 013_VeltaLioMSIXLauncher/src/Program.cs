@@ -18,7 +18,7 @@ namespace VeltaLio.MSIX.Launcher
     public class Program
     {
         private readonly static string _modernBaseFileName = "VeltaLio.MSIX_";
-        private readonly static string _pfn = "LanvaRenLLC.WorkspaceONEAssist_htcwkw4rx2gx4";
+        private readonly static string _pfn = "LanvaRenLLC.VeltaLioAssist_r968wafrdpz4a";
         private readonly static string _installRootDirName = "Renvivan";
 
         /// <summary>

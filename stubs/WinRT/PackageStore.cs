@@ -6,9 +6,8 @@
 //   <FullName>/          the package's files, unpacked from the bundle's .appx
 //   <FullName>.sha256    the hash of each file, written at install, read by VerifyContentIntegrityAsync
 // The C stand-ins of kernel32 (package information) and ole32 (application activation) read the same list.
-// A bundle is a zip holding an .appx, itself a zip with AppxManifest.xml at its root. Windows derives the
-// publisher id from a hash of the signing publisher; this stand-in reads it from the Identity element's
-// PublisherId attribute. A provisioned package counts as registered for every user.
+// A bundle is a zip holding an .appx, itself a zip with AppxManifest.xml at its root. The publisher id is worked
+// out from the Identity element's Publisher as Windows does. A provisioned package counts as registered for every user.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +15,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Principal;
+using System.Text;
 using System.Xml.Linq;
 
 namespace Windows.Management.Deployment
@@ -237,7 +237,7 @@ namespace Windows.Management.Deployment
             var record = new PackageRecord
             {
                 Name = (string)identity.Attribute("Name"),
-                PublisherId = (string)identity.Attribute("PublisherId"),
+                PublisherId = PublisherIdOf((string)identity.Attribute("Publisher")),
                 Version = Version.Parse((string)identity.Attribute("Version")),
                 Architecture = (string)identity.Attribute("ProcessorArchitecture") ?? "neutral",
             };
@@ -247,6 +247,31 @@ namespace Windows.Management.Deployment
                 record.Applications.Add(new KeyValuePair<string, string>((string)app.Attribute("Id"), (string)app.Attribute("Executable")));
             }
             return record;
+        }
+
+        /// <summary>
+        /// The SHA-256 of the publisher in UTF-16LE; its first 8 bytes, with one zero bit after them, as 13 characters
+        /// of Crockford's base32 in lower case.
+        /// </summary>
+        private static string PublisherIdOf(string publisher)
+        {
+            const string Alphabet = "0123456789abcdefghjkmnpqrstvwxyz";
+            byte[] hash;
+            using (var sha = SHA256.Create())
+            {
+                hash = sha.ComputeHash(Encoding.Unicode.GetBytes(publisher));
+            }
+            var bits = 0UL;
+            for (var i = 0; i < 8; i++)
+            {
+                bits = bits << 8 | hash[i];
+            }
+            var id = new char[13];
+            for (var i = 0; i < 13; i++)
+            {
+                id[i] = Alphabet[(int)((i < 12 ? bits >> (59 - 5 * i) : bits << 1) & 31)];
+            }
+            return new string(id);
         }
 
         private static void DeleteFiles(PackageRecord record)
