@@ -54,6 +54,6 @@ namespace Windows.ApplicationModel
         public string InstalledPath { get; }
 
         /// <summary>True when every file installed with the package is there, unchanged.</summary>
-        public Task<bool> VerifyContentIntegrityAsync() => Task.Run(() => PackageStore.VerifyContent(Id.FullName, InstalledPath));
+        public Task<bool> VerifyContentIntegrityAsync() => Task.FromResult(PackageStore.VerifyContent(Id.FullName, InstalledPath));
     }
 }

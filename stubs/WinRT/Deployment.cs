@@ -1,5 +1,7 @@
 // Stand-in for Windows itself: Windows.Management.Deployment, with only the members the programs call.
-// The Windows Runtime's IAsyncOperation results are Tasks here. State: see PackageStore.cs.
+// The Windows Runtime's IAsyncOperation results are Tasks here, done when they are returned: Windows does the work
+// in its own deployment service, so no thread of the caller's is left running (a pool thread that is still busy or
+// parking when Main returns can hold Mono's shutdown until it times out). State: see PackageStore.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,18 +55,18 @@ namespace Windows.Management.Deployment
             PackageStore.Load().Where(p => p.FamilyName == packageFamilyName).Select(p => new Package(p)).ToList();
 
         public Task<DeploymentResult> AddPackageAsync(Uri packageUri, IEnumerable<Uri> dependencyPackageUris, DeploymentOptions deploymentOptions) =>
-            Task.Run(() => PackageStore.Deploy(packageUri, false));
+            Task.FromResult(PackageStore.Deploy(packageUri, false));
 
         public Task<DeploymentResult> UpdatePackageAsync(Uri packageUri, IEnumerable<Uri> dependencyPackageUris, DeploymentOptions deploymentOptions) =>
-            Task.Run(() => PackageStore.Deploy(packageUri, true));
+            Task.FromResult(PackageStore.Deploy(packageUri, true));
 
         public Task<DeploymentResult> RemovePackageAsync(string packageFullName, RemovalOptions removalOptions) =>
-            Task.Run(() => PackageStore.Remove(packageFullName, removalOptions));
+            Task.FromResult(PackageStore.Remove(packageFullName, removalOptions));
 
         public Task<DeploymentResult> ProvisionPackageForAllUsersAsync(string packageFamilyName) =>
-            Task.Run(() => PackageStore.SetProvisioned(packageFamilyName, true));
+            Task.FromResult(PackageStore.SetProvisioned(packageFamilyName, true));
 
         public Task<DeploymentResult> DeprovisionPackageForAllUsersAsync(string packageFamilyName) =>
-            Task.Run(() => PackageStore.SetProvisioned(packageFamilyName, false));
+            Task.FromResult(PackageStore.SetProvisioned(packageFamilyName, false));
     }
 }
