@@ -1,9 +1,10 @@
 /* Stand-in for the Windows DLL advapi32.dll: DuplicateTokenEx and CreateProcessAsUserW, as 020's WinProcess
  * starts a program for the logged-on user. The user of a token (see programs.c) is the user this process
  * runs as, so the program is started as a child of this process: in the given directory, with the command
- * line split as Windows splits it, a .exe under mono, a relative program looked up in that directory first.
- * The process handle is the record the kernel32 stand-in waits on (../shared.h); there is no thread
- * handle. */
+ * line split as Windows splits it, a .exe under mono, a relative program looked up in that directory first,
+ * with the program's folder first on its library path and its whole exit code kept (../shared.h,
+ * program_environment). The process handle is the record the kernel32 stand-in waits on (../shared.h); there
+ * is no thread handle. */
 #define _GNU_SOURCE
 #include <errno.h>
 #include <stdint.h>
@@ -68,7 +69,7 @@ BOOL CreateProcessAsUserW(HANDLE token, const WCHAR *application, WCHAR *command
                           const WCHAR *directory, void *startup_info, PROCESS_INFORMATION *information)
 {
     char line[8192], dir[4096], program[4096];
-    char *argv[MAX_ARGS + 1], **args = argv + 1;
+    char *argv[MAX_ARGS + 1], **args = argv + 1, **child_environment;
     struct process_record *record;
     size_t length;
     pid_t pid;
@@ -101,18 +102,23 @@ BOOL CreateProcessAsUserW(HANDLE token, const WCHAR *application, WCHAR *command
     }
 
     record = malloc(sizeof(*record));
-    if (record == NULL)
-        return 0;
-    pid = fork();
-    if (pid < 0) {
+    child_environment = program_environment(program, (void *)CreateProcessAsUserW);
+    if (record == NULL || child_environment == NULL) {
         free(record);
+        free_program_environment(child_environment);
         return 0;
     }
+    pid = fork();
     if (pid == 0) {
         if (dir[0] && chdir(dir) != 0)
             _exit(127);
-        execvp(args[0], args);
+        execvpe(args[0], args, child_environment);
         _exit(127);
+    }
+    free_program_environment(child_environment);
+    if (pid < 0) {
+        free(record);
+        return 0;
     }
     record->magic = PROCESS_RECORD_MAGIC;
     record->pid = pid;

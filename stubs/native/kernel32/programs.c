@@ -6,8 +6,9 @@
  *
  * Packages come from the package list of the WinRT stand-in (see ../shared.h), and a process handle is the
  * record of ../shared.h, holding the process id. A process started by this one
- * (as the ole32 stand-in's activation does) is reaped when waited for; its exit status is its exit code,
- * of which Unix keeps only the low 8 bits. There is one session, the console session 1.
+ * (as the ole32 stand-in's activation does) is reaped when waited for; its exit code is the whole code it gave
+ * exit(), which a program started by a stand-in leaves in a file (../exitcode), else its exit status, of which
+ * Unix keeps only the low 8 bits. There is one session, the console session 1.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -152,6 +153,24 @@ static int known_exit(pid_t pid, DWORD *code)
     return 0;
 }
 
+/* The whole code an ended child gave exit(), if it left it (../exitcode) and its low 8 bits are the status. */
+static DWORD whole_exit_code(pid_t pid, DWORD status)
+{
+    char path[4096];
+    long code;
+    FILE *file;
+
+    exit_code_path(pid, path, sizeof(path));
+    file = fopen(path, "r");
+    if (file == NULL)
+        return status;
+    if (fscanf(file, "%ld", &code) == 1 && ((DWORD)code & 0xFF) == status)
+        status = (DWORD)code;
+    fclose(file);
+    unlink(path);
+    return status;
+}
+
 /* Reaps the process if it is a child that ended; 1 if its exit code is known then. */
 static int reap(pid_t pid, DWORD *code)
 {
@@ -161,7 +180,7 @@ static int reap(pid_t pid, DWORD *code)
     if (waitpid(pid, &status, WNOHANG) != pid)
         return 0;
     exits[exits_next].pid = pid;
-    exits[exits_next].code = WIFEXITED(status) ? (DWORD)WEXITSTATUS(status) : 128u + (DWORD)WTERMSIG(status);
+    exits[exits_next].code = WIFEXITED(status) ? whole_exit_code(pid, (DWORD)WEXITSTATUS(status)) : 128u + (DWORD)WTERMSIG(status);
     *code = exits[exits_next].code;
     exits_next = (exits_next + 1) % 64;
     return 1;

@@ -4,7 +4,9 @@
  * does what Windows does: the application "<package family name>!<application id>" is looked up in the
  * package list of the WinRT stand-in (stubs/WinRT/PackageStore.cs, $WINRT_PACKAGE_STORE/packages.tsv,
  * default /var/lib/windowsapps) and its executable is started in the package's folder with the given
- * arguments (split at spaces); a .NET .exe runs under mono. The new process id is returned.
+ * arguments (split at spaces); a .NET .exe runs under mono, with the environment of ../shared.h's
+ * program_environment (the package folder first on the library path, the whole exit code kept). The new
+ * process id is returned.
  */
 #define _GNU_SOURCE
 #include <spawn.h>
@@ -27,8 +29,6 @@ typedef uint16_t WCHAR;
 #define REGDB_E_CLASSNOTREG ((HRESULT)0x80040154)
 #define HRESULT_FILE_NOT_FOUND ((HRESULT)0x80070002)
 #define HRESULT_NOT_FOUND ((HRESULT)0x80070490)
-
-extern char **environ;
 
 typedef struct {
     uint32_t data1;
@@ -96,7 +96,7 @@ static HRESULT activate_application(struct activation_manager *self, const WCHAR
                                     const WCHAR *arguments, int options, DWORD *process_id)
 {
     char aumid[1024], args[4096], folder[4096], executable[4096];
-    char *argv[64], *bang, *word;
+    char *argv[64], *bang, *word, **environment;
     size_t length;
     int argc = 0;
     pid_t child;
@@ -123,13 +123,18 @@ static HRESULT activate_application(struct activation_manager *self, const WCHAR
         argv[argc++] = word;
     argv[argc] = NULL;
 
+    environment = program_environment(executable, (void *)activate_application);
+    if (environment == NULL)
+        return E_OUTOFMEMORY;
     posix_spawn_file_actions_init(&actions);
     posix_spawn_file_actions_addchdir_np(&actions, folder);
-    if (posix_spawnp(&child, argv[0], &actions, NULL, argv, environ) != 0) {
+    if (posix_spawnp(&child, argv[0], &actions, NULL, argv, environment) != 0) {
         posix_spawn_file_actions_destroy(&actions);
+        free_program_environment(environment);
         return HRESULT_FILE_NOT_FOUND;
     }
     posix_spawn_file_actions_destroy(&actions);
+    free_program_environment(environment);
     *process_id = (DWORD)child;
     return S_OK;
 }
