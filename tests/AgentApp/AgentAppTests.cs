@@ -1,6 +1,13 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Newtonsoft.Json.Linq;
+using VeltaLio.Tests.Programs;
+using VeltaLio.Windows.Utils.Helper;
+using VeltaLio.Windows.Utils.Manager;
 using Xunit;
 using static VeltaLio.Tests.AgentApp.AgentRun;
 
@@ -43,6 +50,8 @@ namespace VeltaLio.Tests.AgentApp
                 // Denied: the tool is refused.
                 run.Console.Send("tool FileManager");
                 var prompt = ui.WaitForMessage("push", "view.ui.eligibility");
+                // The prompt brings up the user interface: the client beside the agent is started (it cannot run under Mono).
+                run.WaitForLog("Launched " + Path.Combine(Programs.Programs.TestDir, "VeltaLio.WPF.WindowsClient.exe"));
                 ui.Send($"reply {prompt["sequence-number"]} {{\"Status\":1}}");
                 Assert.Contains("NAK", run.Console.WaitFor("[tool] "));
 
@@ -63,6 +72,34 @@ namespace VeltaLio.Tests.AgentApp
                 Assert.Contains("ACK", run.Console.WaitFor("[tool] "));
                 run.Console.Send("send FileManager ListRequest FullPath=" + Path.GetTempPath());
                 Assert.Contains("\"CommandResponse\":1", run.Console.WaitFor("[reply] ListResponse"));
+            }
+        }
+
+        [Fact]
+        public void RegistrationWithAnEmmIdStoresThePushHandleTheServiceSaved()
+        {
+            Programs.Programs.NewPackageStore();
+            Programs.Programs.Main("VeltaLio.MSIX.Launcher", "install", LauncherTests.Bundle("1.0.0.0"));
+            var handleFile = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}/Assist-NS/" +
+                WindowsIdentity.GetCurrent().GetLoggedOnUserSid().Value + ".json";
+            using (var run = new AgentRun())
+            {
+                // The agent runs the launcher beside it, which activates the service; their 0x8401 comes back whole.
+                Assert.Equal(-1, (int)run.Register(emmId: "emm-1")["data"]["Status"]);
+                run.WaitForLog("AcquirePushNotificationHandleTask Success: True");
+                var saved = (string)JObject.Parse(File.ReadAllText(handleFile))["PushNotificationHandle"];
+                Assert.StartsWith("https://", saved);
+                Assert.Equal(saved, (string)JObject.Parse(File.ReadAllText(Path.Combine(run.DataFolder, "Data", "settings.json")))["PushNotificationHandle"]);
+            }
+
+            var installed = new ModernAppManager().EnumerateAllPackages().Single().InstalledPath;
+            File.AppendAllText(Path.Combine(installed, "AppxManifest.xml"), " ");
+            using (var run = new AgentRun())
+            {
+                // A changed package fails the integrity check (34049): the service does not run, nothing is stored.
+                run.Register(emmId: "emm-1", timeout: 3000);
+                Assert.Contains("ModernAppStatus: 0X8501", run.WaitForLog("LaunchModernAppViaLauncher Failed"));
+                Assert.Equal("", (string)JObject.Parse(File.ReadAllText(Path.Combine(run.DataFolder, "Data", "settings.json")))["PushNotificationHandle"]);
             }
         }
 

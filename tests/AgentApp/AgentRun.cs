@@ -23,6 +23,9 @@ namespace VeltaLio.Tests.AgentApp
         public Process Agent { get; }
         public string AnchorUrl { get; }
 
+        /// <summary>The agent's data folder (settings in Data/, logs in Logs/).</summary>
+        public string DataFolder => Path.Combine(folder, "Assist");
+
         public AgentRun(string consoleArguments = "", string agentArguments = "")
         {
             Directory.CreateDirectory(folder);
@@ -31,8 +34,27 @@ namespace VeltaLio.Tests.AgentApp
             Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false);
         }
 
-        public JObject Register(string pin = "2468") => Call(ServicePipe, "register",
-            $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+        public JObject Register(string pin = "2468", string emmId = null, int timeout = 30000) => Call(ServicePipe, "register",
+            $"{{\"Server\":\"{AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",{(emmId == null ? "" : $"\"EmmId\":\"{emmId}\",")}\"DeviceOwnership\":1}}", timeout);
+
+        /// <summary>The first line of the agent's logs that holds the text, once it is written.</summary>
+        public string WaitForLog(string text, int timeout = 60000)
+        {
+            for (var until = DateTime.UtcNow.AddMilliseconds(timeout); DateTime.UtcNow < until; System.Threading.Thread.Sleep(200))
+            {
+                var logs = Path.Combine(DataFolder, "Logs");
+                var line = (Directory.Exists(logs) ? Directory.GetFiles(logs, "aplog*") : new string[0])
+                    .SelectMany(file =>
+                    {
+                        using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                            return reader.ReadToEnd().Split('\n');
+                    })
+                    .FirstOrDefault(l => l.Contains(text));
+                if (line != null)
+                    return line;
+            }
+            throw new TimeoutException("no log line with: " + text);
+        }
 
         /// <summary>Sends one action on a new connection; the reply, or null when none comes.</summary>
         public JObject Call(string pipe, string action, string data = null, int timeout = 30000)

@@ -20,7 +20,7 @@ namespace VeltaLio.Tests.Programs
         /// <summary>
         /// A folder holding an .appxbundle of the notification service (019's output folder and its manifest) at the version.
         /// </summary>
-        private static string Bundle(string version)
+        internal static string Bundle(string version)
         {
             var config = Path.GetFileName(Path.GetDirectoryName(Programs.TestDir));
             var service = Path.GetFullPath(Path.Combine(Programs.TestDir, "..", "..", "..", "..", "019_VeltaLioWindowsNotificationServi", "bin", config, "net48"));
