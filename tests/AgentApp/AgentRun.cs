@@ -25,6 +25,9 @@ namespace VeltaLio.Tests.AgentApp
         public Process Agent { get; }
         public string AnchorUrl { get; }
 
+        /// <summary>The agent's data folder (settings in Data/, logs in Logs/).</summary>
+        public string DataFolder => Path.Combine(folder, "Assist");
+
         /// <summary>An X display of its own (Xvfb), for the remote-control tool's screens.</summary>
         private readonly Process display;
 
@@ -42,8 +45,8 @@ namespace VeltaLio.Tests.AgentApp
             Agent = Start("VeltaLio.Windows.Agent.App.exe", agentArguments, false, proxy: proxy);
         }
 
-        public JObject Register(string pin = "2468", string server = null) => Call(ServicePipe, "register",
-            $"{{\"Server\":\"{server ?? AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",\"DeviceOwnership\":1}}");
+        public JObject Register(string pin = "2468", string server = null, string emmId = null, int timeout = 30000) => Call(ServicePipe, "register",
+            $"{{\"Server\":\"{server ?? AnchorUrl}\",\"EnrollmentId\":\"enr-1\",\"EnrollmentPin\":\"{pin}\",{(emmId == null ? "" : $"\"EmmId\":\"{emmId}\",")}\"DeviceOwnership\":1}}", timeout);
 
         /// <summary>
         /// The technician asks for the tool, the device user (on the UI's connection) approves it, and the technician
@@ -62,6 +65,25 @@ namespace VeltaLio.Tests.AgentApp
             return Console.WaitFor("[tool] ");
         }
 
+        /// <summary>The first line of the agent's logs that holds the text, once it is written.</summary>
+        public string WaitForLog(string text, int timeout = 60000)
+        {
+            for (var until = DateTime.UtcNow.AddMilliseconds(timeout); DateTime.UtcNow < until; System.Threading.Thread.Sleep(200))
+            {
+                var logs = Path.Combine(DataFolder, "Logs");
+                var line = (Directory.Exists(logs) ? Directory.GetFiles(logs, "aplog*") : new string[0])
+                    .SelectMany(file =>
+                    {
+                        using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                            return reader.ReadToEnd().Split('\n');
+                    })
+                    .FirstOrDefault(l => l.Contains(text));
+                if (line != null)
+                    return line;
+            }
+            throw new TimeoutException("no log line with: " + text);
+        }
+
         /// <summary>Sends one action on a new connection; the reply, or null when none comes.</summary>
         public JObject Call(string pipe, string action, string data = null, int timeout = 30000)
         {
@@ -78,7 +100,7 @@ namespace VeltaLio.Tests.AgentApp
         public Peer Open(string pipe) => new Peer(Start("PipeClient.exe", $"{pipe} --timeout 30000", true));
 
         /// <summary>The agent's stored setting of that name.</summary>
-        public JToken Setting(string name) => JObject.Parse(File.ReadAllText(Path.Combine(folder, "Assist", "Data", "settings.json")))[name];
+        public JToken Setting(string name) => JObject.Parse(File.ReadAllText(Path.Combine(DataFolder, "Data", "settings.json")))[name];
 
         private Process Start(string exe, string arguments, bool input, bool output = false, string proxy = null)
         {
