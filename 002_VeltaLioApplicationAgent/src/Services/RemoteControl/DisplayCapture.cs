@@ -15,6 +15,7 @@ using VeltaLio.Tools.RemoteControl.Alerts;
 using VeltaLio.Tools.RemoteControl.BearerMessages;
 using VeltaLio.Tools.RemoteControl.DeviceInformation;
 using VeltaLio.Windows.Utils.Helper;
+using VeltaLio.Windows.Utils.Monitor;
 using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.DeviceExtension;
 using CodecParameters = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC.CodecParameters;
 using CurtainModes = VeltaLio.Tools.RemoteControl.BearerMessages.CurtainModes;
@@ -37,6 +38,7 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl
         public DisplayCapture()
         {
             DesktopHelper.Instance.DisplaySettingsChanged += OnDisplaySettingsChanged;
+            Windows_CursorHook.Instance.CursorChanged += OnCursorChanged;
         }
 
         public IDisplaySettingsService DisplaySettings { get; } = new DisplaySettingsService();
@@ -323,6 +325,11 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl
 
         #endregion
 
+        private void OnCursorChanged(object sender, (CursorType CursorType, int X, int Y) cursor)
+        {
+            CursorTypeChanged?.Invoke(this, new CursorTypeChangedEventArgs(cursor.CursorType, new Point(cursor.X, cursor.Y)));
+        }
+
         private void OnDisplaySettingsChanged(object sender, EventArgs e)
         {
             DisplayChanged?.Invoke(this, new DisplayChangedEventArgs(DisplayChangedReason.Reset, null));
@@ -334,6 +341,7 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl
                 return;
             IsDisposed = true;
             DesktopHelper.Instance.DisplaySettingsChanged -= OnDisplaySettingsChanged;
+            Windows_CursorHook.Instance.CursorChanged -= OnCursorChanged;
             interop.StopPreventSleep();
         }
     }
