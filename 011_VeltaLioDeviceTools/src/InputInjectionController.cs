@@ -6,8 +6,8 @@ using VeltaLio.Tools.RemoteControl.BearerMessages;
 namespace VeltaLio.Device.Tools
 {
     /// <summary>
-    /// Injects the technician's mouse at desktop coordinates. The mouse takes absolute 16-bit
-    /// coordinates over the area of all displays, so the point is scaled onto 0..0xffff.
+    /// Injects the technician's mouse at desktop coordinates. The mouse (and touch) takes absolute
+    /// 16-bit coordinates over the area of all displays, so the point is scaled onto 0..0xffff.
     /// </summary>
     internal class InputInjectionController
     {
@@ -31,16 +31,25 @@ namespace VeltaLio.Device.Tools
                 return Result.Error;
             }
 
+            var absolute = ToAbsolute(x, y);
+            return absolute.HasValue ? mouse.Event(absolute.Value.X, absolute.Value.Y, (MouseOptions)mouseEvent, data, timeOffset) : Result.Error;
+        }
+
+        /// <summary>
+        /// A desktop point in absolute 16-bit coordinates over the area of all displays, as the
+        /// mouse and touch input take it; null without displays.
+        /// </summary>
+        public Point? ToAbsolute(int x, int y)
+        {
             var bounds = getDisplaysBounds();
             if (bounds.Length == 0)
             {
-                return Result.Error;
+                return null;
             }
 
             var desktop = bounds.Aggregate(Rectangle.Union);
-            int absoluteX = (int)((x - desktop.Left) * 0xffffL / Math.Max(1, desktop.Width - 1));
-            int absoluteY = (int)((y - desktop.Top) * 0xffffL / Math.Max(1, desktop.Height - 1));
-            return mouse.Event(absoluteX, absoluteY, (MouseOptions)mouseEvent, data, timeOffset);
+            return new Point((int)((x - desktop.Left) * 0xffffL / Math.Max(1, desktop.Width - 1)),
+                (int)((y - desktop.Top) * 0xffffL / Math.Max(1, desktop.Height - 1)));
         }
     }
 }

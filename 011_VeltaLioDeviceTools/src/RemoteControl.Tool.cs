@@ -390,6 +390,66 @@ namespace VeltaLio.Device.Tools
                     case RemoteControlClassID.MOUSE:
                         await ProcessMouseEventAsync(msg).SuppressContextFlow();
                         break;
+                    case RemoteControlClassID.VIRTUAL_KEY:
+                    case RemoteControlClassID.SPECIAL_KEY:
+                        await HandleVirtualKey(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.SET_KEY_CODES:
+                        await HandleSetKeyCodes(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.GET_KEYBOARD_LAYOUT_MAPPING:
+                        await HandleGetKeyboardLayoutMapping(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.SCROLL:
+                        await HandleScroll(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.CLICK_AND_HOLD:
+                    case RemoteControlClassID.GESTURE:
+                    case RemoteControlClassID.COORDINATE:
+                    case RemoteControlClassID.COORDINATE_EX:
+                        await HandleTouch(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.GET_DISPLAYS:
+                        await HandleGetDisplays(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.SCREEN_PREVIEW_CONTROL:
+                        await HandleScreenPreviewControl(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.OPTIMIZE_STREAMING:
+                        await HandleOptimizeStreaming(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.DISPLAY_SETTINGS:
+                        await HandleDisplaySettings(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.CURTAIN_MODE:
+                        await HandleCurtainMode(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.DEVICE_EXTENSION:
+                        await HandleDeviceExtension(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.UNINSTALL_APPLICATION:
+                        await HandleUninstallApplication(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.EXECUTE_APP:
+                        await HandleExecuteApplication(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.OPEN_APP:
+                        await HandleOpenApplication(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.SNAPSHOT:
+                        await HandleSnapshot(msg).SuppressContextFlow();
+                        break;
+                    case RemoteControlClassID.WHITEBOARD:
+                    case RemoteControlClassID.WHITEBOARD_CIRCLE:
+                    case RemoteControlClassID.WHITEBOARD_RECT:
+                    case RemoteControlClassID.WHITEBOARD_FREEHANDTYPE:
+                    case RemoteControlClassID.WHITEBOARD_IMAGE:
+                    case RemoteControlClassID.WHITEBOARD_DRAWIMAGE:
+                        HandleWhiteBoard(msg);
+                        break;
+                    case RemoteControlClassID.PING:
+                        await HandlePing(msg).SuppressContextFlow();
+                        break;
                     default:
                         Logger.LogWarning(nameof(RemoteControl), nameof(OnMessageReceived), $"Not handled: {(RemoteControlClassID)msg.ClassID} {msg.MessageType}");
                         break;
@@ -429,12 +489,14 @@ namespace VeltaLio.Device.Tools
         }
 
         /// <summary>
-        /// Streaming ends with the tool; the rest is released by Dispose.
+        /// Streaming ends with the tool, and keys the technician held are let go; the rest is
+        /// released by Dispose.
         /// </summary>
         public void OnClose()
         {
             Logger.Log($"{nameof(RemoteControl)}.{nameof(OnClose)}", "DEBUG");
             DisposeStreamers();
+            inputInjector?.Keyboard?.ResetKeyboard();
         }
 
         #endregion

@@ -175,8 +175,9 @@ namespace VeltaLio.Tests.RemoteControl
         public bool IsWhiteboardSupported => false;
         public DeviceExtension GetDeviceExtension(DeviceExtensionEnum deviceExtensionEnum) => null;
         public KillProcessResponseCode KillProcess(int processId, string processName, out string error) { error = null; return default; }
-        public UninstallationResponseCode RemovePackage(string packageFullName, out string error) { error = null; return default; }
-        public ExecuteAppResponse LaunchShortcuts(string name, string path, string arguments) => default;
+        public UninstallationResponseCode RemovePackage(string packageFullName, out string error) { error = "not " + packageFullName; return UninstallationResponseCode.Failed; }
+        public readonly List<string> Launched = new List<string>();
+        public ExecuteAppResponse LaunchShortcuts(string name, string path, string arguments) { Launched.Add(path); return ExecuteAppResponse.Success; }
         public void OnStreamingStateChanged(StreamingState state, int displayId) { }
         public IEnumerable<DeviceExtensionEnum> GetSupportedDeviceExtensions() => null;
         public bool GetIsDisplayCaptureSecurityEnabled() => false;
@@ -193,30 +194,43 @@ namespace VeltaLio.Tests.RemoteControl
         public bool IsWindowContentEnabled => false;
         public bool IsWallpaperEnabled => false;
         public string WallPaperPath => null;
-        public bool SetWindowAnimations(bool enable) => true;
+        public bool? Animations;
+        public bool Optimized;
+        public bool SetWindowAnimations(bool enable) { Animations = enable; return true; }
         public bool SetDesktopWallpaper(string wallpaperPath) => true;
         public bool SetShowWindowContentsWhileDragging(bool showContents) => true;
-        public void OptimizeDesktopForStreaming(bool removeWallpaper) { }
+        public void OptimizeDesktopForStreaming(bool removeWallpaper) => Optimized = true;
         public void RestoreDesktopSettings() { }
         public void Dispose() { }
     }
 
     /// <summary>
-    /// Keeps the mouse events and the clipboard text the tool injects.
+    /// Keeps the mouse events, keys, taps, key-code mapping and clipboard text the tool injects.
     /// </summary>
-    internal class FakeInput : IInput, IMouseInput, IClipboard
+    internal class FakeInput : IInput, IMouseInput, IClipboard, IKeyboardInput, ITouchInput
     {
-        public readonly BlockingCollection<(int x, int y, MouseOptions options)> MouseEvents = new BlockingCollection<(int, int, MouseOptions)>();
+        public readonly BlockingCollection<(int x, int y, MouseOptions options, int data)> MouseEvents = new BlockingCollection<(int, int, MouseOptions, int)>();
         public readonly BlockingCollection<ClipboardDataObject> Pasted = new BlockingCollection<ClipboardDataObject>();
+        public readonly BlockingCollection<KeyEvent> Keys = new BlockingCollection<KeyEvent>();
+        public readonly BlockingCollection<Point> Taps = new BlockingCollection<Point>();
+        public KeyCodeMapping KeyCodes;
 
         public IMouseInput Mouse => this;
-        public ITouchInput Touch => null;
-        public IKeyboardInput Keyboard => null;
+        public ITouchInput Touch => this;
+        public IKeyboardInput Keyboard => this;
         public IClipboard Clipboard => this;
         public bool GetIsInputEventSecurityEnabled() => true;
         public bool IsDisposed => false;
         public bool Supported => true;
-        public Result Event(int x, int y, MouseOptions mouse, int data, uint timeOffset) { MouseEvents.Add((x, y, mouse)); return Result.Ok; }
+        public Result Event(int x, int y, MouseOptions mouse, int data, uint timeOffset) { MouseEvents.Add((x, y, mouse, data)); return Result.Ok; }
+        Result IKeyboardInput.Keys(int deviceId, IEnumerable<KeyEvent> keys) { foreach (var key in keys) Keys.Add(key); return Result.Ok; }
+        public Result Text(string unicode) => Result.Ok;
+        public Result SetKeyCodes(KeyCodeMapping keyCodeMap) { KeyCodes = keyCodeMap; return Result.Ok; }
+        public Result GetKeyboardLayoutMapping(string layoutCode, out string layoutMapping) { layoutMapping = "{\"65\":\"a\"}"; return Result.Ok; }
+        public Result ResetKeyboard() => Result.Ok;
+        public Result Tap(int x, int y, int radius) { Taps.Add(new Point(x, y)); return Result.Ok; }
+        public Result Hold(int x, int y, int radius) => Result.Error;
+        public Result Swipe(int x1, int y1, int x2, int y2, int radius, ushort acceleration) => Result.Error;
         event Action<ClipboardDataObject> IClipboard.Event { add { } remove { } }
         public bool RegisterClipboardCopyEvents() => true;
         public Result SetText(ClipboardDataObject clipboardData) { Pasted.Add(clipboardData); return Result.Ok; }

@@ -303,5 +303,183 @@ namespace VeltaLio.Tests.RemoteControl
             Assert.Equal(80 * 0xffff / 95, injected.x);
             Assert.Equal(0xffff * 31 / 47, injected.y);
         }
+    
+
+        [Fact]
+        public void KeysAreTypedOnlyUnderControlOneAfterAnotherOrHeldTogether()
+        {
+            StartStreaming(0);
+            var early = new VirtualKeyRequest();
+            early.AddKey(0x41);
+            Receive(early);
+            Assert.Equal(VirtualKeyResponse.ErrorCodes.Failed, session.Next<VirtualKeyResponse>().ErrorCode);
+
+            GrantControl();
+            var typed = new VirtualKeyPost();
+            typed.AddKey(0x48);
+            typed.AddKey(0x49);
+            Receive(typed);
+            var chord = new SpecialKeyPost();
+            chord.AddKey(0x11);
+            chord.AddKey(0x2E);
+            Receive(chord);
+
+            var keys = new System.Collections.Generic.List<(ushort, KeyEventType)>();
+            while (keys.Count < 6 && input.Keys.TryTake(out var key, 5000))
+                keys.Add((key.KeyCode, key.Event));
+            Assert.Equal(new[] { ((ushort)0x48, KeyEventType.Press), ((ushort)0x49, KeyEventType.Press), ((ushort)0x11, KeyEventType.Down),
+                ((ushort)0x2E, KeyEventType.Down), ((ushort)0x2E, KeyEventType.Up), ((ushort)0x11, KeyEventType.Up) }, keys);
+        }
+
+        [Fact]
+        public void KeyCodeMappingAndLayoutMappingGoThroughTheKeyboard()
+        {
+            Receive(new SetKeyCodesRequest { Encoding = SetKeyCodesRequest.KeyEncodingFormat.Json, KeyMaps = "{\"os\":\"test\",\"mapping\":{\"a\":{\"keycode\":38,\"virtualkey\":65}}}" });
+            Assert.Equal(SetKeyCodesResponse.SetKeyStatus.Success, session.Next<SetKeyCodesResponse>().Status);
+            Assert.Equal(38, input.KeyCodes.GetKeyCode(65));
+            Receive(new SetKeyCodesRequest { Encoding = SetKeyCodesRequest.KeyEncodingFormat.Json, KeyMaps = "not json" });
+            Assert.Equal(SetKeyCodesResponse.SetKeyStatus.Failure, session.Next<SetKeyCodesResponse>().Status);
+
+            Receive(new GetKeyboardLayoutMappingRequest { KeyLayout = "00000409" });
+            Assert.Equal("{\"65\":\"a\"}", session.Next<GetKeyboardLayoutMappingResponse>().KeyLayoutJson);
+        }
+
+        [Fact]
+        public void ScrollTurnsTheMouseWheelUnderControl()
+        {
+            StartStreaming(0);
+            GrantControl();
+
+            Receive(new ScrollRequest { WheelDirection = ScrollDirection.Down, NumberOfJumps = 2, DisplayId = 0 });
+
+            Assert.Equal(ScrollResponse.ErrorCodes.OK, session.Next<ScrollResponse>().ErrorCode);
+            Assert.True(input.MouseEvents.TryTake(out var wheel, 5000));
+            Assert.Equal((MouseOptions.Wheel, -240), (wheel.options, wheel.data));
+        }
+
+        [Fact]
+        public void TouchTapsAtTheDesktopPointAndAnUnsupportedGestureSaysSo()
+        {
+            StartStreaming(1);
+            GrantControl();
+
+            Receive(new ClickCoordinateRequest { X = 16, Y = 31, DisplayId = 1 });
+            Receive(new SwipeGestureRequest { X1 = 1, Y1 = 1, X2 = 9, Y2 = 9, DisplayId = 1 });
+
+            Assert.Equal(ClickCoordinateResponse.ErrorCodes.OK, session.Next<ClickCoordinateResponse>().ErrorCode);
+            Assert.True(input.Taps.TryTake(out var tap, 5000));
+            Assert.Equal(new Point(80 * 0xffff / 95, 0xffff * 31 / 47), tap);
+            Assert.Equal(SwipeGestureResponse.ErrorCodes.Failed, session.Next<SwipeGestureResponse>().ErrorCode);
+        }
+
+        [Fact]
+        public void GetDisplaysListsTheDisplaysWithTheirDesktopBounds()
+        {
+            Receive(new GetDisplaysRequest());
+
+            var displays = session.Next<GetDisplaysResponse>().Displays.ToList();
+            Assert.Equal(new[] { 0, 1 }, displays.Select(d => d.Id));
+            Assert.Equal((64, 0, 32, 32, false), (displays[1].X, displays[1].Y, displays[1].Width, displays[1].Height, displays[1].IsPrimary));
+        }
+
+        [Fact]
+        public void DesktopRequestsAreAnsweredWithWhatTheCaptureDid()
+        {
+            Receive(new OptimizeStreamingRequest { DisplayId = 0 });
+            Receive(new DisplaySettingsRequest { DisplaySetting = { FeatureName = DisplaySettingsFeatureName.SystemAnimation, FeatureValue = 1 } });
+            Receive(new DisplaySettingsRequest { DisplaySetting = { FeatureName = DisplaySettingsFeatureName.GrayScale, FeatureValue = 1 } });
+            Receive(new CurtainModeRequest { CurtainMode = CurtainModes.OverlayEnabled });
+            Receive(new ScreenPreviewControlRequest { EnableScreenPreview = true, ThumbnailWidth = 200 });
+
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<OptimizeStreamingResponse>().Status);
+            Assert.True(capture.Optimized);
+            Assert.Equal(ResponseCode.ACCEPTED, session.Next<DisplaySettingsResponse>().Status);
+            Assert.True(capture.Animations);
+            Assert.Equal(ResponseCode.REJECTED, session.Next<DisplaySettingsResponse>().Status);
+            Assert.Equal(ResponseCode.REJECTED, session.Next<CurtainModeResponse>().Response);
+            Assert.Equal(ResponseCode.REJECTED, session.Next<ScreenPreviewControlResponse>().Status);
+        }
+
+        [Fact]
+        public void DeviceInformationExtensionIsAnswered()
+        {
+            Receive(new DeviceExtensionRequest { Extension = FeatureCapability.RC.DeviceExtension.DeviceExtensionEnum.DEVINFO });
+
+            Assert.Equal("DEVINFO", session.Next<DeviceExtensionResponse>().Extension.Name);
+        }
+
+        [Fact]
+        public void ApplicationsStartOnlyWithShortcutsEnabledAndUninstallAnswersTheCapture()
+        {
+            Receive(new ExecuteApplicationRequest { ApplicationName = "tool", ApplicationPath = "/bin/true" });
+            Assert.Equal(ExecuteAppResponse.PermissionDenied, session.Next<ExecuteApplicationResponse>().Response);
+
+            ApplyPolicy(RemoteControlActions.RemoteView | RemoteControlActions.Shortcuts);
+            Receive(new ExecuteApplicationRequest { ApplicationName = "tool", ApplicationPath = "/bin/true" });
+            Receive(new OpenApplicationRequest { AppName = "/bin/echo" });
+            Receive(new UninstallApplicationRequest { ApplicationName = "some.app" });
+
+            Assert.Equal(ExecuteAppResponse.Success, session.Next<ExecuteApplicationResponse>().Response);
+            Assert.Equal(OpenApplicationResponse.ErrorCodes.OK, session.Next<OpenApplicationResponse>().ErrorCode);
+            Assert.Equal(new[] { "/bin/true", "/bin/echo" }, capture.Launched);
+            var uninstall = session.Next<UninstallApplicationResponse>();
+            Assert.Equal((UninstallationResponseCode.Failed, "not some.app"), (uninstall.ResponseCode, uninstall.Message));
+        }
+
+        [Fact]
+        public void SnapshotIsTakenOnlyOnceTheUserAllowedIt()
+        {
+            Receive(new SnapshotRequest { DisplayId = 1 });
+            Assert.Null(session.Next<SnapshotResponse>().Bitmap);
+
+            ApplyPolicy(RemoteControlActions.RemoteView);
+            Receive(new RequestFeatureRequest { FeatureId = (long)RemoteControlActions.Snapshot });
+            tool.ElevateFeatureResponse((int)ElevateRequestType.SnapshotRequest, true).Wait();
+            Receive(new SnapshotRequest { DisplayId = 1 });
+
+            using (var image = new Bitmap(new MemoryStream(session.Next<SnapshotResponse>().Bitmap)))
+            {
+                Assert.Equal(new Size(32, 32), image.Size);
+                Assert.Equal(Color.Red.ToArgb(), image.GetPixel(3, 3).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void WhiteboardDrawingReachesTheAgentOnlyWithTheWhiteboardEnabled()
+        {
+            var drawn = new System.Collections.Concurrent.BlockingCollection<WhiteboardInfo>();
+            Action<WhiteboardInfo> onDrawing = drawn.Add;
+            WhiteBoardEvent.Event += onDrawing;
+            try
+            {
+                var circle = new WhiteBoardCirclePost { DisplayId = 1 };
+                circle.WhiteBoardColor.R.Data = 255;
+                circle.WhiteBoardColor.A.Data = 255;
+                Receive(circle);
+                Assert.False(drawn.TryTake(out _, 500));
+
+                ApplyPolicy(RemoteControlActions.RemoteView | RemoteControlActions.WhiteBoard);
+                Receive(circle);
+                Assert.True(drawn.TryTake(out var info, 5000));
+                Assert.Equal((WhiteboardInfo.WhiteBoardCommand.Ellipse, 1, Color.Red.ToArgb(), 2), (info.command, info.displayId, info.color.ToArgb(), info.BoundsArr.Length));
+            }
+            finally
+            {
+                WhiteBoardEvent.Event -= onDrawing;
+            }
+        }
+
+        [Fact]
+        public void PingIsAnsweredWithTheConsoleTimeAndTheDeviceTime()
+        {
+            var ping = new PingRequest();
+            ping.ServerTime.Data = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+
+            Receive(ping);
+
+            var pong = session.Next<PingResponse>();
+            Assert.Equal(ping.ServerTime.Data, pong.ServerTime.Data);
+            Assert.InRange(pong.ClientTime.Data, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+        }
     }
 }
