@@ -187,6 +187,8 @@ namespace VeltaLio.Stubs.SupportServer
         /// <summary>
         /// A bearer message of the tool's message classes by class name, with properties set from
         /// Name=value words (byte[] values: @file or base64; file lists: paths separated by ',', folders ending in '/').
+        /// A name may reach into a property (DisplaySetting.FeatureName=...); a name that is a method
+        /// (AddKey=72,73) is called once for each value given, separated by ','.
         /// </summary>
         public static BearerMessage Build(ushort moduleId, string className, IEnumerable<string> assignments)
         {
@@ -196,19 +198,32 @@ namespace VeltaLio.Stubs.SupportServer
             foreach (var assignment in assignments)
             {
                 var pair = assignment.Split(new[] { '=' }, 2);
-                var property = type.GetProperty(pair[0]);
-                object value;
-                if (property.PropertyType == typeof(byte[]))
-                    value = pair[1].StartsWith("@") ? File.ReadAllBytes(pair[1].Substring(1)) : Convert.FromBase64String(pair[1]);
-                else if (property.PropertyType.IsEnum)
-                    value = Enum.Parse(property.PropertyType, pair[1], true);
-                else if (property.PropertyType == typeof(List<_File>))
-                    value = pair[1].Split(',').Select(p => new _File { Name = p.TrimEnd('/'), FileType = p.EndsWith("/") ? FileTypeEnum.Folder : FileTypeEnum.File }).ToList();
-                else
-                    value = Convert.ChangeType(pair[1], property.PropertyType, CultureInfo.InvariantCulture);
-                property.SetValue(message, value);
+                var path = pair[0].Split('.');
+                object target = message;
+                foreach (var name in path.Take(path.Length - 1))
+                    target = target.GetType().GetProperty(name).GetValue(target);
+                var property = target.GetType().GetProperty(path.Last());
+                if (property == null)
+                {
+                    var method = target.GetType().GetMethod(path.Last());
+                    foreach (var value in pair[1].Split(','))
+                        method.Invoke(target, new[] { Parse(method.GetParameters()[0].ParameterType, value) });
+                    continue;
+                }
+                property.SetValue(target, Parse(property.PropertyType, pair[1]));
             }
             return message;
+        }
+
+        private static object Parse(Type type, string text)
+        {
+            if (type == typeof(byte[]))
+                return text.StartsWith("@") ? File.ReadAllBytes(text.Substring(1)) : Convert.FromBase64String(text);
+            if (type.IsEnum)
+                return Enum.Parse(type, text, true);
+            if (type == typeof(List<_File>))
+                return text.Split(',').Select(p => new _File { Name = p.TrimEnd('/'), FileType = p.EndsWith("/") ? FileTypeEnum.Folder : FileTypeEnum.File }).ToList();
+            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
         public static IBearerMessageProcessor CreateProcessor(ushort moduleId)
