@@ -3,7 +3,7 @@
  * Windows does (a second call fails); the console window is shown or hidden in name only; the cursor is the X
  * pointer's (x11.c), a system cursor where its X name is one (an unnamed or other cursor is none of them), and a
  * WinEvent hook is called, from a thread of this stand-in rather than the caller's message loop, with the cursor's
- * EVENT_OBJECT_NAMECHANGE each time the X cursor changes. Without an X display GetCursorInfo fails and the hook is
+ * EVENT_OBJECT_NAMECHANGE each time the X cursor changes (polled every 50 ms). Without an X display GetCursorInfo fails and the hook is
  * never called. */
 #include <pthread.h>
 #include <stdint.h>
@@ -119,29 +119,41 @@ BOOL GetCursorInfo(CURSORINFO *info)
     return 1;
 }
 
+/* Calls each hook once. It runs on a thread of its own that ends with the calls, so that a hook written in .NET,
+ * which Mono runs by taking the thread in, leaves no thread behind that Mono would wait for when the program exits. */
+static void *call_hooks(void *unused)
+{
+    WINEVENTPROC called[MAX_HOOKS];
+    struct timespec now;
+    int i;
+    (void)unused;
+    pthread_mutex_lock(&hooks_lock);
+    memcpy(called, hooks, sizeof hooks);
+    pthread_mutex_unlock(&hooks_lock);
+    clock_gettime(CLOCK_MONOTONIC, &now);
+    for (i = 0; i < MAX_HOOKS; i++)
+        if (called[i])
+            called[i]((HANDLE)(uintptr_t)(i + 1), EVENT_OBJECT_NAMECHANGE, NULL, OBJID_CURSOR, 0, 0,
+                      (uint32_t)(now.tv_sec * 1000 + now.tv_nsec / 1000000));
+    return NULL;
+}
+
 /* Polls the X cursor and calls the hooks at each change, while any is set. */
 static void *watch_cursor(void *unused)
 {
     unsigned long last = 0, serial;
     HANDLE cursor;
     POINT position;
-    struct timespec pause = { 0, 50 * 1000 * 1000 }, now;
-    WINEVENTPROC called[MAX_HOOKS];
+    struct timespec pause = { 0, 50 * 1000 * 1000 };
+    pthread_t caller;
     int i, any = 1;
     (void)unused;
     while (any) {
         if (!x_cursor(&cursor, &position, &serial))
             break; /* no display: the cursor never changes */
-        if (serial != last) {
+        if (serial != last && pthread_create(&caller, NULL, call_hooks, NULL) == 0) {
             last = serial;
-            pthread_mutex_lock(&hooks_lock);
-            memcpy(called, hooks, sizeof hooks);
-            pthread_mutex_unlock(&hooks_lock);
-            clock_gettime(CLOCK_MONOTONIC, &now);
-            for (i = 0; i < MAX_HOOKS; i++)
-                if (called[i])
-                    called[i]((HANDLE)(uintptr_t)(i + 1), EVENT_OBJECT_NAMECHANGE, NULL, OBJID_CURSOR, 0, 0,
-                              (uint32_t)(now.tv_sec * 1000 + now.tv_nsec / 1000000));
+            pthread_join(caller, NULL);
         }
         nanosleep(&pause, NULL);
         pthread_mutex_lock(&hooks_lock);
