@@ -1,10 +1,12 @@
 /* Stand-in for the Windows DLL user32.dll: the display, desktop-settings and input calls of the
  * agent services (001 DeviceSettings, InteropServiceBase, 002 MouseInput, KeyboardInput), done on the
  * X display (x11.c) as Windows does them on its desktop. The display has one mode, the X screen's
- * size (32 bit, 60 Hz), which ChangeDisplaySettingsEx accepts and no other; injected input goes to
- * the display through XTest, keys through the US layout (the layout keyboard layouts report too);
- * without an X display these calls fail. Desktop settings live in this process: SystemParametersInfo
- * keeps what is set, and there is no foreground window. */
+ * size (32 bit, 60 Hz), which ChangeDisplaySettingsEx accepts and no other; without an X display it is
+ * a display this process keeps, one mode (1920x1080 at first) that ChangeDisplaySettingsEx replaces, as
+ * a Windows host always has a display. Injected input goes to the display through XTest, keys through
+ * the US layout (the layout keyboard layouts report too); without an X display input fails. Desktop
+ * settings live in this process: SystemParametersInfo keeps what is set, and there is no foreground
+ * window. */
 #include <stdint.h>
 #include <string.h>
 #include <wchar.h>
@@ -64,10 +66,14 @@ int SystemParametersInfoW(uint32_t action, uint32_t uiParam, void *pvParam, uint
     return 0;
 }
 
-/* The X screen's size; 0 without a display. */
+/* The display this process keeps while there is no X display. */
+static uint32_t kept_width = 1920, kept_height = 1080, kept_bits = 32;
+
+/* The X screen's size; 0 without a display, with the kept display's size. */
 static int screen_size(uint32_t *width, uint32_t *height, uint32_t *bits)
 {
     Display *d = x_lock();
+    *width = kept_width, *height = kept_height, *bits = kept_bits;
     if (d == NULL)
         return 0;
     *width = (uint32_t)X.DisplayWidth(d, X.DefaultScreen(d));
@@ -82,8 +88,7 @@ int EnumDisplaySettingsA(const char *deviceName, uint32_t modeNum, DEVMODEA *dev
     uint32_t width, height, bits;
     if (modeNum != ENUM_CURRENT_SETTINGS && modeNum != ENUM_REGISTRY_SETTINGS && modeNum != 0)
         return 0;
-    if (!screen_size(&width, &height, &bits))
-        return 0;
+    screen_size(&width, &height, &bits);
     strcpy(devMode->dmDeviceName, "\\\\.\\DISPLAY1");
     devMode->dmFields = DM_BITSPERPEL | DM_PELSWIDTH | DM_PELSHEIGHT | DM_DISPLAYFREQUENCY;
     devMode->dmBitsPerPel = bits;
@@ -97,10 +102,13 @@ int EnumDisplaySettingsA(const char *deviceName, uint32_t modeNum, DEVMODEA *dev
 int ChangeDisplaySettingsExA(const char *deviceName, DEVMODEA *devMode, void *hwnd, uint32_t flags, void *lParam)
 {
     uint32_t width, height, bits;
-    if (!screen_size(&width, &height, &bits))
-        return -1; /* DISP_CHANGE_FAILED */
+    int x = screen_size(&width, &height, &bits);
     if (devMode == NULL)
         return 0;
+    if (!x && devMode->dmPelsWidth != 0 && devMode->dmPelsHeight != 0) {
+        kept_width = devMode->dmPelsWidth, kept_height = devMode->dmPelsHeight, kept_bits = devMode->dmBitsPerPel;
+        return 0; /* DISP_CHANGE_SUCCESSFUL */
+    }
     if (devMode->dmPelsWidth != width || devMode->dmPelsHeight != height || devMode->dmDisplayOrientation != 0)
         return -2; /* DISP_CHANGE_BADMODE */
     return 0; /* DISP_CHANGE_SUCCESSFUL */
