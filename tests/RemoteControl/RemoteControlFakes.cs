@@ -21,58 +21,6 @@ using CodecParameters = VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCa
 namespace VeltaLio.Tests.RemoteControl
 {
     /// <summary>
-    /// The session side of the tool: keeps what the tool sends, decoded as the console would.
-    /// </summary>
-    internal class FakeToolManager : IClientToolManager
-    {
-        private readonly List<BearerMessage> sent = new List<BearerMessage>();
-        public IClientTool Tool { get; set; }
-        public string SessionHandle => "session";
-        public ushort ModuleId => ModuleIdentifiers.DevRemoteControl;
-        public bool IsActive => true;
-        public bool IsTSRAuthentication => false;
-
-        public Task<bool> SendAsync(BearerMessage msg)
-        {
-            lock (sent)
-            {
-                sent.Add(new RemoteControlBearerMessageProcessor().ProcessMessage(msg.GetBytes()));
-                Monitor.PulseAll(sent);
-            }
-            return Task.FromResult(true);
-        }
-
-        /// <summary>The first message of type T the tool sent that no call took yet, or null after the timeout.</summary>
-        public T Next<T>(int timeoutMs = 10000) where T : BearerMessage
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            lock (sent)
-            {
-                while (true)
-                {
-                    var found = sent.OfType<T>().FirstOrDefault();
-                    if (found != null)
-                    {
-                        sent.Remove(found);
-                        return found;
-                    }
-                    var left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
-                    if (left <= 0)
-                        return null;
-                    Monitor.Wait(sent, left);
-                }
-            }
-        }
-
-        public Task<bool> SendSignalAsync(SignalMessage msg) => Task.FromResult(true);
-        public Task<bool> RelaySignalAsync(SignalMessage msg) => Task.FromResult(true);
-        public Task<bool> SendAlertCodeAsync(int alertCode) => Task.FromResult(true);
-        public Task<bool> SendAlertCodeInMessageAsync(int alertCode) => Task.FromResult(true);
-        public void Suspended() { }
-        public void Dispose() { }
-    }
-
-    /// <summary>
     /// A display of solid BGRA frames in one colour; a frame counts as changed after Paint.
     /// </summary>
     internal class FakeDisplay : IDisplayDevice

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using VeltaLio.Auth.SecurityDescriptor;
 using VeltaLio.Configuration;
@@ -33,11 +32,10 @@ namespace VeltaLio.Tests.RemoteControl
     [Collection("SettingsDataContainer")]
     public class RemoteControlTests : IDisposable
     {
-        private readonly FakeToolManager session = new FakeToolManager();
+        private readonly ToolSession session;
         private readonly FakeDisplayCapture capture = new FakeDisplayCapture();
         private readonly FakeInput input = new FakeInput();
         private readonly IRemoteControlClientTool tool;
-        private readonly IBearerMessageProcessor processor;
 
         private readonly string settings = Path.Combine(Path.GetTempPath(), "veltalio-rc-" + Path.GetRandomFileName());
 
@@ -50,9 +48,8 @@ namespace VeltaLio.Tests.RemoteControl
             capture.Displays.Add(new FakeDisplay(0, new Rectangle(0, 0, 64, 48)) { IsPrimary = true });
             capture.Displays.Add(new FakeDisplay(1, new Rectangle(64, 0, 32, 32)));
             VeltaLio.Device.Tools.RemoteControl.Register(null, () => capture, () => input);
-            var create = typeof(ClientToolFactory).GetMethod("CreateTool", BindingFlags.NonPublic | BindingFlags.Static);
-            tool = (IRemoteControlClientTool)create.Invoke(null, new object[] { session });
-            processor = tool.CreateBearerMessageProcessor();
+            session = new ToolSession(ModuleIdentifiers.DevRemoteControl, false);
+            tool = (IRemoteControlClientTool)session.Tool;
         }
 
         public void Dispose()
@@ -63,8 +60,7 @@ namespace VeltaLio.Tests.RemoteControl
                 Directory.Delete(settings, true);
         }
 
-        /// <summary>Delivers the message as the session does: its bytes, decoded by the tool's processor.</summary>
-        private void Receive(BearerMessage msg) => tool.OnMessageReceived(processor.ProcessMessage(msg.GetBytes()));
+        private void Receive(BearerMessage msg) => session.Receive(msg);
 
         private void ApplyPolicy(RemoteControlActions features)
         {
