@@ -299,7 +299,6 @@ namespace VeltaLio.Tests.RemoteControl
             Assert.Equal(80 * 0xffff / 95, injected.x);
             Assert.Equal(0xffff * 31 / 47, injected.y);
         }
-    
 
         [Fact]
         public void KeysAreTypedOnlyUnderControlOneAfterAnotherOrHeldTogether()
