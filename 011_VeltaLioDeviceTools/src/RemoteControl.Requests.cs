@@ -139,23 +139,23 @@ namespace VeltaLio.Device.Tools
             switch (msg)
             {
                 case ClickAndHoldPost hold:
-                    Touch(hold.DisplayId, (t, at) => t.Hold(at(hold.X, hold.Y).X, at(hold.X, hold.Y).Y, TouchRadius));
+                    Touch(hold.DisplayId, (t, at) => { var p = at(hold.X, hold.Y); return t.Hold(p.X, p.Y, TouchRadius); });
                     break;
                 case ClickCoordinatePost tap:
-                    Touch(tap.DisplayId, (t, at) => t.Tap(at(tap.X, tap.Y).X, at(tap.X, tap.Y).Y, TouchRadius));
+                    Touch(tap.DisplayId, (t, at) => { var p = at(tap.X, tap.Y); return t.Tap(p.X, p.Y, TouchRadius); });
                     break;
                 case ClickCoordinatePostEx tap:
-                    Touch(tap.DisplayId, (t, at) => t.Tap(at(tap.X, tap.Y).X, at(tap.X, tap.Y).Y, TouchRadius));
+                    Touch(tap.DisplayId, (t, at) => { var p = at(tap.X, tap.Y); return t.Tap(p.X, p.Y, TouchRadius); });
                     break;
                 case ClickCoordinateRequest tap:
-                    var tapped = Touch(tap.DisplayId, (t, at) => t.Tap(at(tap.X, tap.Y).X, at(tap.X, tap.Y).Y, TouchRadius)) == Result.Ok;
+                    var tapped = Touch(tap.DisplayId, (t, at) => { var p = at(tap.X, tap.Y); return t.Tap(p.X, p.Y, TouchRadius); }) == Result.Ok;
                     await SendAsync(new ClickCoordinateResponse(tap) { ErrorCode = tapped ? ClickCoordinateResponse.ErrorCodes.OK : ClickCoordinateResponse.ErrorCodes.Failed }).SuppressContextFlow();
                     break;
                 case SwipeGesturePost swipe:
-                    Touch(swipe.DisplayId, (t, at) => t.Swipe(at(swipe.X1, swipe.Y1).X, at(swipe.X1, swipe.Y1).Y, at(swipe.X2, swipe.Y2).X, at(swipe.X2, swipe.Y2).Y, TouchRadius, swipe.AccelerationRatio));
+                    Touch(swipe.DisplayId, (t, at) => { var (from, to) = (at(swipe.X1, swipe.Y1), at(swipe.X2, swipe.Y2)); return t.Swipe(from.X, from.Y, to.X, to.Y, TouchRadius, swipe.AccelerationRatio); });
                     break;
                 case SwipeGestureRequest swipe:
-                    var swiped = Touch(swipe.DisplayId, (t, at) => t.Swipe(at(swipe.X1, swipe.Y1).X, at(swipe.X1, swipe.Y1).Y, at(swipe.X2, swipe.Y2).X, at(swipe.X2, swipe.Y2).Y, TouchRadius, swipe.AccelerationRatio)) == Result.Ok;
+                    var swiped = Touch(swipe.DisplayId, (t, at) => { var (from, to) = (at(swipe.X1, swipe.Y1), at(swipe.X2, swipe.Y2)); return t.Swipe(from.X, from.Y, to.X, to.Y, TouchRadius, swipe.AccelerationRatio); }) == Result.Ok;
                     await SendAsync(new SwipeGestureResponse(swipe) { ErrorCode = swiped ? SwipeGestureResponse.ErrorCodes.OK : SwipeGestureResponse.ErrorCodes.Failed }).SuppressContextFlow();
                     break;
             }
