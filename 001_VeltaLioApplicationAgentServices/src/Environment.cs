@@ -176,7 +176,7 @@ namespace VeltaLio.Application.Agent.Services
             using (ManagementObjectSearcher mosPhycialMemory = new ManagementObjectSearcher(
                     "SELECT * FROM Win32_PhysicalMemory WHERE Capacity > 0"))
             {
-                ManagementObjectCollection r = mosPhycialMemory.Get();
+                using ManagementObjectCollection r = mosPhycialMemory.Get();
                 foreach (ManagementObject moPhycialMemory in r)
                 {
                     modules++;
