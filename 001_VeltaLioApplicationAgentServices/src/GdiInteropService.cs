@@ -118,9 +118,8 @@ namespace VeltaLio.Application.Agent.Services
             {
                 for (int itr = 0; itr < multiDeviceInfoCount; itr++)
                 {
-                    // A screen counts as primary when its left edge is at 0. More than one screen
-                    // can match.
-                    byte isPrimary = (byte)(screenInfo[itr].Item1.Left == 0 ? 1 : 0);
+                    // A screen counts as primary when its top-left corner is at 0,0.
+                    byte isPrimary = (byte)(screenInfo[itr].Item1.Left == 0 && screenInfo[itr].Item1.Top == 0 ? 1 : 0);
                     DeviceOutputDuplicationInfo item = CreateDeviceOutputDuplicationInfo(screenInfo[itr], (int)currentAapterId, itr, isPrimary);
 
                     IntPtr ourItemPtr = new IntPtr(multiDeviceInfo.ToInt64() + (itr * dxStructSize));
