@@ -97,9 +97,10 @@ namespace VeltaLio.Application.Agent.Services
 
         private static DxgiInteropService InitializeDxgiService()
         {
+            DxgiInteropService dxgiInteropService = null;
             try
             {
-                var dxgiInteropService = new DxgiInteropService();
+                dxgiInteropService = new DxgiInteropService();
                 dxgiInteropService.EnsureGpuPreference();
 
                 Logger.LogWarning(nameof(ProbeDxgiInteropService), nameof(InitializeDxgiService), "DXGI Interop Service initialized successfully.");
@@ -108,6 +109,7 @@ namespace VeltaLio.Application.Agent.Services
             catch (Exception ex)
             {
                 Logger.LogError(nameof(ProbeDxgiInteropService), nameof(InitializeDxgiService), $"Initialization failed: {ex.Message}");
+                dxgiInteropService?.StopDesktopHandler();
                 return null;
             }
         }
