@@ -13,18 +13,18 @@ namespace VeltaLio.Application.Agent.Services
         /// <summary>
         /// Passed as the version argument of MFStartup.
         /// </summary>
-        private const int MF_VERSION = 0x00000100;
+        private const int MF_VERSION = 0x00020070;
 
         private const int MFSTARTUP_FULL = 0;
 
         /// <param name="version"></param>
         /// <param name="dwFlags"></param>
         /// <returns></returns>
-        [DllImport(MediaFoundationDll, EntryPoint = "MFStartup", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(MediaFoundationDll, EntryPoint = "MFStartup", CallingConvention = CallingConvention.StdCall)]
         private static extern int MFStartup(int version, int dwFlags);
 
         /// <returns></returns>
-        [DllImport(MediaFoundationDll, EntryPoint = "MFShutdown", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(MediaFoundationDll, EntryPoint = "MFShutdown", CallingConvention = CallingConvention.StdCall)]
         private static extern int MFShutdown();
 
         /// <summary>
