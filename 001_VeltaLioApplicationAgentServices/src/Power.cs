@@ -140,8 +140,8 @@ namespace VeltaLio.Application.Agent.Services
         /// <returns></returns>
         private static string GetBatteryLevel(out string IsCharging)
         {
-            // The level is not measured. It is inferred from the status code, for example status 6
-            // gives "40" and status 4 gives "5".
+            // The level is read from the reported remaining charge. Only when that is unavailable is
+            // it inferred from the status code, for example status 6 gives "40" and status 4 gives "5".
             var blevel = 0;
             // Only statuses 2 and 6 to 9 report "Charging". Every other code, including unparsable
             // input, keeps "Not Charging".
@@ -190,7 +190,12 @@ namespace VeltaLio.Application.Agent.Services
                     break;
             }
 
-            // Unmatched status codes, including 0 from a failed parse, leave the level at "0".
+            int charge;
+            if (int.TryParse(ManagementHelper.GetClassProperty("win32_battery", "EstimatedChargeRemaining"), out charge))
+                blevel = charge;
+
+            // Without a reported charge, unmatched status codes, including 0 from a failed parse,
+            // leave the level at "0".
             return blevel.ToString();
 
         }
