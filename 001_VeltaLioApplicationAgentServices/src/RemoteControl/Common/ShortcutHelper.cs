@@ -28,13 +28,13 @@ namespace VeltaLio.Application.Agent.Services.RemoteControl.Common
 
             foreach (var set in settings)
             {
-                if (set.ToLower().StartsWith("data"))
+                if (set.Length > 4 && set.ToLower().StartsWith("data"))
                 {
                     // Substring(5) drops the four-letter key plus one separator character. For
                     // example, "data=" is removed.
                     ParseXML(set.Substring(5, set.Length - 5), parsedData);
                 }
-                else if (set.ToLower().StartsWith("args"))
+                else if (set.Length > 4 && set.ToLower().StartsWith("args"))
                 {
                     parsedData.args = set.Substring(5, set.Length - 5)?.Trim(new char[] { '"' });
 
