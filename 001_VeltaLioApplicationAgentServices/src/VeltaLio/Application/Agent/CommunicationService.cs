@@ -35,6 +35,8 @@ namespace VeltaLio.Application.Agent
         private JPipeServer server;
         private IChannelWaitable<JMessage> presentationClient;
         private ManualResetEventSlim clientWaitHandle;
+        private readonly object waitLock = new object();
+        private int waiterCount;
         private Action onClose;
         private readonly ConcurrentDictionary<int, IChannelWaitable<JMessage>> clients;
         private readonly IPersistentDataContainer persistentDataContainer;
@@ -77,6 +79,7 @@ namespace VeltaLio.Application.Agent
         {
             using (var tokenSource = new CancellationTokenSource())
             {
+                ManualResetEventSlim waitHandle = null;
                 try
                 {
                     tokenSource.CancelAfter(timeout);
@@ -87,15 +90,20 @@ namespace VeltaLio.Application.Agent
                         // Yielding lets the caller resume before the synchronous Wait below blocks
                         // a thread.
                         await Task.Yield();
-                        // Any earlier handle is disposed before a new one is created. The handle
-                        // lives only while someone is waiting. With no waiter, the Set in the bind
-                        // handler is skipped.
-                        this.clientWaitHandle?.Dispose();
-                        using (this.clientWaitHandle = new ManualResetEventSlim())
+                        // Concurrent callers share one handle. The handle lives only while someone
+                        // is waiting. With no waiter, the Set in the bind handler is skipped.
+                        lock (this.waitLock)
+                        {
+                            this.clientWaitHandle = this.clientWaitHandle ?? new ManualResetEventSlim();
+                            this.waiterCount++;
+                            waitHandle = this.clientWaitHandle;
+                        }
+                        // A client that bound before the handle existed is seen by this check.
+                        if (this.presentationClient is null)
                         {
                             // If the timeout (in ms) elapses, this throws
                             // OperationCanceledException. The catch logs it, and null is returned.
-                            this.clientWaitHandle.Wait(tokenSource.Token);
+                            waitHandle.Wait(tokenSource.Token);
                         }
                     }
                 }
@@ -105,9 +113,19 @@ namespace VeltaLio.Application.Agent
                 }
                 finally
                 {
-                    // The handle is nulled here so a later bind never Sets an already-disposed
-                    // handle.
-                    this.clientWaitHandle = null;
+                    // The last waiter nulls and disposes the handle so a later bind never Sets an
+                    // already-disposed handle.
+                    if (waitHandle != null)
+                    {
+                        lock (this.waitLock)
+                        {
+                            if (--this.waiterCount == 0)
+                            {
+                                this.clientWaitHandle = null;
+                                waitHandle.Dispose();
+                            }
+                        }
+                    }
                 }
                 Logger.Log($"{nameof(CommunicationService)}.{nameof(GetPresentationClientAsync)} presentationClient isNull? {this.presentationClient is null}"
                     , this.presentationClient is null ? LogLevel.Warning : LogLevel.Info);
@@ -286,7 +304,10 @@ namespace VeltaLio.Application.Agent
                             this.presentationClient = jClient;
                             // This wakes a caller blocked in GetPresentationClientAsync.
                             // presentationClient is assigned first so the woken caller sees it.
-                            this.clientWaitHandle?.Set();
+                            lock (this.waitLock)
+                            {
+                                this.clientWaitHandle?.Set();
+                            }
                             this.clients.TryAdd(jClient.GetHashCode(), jClient);
                             resp.SetData(new ActionStatus { Status = StatusResults.Success });
                             Logger.LogInformation(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Presentation client connected: {impersonationUserName}");
@@ -669,6 +690,7 @@ namespace VeltaLio.Application.Agent
                             {
                                 resp.SetData(new ActionStatus { Status = StatusResults.Failure });
                                 Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel:{jClient.GetHashCode()}, Tag:{jClient.GetTag<string>()}");
+                                await jClient.SendAsync(resp).SuppressContextFlow();
                                 break;
                             }
                             else
@@ -717,6 +739,7 @@ namespace VeltaLio.Application.Agent
                             {
                                 resp.SetData(new ActionStatus { Status = StatusResults.Failure });
                                 Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel:{jClient.GetHashCode()}, Tag:{jClient.GetTag<string>()}");
+                                await jClient.SendAsync(resp).SuppressContextFlow();
                                 break;
                             }
                             this.channelDataContainer?.Lazy();
