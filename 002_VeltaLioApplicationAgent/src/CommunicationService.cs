@@ -151,6 +151,8 @@ namespace VeltaLio.Application.Agent
                     client.Dispose();
                 }
             }
+
+            presentationClient = null;
         }
 
         /// <summary>
@@ -290,7 +292,9 @@ namespace VeltaLio.Application.Agent
                                         // when the device is already enrolled. A new device
                                         // reaches ConnectOnce through the enroll action instead.
                                         int deviceOwnership = SettingsDataContainer.Local.GetValue<int>("DeviceOwnership");
-                                        await deviceController.ConnectOnce(deviceOwnership, 30000).SuppressContextFlow();				
+                                        _ = deviceController.ConnectOnce(deviceOwnership, 30000).ContinueWith(
+                                            t => Logger.LogError(nameof(CommunicationService), nameof(OnChannelMessageReceived), t.Exception),
+                                            TaskContinuationOptions.OnlyOnFaulted);
                                     }
                                 }
                             }
