@@ -1740,9 +1740,10 @@ namespace VeltaLio.Application.Agent
 
         public async Task SendClipboardData(Communication.Models.ClipboardData data)
         {
-            // When rc_tool is null the awaited expression is null and throws a
-            // NullReferenceException.
-            await rc_tool?.SendClipboardData(data.DataFormat, data.PlainText, data.HtmlText);
+            // When rc_tool is null nothing is sent.
+            var tool = rc_tool;
+            if (tool != null)
+                await tool.SendClipboardData(data.DataFormat, data.PlainText, data.HtmlText);
         }
 
         public List<ClipboardFormat> GetClipboardSupportedFormats()
