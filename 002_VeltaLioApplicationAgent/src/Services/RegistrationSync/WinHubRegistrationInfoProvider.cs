@@ -159,7 +159,15 @@ namespace VeltaLio.Application.Agent.Services.RegistrationSync
                 PipeDirection.InOut
                 );
 
-            await client.ConnectAsync(timeoutMs);
+            try
+            {
+                await client.ConnectAsync(timeoutMs);
+            }
+            catch
+            {
+                client.Dispose();
+                throw;
+            }
 
             return client;
         }
