@@ -338,7 +338,7 @@ namespace VeltaLio.Application.Localization
                     {
                         dic = new Dictionary<string, string>();
 
-                        locale = ele.Attributes().FirstOrDefault(a => a.Name.LocalName == "locale").Value;
+                        locale = ele.Attributes().FirstOrDefault(a => a.Name.LocalName.ToLower() == "locale").Value;
 
                         if (!list.Any(c => c.Key == locale))
                         {
