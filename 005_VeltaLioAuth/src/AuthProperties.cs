@@ -103,9 +103,11 @@ namespace VeltaLio.Auth
                 userConsentedTools = new UserConsentedTools(handle);
             }
 
-            // Adds without checking, so repeat authentications can store duplicates of a module
-            // id.
-            userConsentedTools.Tools.Add(moduleId);
+            // Adds the module id only if it is not already stored.
+            if (!userConsentedTools.Tools.Contains(moduleId))
+            {
+                userConsentedTools.Tools.Add(moduleId);
+            }
             userConsentedTools.IsInitialAuthenticationCompleted = true;
             SettingsDataContainer.Local.SetValue("UserConsentedTools", userConsentedTools);
         }
