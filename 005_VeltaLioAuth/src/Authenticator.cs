@@ -244,7 +244,7 @@ namespace VeltaLio.Auth
                     nameof(CheckEligibility),
                     $"DeviceOwnershipType: {deviceModeInstance.DeviceOwnership}; Connection mode: Unattended");
 
-                return await GetUserAcceptanceAsync(handle, deviceMode);
+                return await GetUserAcceptanceAsync(handle, moduleId);
             }
 
             Logger.LogVerbose(nameof(Authenticator), nameof(CheckEligibility), "Fallback. Connection mode: " + deviceMode);
@@ -253,8 +253,8 @@ namespace VeltaLio.Auth
         }
 
         /// <summary>
-        /// The second parameter receives the connection mode from callers, not a module id, and is
-        /// passed on as such.
+        /// The second parameter is passed on as the tool id for the prompt and the
+        /// initial-authentication lookup.
         /// </summary>
         private async Task<Tuple<ushort, bool>> GetUserAcceptanceAsync(string handle, ushort moduleId)
         {
