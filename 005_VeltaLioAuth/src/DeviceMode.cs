@@ -242,9 +242,10 @@ namespace VeltaLio.Auth
             catch (Exception e)
             {
                 VeltaLio.Diagnostics.Logger.LogError(nameof(DeviceModeHelperMac), nameof(LockWorkStation), e);
+                return false;
             }
 
-            // Returns true even when the native call threw.
+            // Returns true only when the native call completed.
             return true;
         }
 
