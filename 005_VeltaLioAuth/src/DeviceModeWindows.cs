@@ -60,14 +60,13 @@ namespace VeltaLio.Auth
 
         public void SetDesktopSessionInfo(DesktopSessionInfo sessionInfo)
         {
-            // This log line dereferences MdmAssignedAccess, so a session with a null
-            // MdmAssignedAccess throws here before anything is stored.
-            Logger.LogVerbose(nameof(DeviceModeWindows), nameof(this.SetDesktopSessionInfo), $"SessionInfo SessionIdentifier: {sessionInfo.SessionId}, SID: {sessionInfo.Sid}, User: {sessionInfo.CurrentUser}, Config: {sessionInfo.MdmAssignedAccess.Configuration}");
+            // This log line tolerates a session with a null MdmAssignedAccess.
+            Logger.LogVerbose(nameof(DeviceModeWindows), nameof(this.SetDesktopSessionInfo), $"SessionInfo SessionIdentifier: {sessionInfo.SessionId}, SID: {sessionInfo.Sid}, User: {sessionInfo.CurrentUser}, Config: {sessionInfo.MdmAssignedAccess?.Configuration}");
             // Assigning first and then replacing MdmAssignedAccess keeps this instance's access
             // object separate from the one the caller passed in.
             this.sessionInfo = sessionInfo;
-            this.sessionInfo.MdmAssignedAccess = new MdmAssignedAccess(sessionInfo.MdmAssignedAccess);
-            Logger.LogVerbose(nameof(DeviceModeWindows), nameof(this.SetDesktopSessionInfo), $"SessionInfo SessionIdentifier: {this.sessionInfo.SessionId}, SID: {this.sessionInfo.Sid}, User: {this.sessionInfo.CurrentUser}, Config: {this.sessionInfo.MdmAssignedAccess.Configuration}");
+            this.sessionInfo.MdmAssignedAccess = sessionInfo.MdmAssignedAccess == null ? null : new MdmAssignedAccess(sessionInfo.MdmAssignedAccess);
+            Logger.LogVerbose(nameof(DeviceModeWindows), nameof(this.SetDesktopSessionInfo), $"SessionInfo SessionIdentifier: {this.sessionInfo.SessionId}, SID: {this.sessionInfo.Sid}, User: {this.sessionInfo.CurrentUser}, Config: {this.sessionInfo.MdmAssignedAccess?.Configuration}");
         }
 
         public int DeviceOwnership
@@ -93,7 +92,7 @@ namespace VeltaLio.Auth
                 }
 
                 // Lower-casing lets the substring checks match any casing of the edition name.
-                osName = osName.ToLower();
+                osName = osName.ToLowerInvariant();
 
                 // Determines if the OS is IOT/LTSC or not
                 if (osName.Contains("iot") || osName.Contains("ltsc"))
