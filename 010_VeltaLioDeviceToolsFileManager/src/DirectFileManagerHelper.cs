@@ -107,14 +107,14 @@ namespace VeltaLio.Device.Tools.FileManager
             var cts = new CancellationTokenSource();
             m_cancellationTokens[sessionId] = cts;
 
-            var thread = new Thread(() => __CopyLocal(sessionId, cts.Token));
+            var thread = new Thread(() => __CopyLocal(sessionId, cts.Token).GetAwaiter().GetResult());
             thread.IsBackground = true;
             thread.Start();
 
             m_threadMonitorDict[sessionId] = thread;
         }
 
-        private async void __CopyLocal(string sessionId, CancellationToken cancellationToken)
+        private async Task __CopyLocal(string sessionId, CancellationToken cancellationToken)
         {
             var info = AppLocalDataHelper.Instance.State.FileTransferStates[sessionId];
 
@@ -669,6 +669,13 @@ namespace VeltaLio.Device.Tools.FileManager
             try
             {
                 DirectoryInfo sourceFolderInfo = new DirectoryInfo(folderPath);
+                if (sourceFolderInfo.Exists)
+                {
+                    using (var entries = sourceFolderInfo.EnumerateFileSystemInfos().GetEnumerator())
+                    {
+                        entries.MoveNext();
+                    }
+                }
                 isAccessible = true;
             }
             catch (UnauthorizedAccessException ex)
@@ -971,7 +978,7 @@ namespace VeltaLio.Device.Tools.FileManager
             {
                 Logger.LogError(SourceName, nameof(PerformCompressionAsync), "InternalError ex = " + ex?.ToString());
 
-                dataPost.Status = CompressionOperationStatus.CompressDataCancelled;
+                dataPost.Status = CompressionOperationStatus.CompressDataInternalError;
                 await listener.SendAsync(dataPost).SuppressContextFlow();
                 Cleanup(sessionId);
             }
