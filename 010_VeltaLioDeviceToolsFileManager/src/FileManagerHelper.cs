@@ -574,6 +574,9 @@ namespace VeltaLio.Device.Tools.FileManager
       {
         Logger.LogError("FileManagerHelper", "Commit", ex);
 
+        res.CommandResponse = FileOperationStatus.internal_error;
+        res.Message = ex.Message;
+
         return false;
       }
       finally
@@ -616,7 +619,7 @@ namespace VeltaLio.Device.Tools.FileManager
         switch (ti.OperationId)
         {
           case FileManagerClassID.GetFileCommandId:
-            fmManager?.SaveFileManagerAuditLogs(FileManagerEvent.PutFileCommand, "[" + ti.SourceFile + "] " + InternationalizationManager.Instance.GetPropertyValue("Upload") + " " + InternationalizationManager.Instance.GetPropertyValue("Aborted"));
+            fmManager?.SaveFileManagerAuditLogs(FileManagerEvent.GetFileCommand, "[" + ti.SourceFile + "] " + InternationalizationManager.Instance.GetPropertyValue("Upload") + " " + InternationalizationManager.Instance.GetPropertyValue("Aborted"));
 
             break;
           case FileManagerClassID.PutFileCommandId:
@@ -699,6 +702,8 @@ namespace VeltaLio.Device.Tools.FileManager
         // Only UnauthorizedAccessException is caught here. An empty or null path throws to the
         // caller.
         var dirInfo = new DirectoryInfo(folderPath);
+        if (dirInfo.Exists)
+          dirInfo.EnumerateFileSystemInfos().Any();
         status = true;
       }
       catch (UnauthorizedAccessException ex)
