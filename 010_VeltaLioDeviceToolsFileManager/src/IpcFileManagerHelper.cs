@@ -198,9 +198,11 @@ namespace VeltaLio.Device.Tools.FileManager
         private delegate int get_system_drive_delegate(out IntPtr arrayPtr, out int count);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool check_access_delegate(IntPtr folder_utf8);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool check_if_size_available_delegate(IntPtr dir_utf8, ulong fileSize);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -216,6 +218,7 @@ namespace VeltaLio.Device.Tools.FileManager
         /// names_array is a native array of count pointers, each to a NUL-terminated UTF-8 string.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool exists_delegate([MarshalAs(UnmanagedType.I1)] bool isDir, IntPtr names_array, int count);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -225,12 +228,15 @@ namespace VeltaLio.Device.Tools.FileManager
         private delegate long get_directory_size_delegate(IntPtr dir_utf8);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool create_delegate(IntPtr name_utf8, [MarshalAs(UnmanagedType.I1)] bool isDir, out int status);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool delete_delegate(IntPtr name_utf8, [MarshalAs(UnmanagedType.I1)] bool isDir, out int status);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [return: MarshalAs(UnmanagedType.I1)]
         private delegate bool fm_rename_delegate(IntPtr name_utf8, IntPtr newName_utf8, out int status);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
