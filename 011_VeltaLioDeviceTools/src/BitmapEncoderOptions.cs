@@ -95,8 +95,7 @@ namespace VeltaLio.Device.Tools
 		public int ScaledHeight { get; set; }
 
 		/// <summary>
-		/// Scales only when both target sides are set and both differ from the source; a change in
-		/// one side alone is ignored.
+		/// Scales only when both target sides are set and at least one differs from the source.
 		/// </summary>
 		public bool ShouldScale(Size size)
 		{
@@ -105,7 +104,7 @@ namespace VeltaLio.Device.Tools
 
 		public bool ShouldScale(int width, int height)
 		{
-			return ScaledWidth > 0 && ScaledHeight > 0 && ScaledWidth != width && ScaledHeight != height;
+			return ScaledWidth > 0 && ScaledHeight > 0 && (ScaledWidth != width || ScaledHeight != height);
 		}
 
 		/// <summary>
