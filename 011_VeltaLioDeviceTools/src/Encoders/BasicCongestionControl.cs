@@ -88,9 +88,9 @@ namespace VeltaLio.Device.Tools.Encoders
                 return currentBitrateBps;
             }
 
-            // Wraps the counter back below the window size so CanAdjust turns false and the next
+            // Resets the counter so CanAdjust turns false and the next
             // adjustment waits for another full window of sent frames.
-            framesSinceLastAdjustment %= measurements.WindowSizeInFrames;
+            framesSinceLastAdjustment = 0;
             var averageRtt = measurements.WeightedAverageRtt();
             var pendingFramesCount = measurements.PendingFrames();
 
