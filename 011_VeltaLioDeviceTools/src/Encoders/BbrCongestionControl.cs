@@ -320,13 +320,13 @@ namespace VeltaLio.Device.Tools.Encoders
 
             if (ExitProbeRtt())
             {
-                // Update the minimum values if the current values are lower than the frozen values.
-                if (minRtt < freezeMinRtt)
+                // Restore the frozen values where they are better than the fresh samples.
+                if (minRtt > freezeMinRtt)
                 {
                     minRtt = freezeMinRtt;
                 }
 
-                if (MaxBandwidthBps > freezeMaxBandwidthBps)
+                if (MaxBandwidthBps < freezeMaxBandwidthBps)
                 {
                     MaxBandwidthBps = freezeMaxBandwidthBps;
                 }
