@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 using VeltaLio.Diagnostics;
 using static VeltaLio.Tools.RemoteControl.DeviceInformation.FeatureCapability.RC;
 
@@ -177,7 +178,7 @@ public static class CodecParametersUtils
 
     // Scaling is optional. A missing or unparsable value keeps the 1.0 already set above and logs
     // a warning rather than failing the whole parse.
-    if (codecParameters.ContainsKey("selected-scaling-factor") && float.TryParse(codecParameters["selected-scaling-factor"], out float scalingFactor))
+    if (codecParameters.ContainsKey("selected-scaling-factor") && float.TryParse(codecParameters["selected-scaling-factor"], NumberStyles.Float, CultureInfo.InvariantCulture, out float scalingFactor))
     {
       // The accepted range is (0, 1], so scaling can only shrink the capture, never enlarge it.
       if (scalingFactor <= 0 || scalingFactor > 1)
