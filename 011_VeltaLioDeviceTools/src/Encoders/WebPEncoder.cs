@@ -355,9 +355,25 @@ namespace VeltaLio.Device.Tools.Encoders
             /// <summary>
             /// padding for later use. Value = 116.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 13, ArraySubType = UnmanagedType.U4)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 3, ArraySubType = UnmanagedType.U4)]
 #pragma warning disable S1144 // Unused private types or members should be removed
             readonly uint[] pad3;
+
+            /// <summary>
+            /// pointer-sized padding for later use. Value = 128.
+            /// </summary>
+            readonly IntPtr padPtr1;
+
+            /// <summary>
+            /// pointer-sized padding for later use. Value = 132.
+            /// </summary>
+            readonly IntPtr padPtr2;
+
+            /// <summary>
+            /// padding for later use. Value = 136.
+            /// </summary>
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8, ArraySubType = UnmanagedType.U4)]
+            readonly uint[] pad3Tail;
 #pragma warning restore S1144 // Unused private types or members should be removed
 
             /// <summary>
@@ -373,9 +389,9 @@ namespace VeltaLio.Device.Tools.Encoders
             /// <summary>
             /// padding for later use. Value = 176. Total size: 184.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2, ArraySubType = UnmanagedType.U4)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2, ArraySubType = UnmanagedType.SysInt)]
 #pragma warning disable S1144 // Unused private types or members should be removed
-            private readonly uint[] pad4;
+            private readonly IntPtr[] pad4;
 #pragma warning restore S1144 // Unused private types or members should be removed
         }
 #pragma warning restore SA1652 // Enable XML documentation output.
