@@ -63,6 +63,10 @@ namespace VeltaLio.Device.Tools
 					return false;
 				}
 			}
+			if (gcHandle.IsAllocated && !ReferenceEquals(gcHandle.Target, Buffer))
+			{
+				gcHandle.Free();
+			}
 			if (!gcHandle.IsAllocated)
 			{
 				gcHandle = GCHandle.Alloc(Buffer, GCHandleType.Pinned);
