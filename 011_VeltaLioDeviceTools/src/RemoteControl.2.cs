@@ -78,6 +78,8 @@ namespace VeltaLio.Device.Tools
             if (streamers.TryRemove(deviceId, out var streamer))
             {
                 streamer.Dispose();
+                if (activeScreenStreamer == streamer)
+                    activeScreenStreamer = null; // Prevent stale routing to the removed streamer instance.
 
                 Logger.Log($"OnDisplayChanged.. ScreenStreamer getting disposed. Removed e.Device.Id= {deviceId}", null);
             }
@@ -273,12 +275,12 @@ namespace VeltaLio.Device.Tools
             }
 
 
-            if (!streamers.ContainsKey(displayId))
+            if (!streamers.TryGetValue(displayId, out var existing))
             {
                 return null;
             }
 
-            return streamers[displayId];
+            return existing;
         }
 
 
