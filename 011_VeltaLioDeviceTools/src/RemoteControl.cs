@@ -318,7 +318,7 @@ namespace VeltaLio.Device.Tools
                 var scalingFactorParam = codecParameters.Find(x => x.Name == "selected-scaling-factor");
                 if (scalingFactorParam != null)
                 {
-                    scalingFactorParam.Value = scalingFactor.ToString();
+                    scalingFactorParam.Value = scalingFactor.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -493,11 +493,11 @@ namespace VeltaLio.Device.Tools
                         type = NextSecureInt(ran, 1, 36);
                         if (type >= 1 & type <= 10)
                         {
-                            pin = pin + Convert.ToChar(NextSecureInt(ran, 48, 57)).ToString();
+                            pin = pin + Convert.ToChar(NextSecureInt(ran, 48, 58)).ToString();
                         }
                         if (type >= 11 & type <= 36)
                         {
-                            pin = pin + Convert.ToChar(NextSecureInt(ran, 97, 122)).ToString();
+                            pin = pin + Convert.ToChar(NextSecureInt(ran, 97, 123)).ToString();
                         }
                     }
                 }
