@@ -170,10 +170,10 @@ namespace VeltaLio.Device.Tools
                 // is lost or counted twice.
                 lock (this.samplerLock)
                 {
-                    // When no frame arrived in the interval the frame count is zero, the division
-                    // throws, the catch logs it and the counters are not cleared.
-                    latency = (uint)(this.latencySum / this.frames);
-                    throughput = (uint)(this.throughputSum / this.frames);
+                    // When no frame arrived in the interval the frame count is zero, the averages
+                    // are taken as zero and the counters are still cleared.
+                    latency = this.frames > 0 ? (uint)(this.latencySum / this.frames) : 0;
+                    throughput = this.frames > 0 ? (uint)(this.throughputSum / this.frames) : 0;
                     // For example 120 frames over the 5 second period gives 24 fps.
                     fps = (ushort)(this.frames / 5);
 
