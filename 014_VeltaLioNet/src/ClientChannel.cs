@@ -36,7 +36,16 @@ namespace VeltaLio.Net
 
         public void SetFramer(Framer framer)
         {
+            if (this.framer != null)
+            {
+                this.framer.Deframed -= this.OnFramerDeframed;
+            }
+
             this.framer = framer;
+            if (this.framer != null)
+            {
+                this.framer.Deframed += this.OnFramerDeframed;
+            }
         }
 
         public event ReceivedEventHandler Received
@@ -169,10 +178,16 @@ namespace VeltaLio.Net
 #pragma warning disable S2485
             try
             {
-                (this.handlers[DISCONNECTED_EVENT] as EventHandler)?.Invoke(this, EventArgs.Empty);
-                if (!this.abortCancellationTokenSource.IsCancellationRequested)
+                try
                 {
-                    this.abortCancellationTokenSource.Cancel(true);
+                    (this.handlers[DISCONNECTED_EVENT] as EventHandler)?.Invoke(this, EventArgs.Empty);
+                }
+                finally
+                {
+                    if (!this.abortCancellationTokenSource.IsCancellationRequested)
+                    {
+                        this.abortCancellationTokenSource.Cancel(true);
+                    }
                 }
             }
             catch (Exception ex)
