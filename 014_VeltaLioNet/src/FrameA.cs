@@ -44,7 +44,7 @@ namespace VeltaLio.Net
             if (data[0] == StartFlag && data[1] == ADFlag && data[2] == BDFlag)
             {
                 var length = ((uint)data[3] << (3 * 8)) + ((uint)data[4] << (2 * 8)) + ((uint)data[5] << 8) + data[6];
-                if (length <= 0)
+                if (length < TotalFlagLength || length > data.Length)
                 {
                     return false;
                 }
