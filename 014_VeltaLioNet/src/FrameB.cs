@@ -45,7 +45,7 @@ namespace VeltaLio.Net
             if (data[0] == BeginFlag && data[1] == MagicNumHigh && data[2] == MagicNumLow)
             {
                 var length = ((uint)data[3] << (3 * 8)) + ((uint)data[4] << (2 * 8)) + ((uint)data[5] << 8) + data[6];
-                if (length <= 0)
+                if (length < 8 || length > data.Length)
                 {
                     return false;
                 }
