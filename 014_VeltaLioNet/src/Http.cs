@@ -167,7 +167,7 @@ namespace VeltaLio.Net
 		{
 			try
 			{
-				return GetBytesAsync(url).GetAwaiter().GetResult();
+				return Task.Run(() => GetBytesAsync(url)).GetAwaiter().GetResult();
 			}
 			catch (Exception ex)
 			{
@@ -285,13 +285,14 @@ namespace VeltaLio.Net
 		/// </summary>
 		internal static void RefreshHttpClient()
 		{
-			if (_httpClient.IsValueCreated)
+			lock (_proxyLock)
 			{
-				_httpClient.Value?.Dispose();
+				// The previous client is not disposed here, because requests on other threads may
+				// still be using it; it is released once no longer referenced.
+				// Building is deferred so the next request picks up the current proxy credentials and
+				// bearer token.
+				_httpClient = new Lazy<HttpClient>(CreateHttpClient, LazyThreadSafetyMode.ExecutionAndPublication);
 			}
-			// Building is deferred so the next request picks up the current proxy credentials and
-			// bearer token.
-			_httpClient = new Lazy<HttpClient>(CreateHttpClient, LazyThreadSafetyMode.ExecutionAndPublication);
 		}
 
 		public static async Task<string> PostAsync(string url, string content, string contentType = ContentTypes.Xml, bool isEnableCompression = false)
@@ -528,11 +529,11 @@ namespace VeltaLio.Net
 			var retryCount = 0;
 			while (retryCount < 3)
 			{
+				// Each attempt gets its own five-minute token, so a retry is not cut short by
+				// time spent on earlier attempts.
+				using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
 				try
 				{
-					// Each attempt gets its own five-minute token, so a retry is not cut short by
-					// time spent on earlier attempts.
-					using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
 					return await httpFunction(cts.Token).ConfigureAwait(continueOnCapturedContext: false);
 				}
 				catch (HttpRequestException ex) when (ex.Message.Contains("401") || ex.Message.Contains("Unauthorized"))
@@ -560,15 +561,16 @@ namespace VeltaLio.Net
 						throw;
 					}
 					retryCount++;
-					if (retryCount < 3)
+					if (retryCount >= 3)
 					{
-						await Task.Delay(1000);
+						throw;
 					}
+					await Task.Delay(1000);
 				}
-				catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException)
+				catch (TaskCanceledException ex) when (ex.InnerException is TimeoutException || cts.IsCancellationRequested)
 				{
-					// Only cancellations with a TimeoutException inner exception are treated as
-					// timeouts. Other cancellations fall to the general catch.
+					// Cancellations with a TimeoutException inner exception, or from this attempt's
+					// own token, are treated as timeouts. Other cancellations fall to the general catch.
 					Logger.Log($"Http.InvokeHttpMethodAsync: Timeout occurred. Retry {retryCount + 1}/{3}", "DEBUG");
 					retryCount++;
 					if (retryCount >= 3)
@@ -584,8 +586,7 @@ namespace VeltaLio.Net
 				}
 			}
 
-			// Reached only when the third attempt ends in a 407 for which credentials were
-			// supplied. The caller then gets default(T), such as null.
+			// Not reached in practice: every attempt returns or throws by the third one.
 			return default;
 		}
 
