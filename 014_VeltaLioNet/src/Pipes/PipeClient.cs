@@ -120,6 +120,7 @@ namespace VeltaLio.Net.Pipes
         {
             try
             {
+                pipeClientStream?.Dispose();
                 name = @"\\" + serverName + @"\" + pipeName;
                 
                 pipeClientStream =
