@@ -87,7 +87,9 @@ namespace VeltaLio.Net.Pipes
         protected virtual void BeginAccept()
         {
             Logger.LogVerbose("PipeServer", "BeginAccept", "enter for pipeName = " + this.pipeName );
+            var previousPipeServer = pipeServer;
             pipeServer = CreatePipeServerStream();
+            previousPipeServer?.Dispose();
             SetPipePermissions();
 
             while (IsOpen)
@@ -114,6 +116,7 @@ namespace VeltaLio.Net.Pipes
                 catch (Exception ex)
                 {
                     Logger.LogError("PipeServer", "BeginAccept", ex);
+                    OnClose();
                 }
             }
         }
@@ -157,23 +160,28 @@ namespace VeltaLio.Net.Pipes
 
         protected virtual void ProcessWaitForConnectionResult(IAsyncResult ar)
         {
+            NamedPipeServerStream localPipeServer = null;
             try
             {
                 pipeServer = CreatePipeServerStream();
                 Logger.LogVerbose("PipeServer", "ProcessWaitForConnectionResult", "enter ProcessWaitForConnectionResult for pipeName = " + this.pipeName);
-                var localPipeServer = ar.AsyncState as NamedPipeServerStream;
+                localPipeServer = ar.AsyncState as NamedPipeServerStream;
                 localPipeServer.EndWaitForConnection(ar);
                 Logger.LogVerbose("PipeServer", "ProcessWaitForConnectionResult", "EndWaitForConnection for pipeName = " + this.pipeName);
-                OnChannelConnected(localPipeServer);
+                var connectedPipeServer = localPipeServer;
+                localPipeServer = null;
+                OnChannelConnected(connectedPipeServer);
             }
             catch (InvalidOperationException ex)
             {
                 Logger.LogError("PipeServer", "ProcessWaitForConnectionResult", ex);
+                localPipeServer?.Dispose();
                 OnClose();
             }
             catch (Exception ex)
             {
                 Logger.LogError("PipeServer", "ProcessWaitForConnectionResult", ex);
+                localPipeServer?.Dispose();
             }
         }
 
