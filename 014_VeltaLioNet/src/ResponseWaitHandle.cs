@@ -34,6 +34,8 @@ namespace VeltaLio.Net
             if (resWaitHandle != null && Interlocked.Exchange(ref waiting, 1) == 0)
             {
                 resWaitHandle.Reset();
+                if (tcs != null && tcs.Task.IsCompleted)
+                    resWaitHandle.Set();
                 bool signalled = resWaitHandle.Wait(ms);
                 Interlocked.Exchange(ref waiting, 0);
                 return signalled;
@@ -51,7 +53,7 @@ namespace VeltaLio.Net
             if (IsDisposed)
                 return false;
 
-            // Unlike Wait, this uses the task source, which stays completed, so a response set
+            // This uses the task source, which stays completed, so a response set
             // before the call returns true immediately.
             if (resWaitHandle != null && Interlocked.Exchange(ref waiting, 1) == 0 && tcs != null)
             {
@@ -83,8 +85,8 @@ namespace VeltaLio.Net
 
         private void Signal()
         {
-            resWaitHandle?.Set();
             tcs?.TrySetResult(true);
+            resWaitHandle?.Set();
         }
 
         public void SetResponse(int referenceSequenceNumber, T resp)
