@@ -40,8 +40,8 @@ namespace VeltaLio.Tools.RemoteControl.BearerMessages
         protected override void ParseBearerResponseMsg(byte[] data)
         {
             // Null data counts as refused. Any non-zero first byte counts as accepted. An empty
-            // non-null array would still be indexed here.
-            if (data == null || data[0] == 0x00)
+            // non-null array also counts as refused.
+            if (data == null || data.Length == 0 || data[0] == 0x00)
             {
                 this.Accepted = false;
             }
