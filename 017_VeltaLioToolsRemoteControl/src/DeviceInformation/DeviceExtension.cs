@@ -284,7 +284,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
                 }
                 else
                 {
-                    sb.Append(e.Name + "\t" + e.Value);
+                    sb.Append(e.Name + "\t" + e.Value + "\t");
                 }
 
                 // This recurses into the element's nested extension. Depth is limited only by how
