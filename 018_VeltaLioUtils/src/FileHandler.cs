@@ -55,7 +55,8 @@ namespace VeltaLio.Utils
             return HandleException(path, () =>
             {
                 var fileInfo = new FileInfo(path); // leave it for using to dispose it
-                return fileInfo.Open(mode, access, share);
+                // Append mode only permits write access.
+                return fileInfo.Open(mode, mode == FileMode.Append && access == FileAccess.ReadWrite ? FileAccess.Write : access, share);
             });
         }
 
