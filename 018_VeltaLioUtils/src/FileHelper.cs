@@ -177,12 +177,14 @@ namespace VeltaLio.Utils
                 return false;
             }
 
+            string tmpPath = null;
+
             try
             {
                 const int bufferLength = 4096;
                 byte[] buffer = new byte[bufferLength];
 
-                string tmpPath = Path.GetTempFileName();
+                tmpPath = Path.GetTempFileName();
 
                 long totalBytesRead = 0L;
 
@@ -216,6 +218,16 @@ namespace VeltaLio.Utils
             }
             catch (Exception)
             {
+                if (tmpPath != null)
+                {
+                    try
+                    {
+                        File.Delete(tmpPath);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
             }
 
             return isCompressRequired;
