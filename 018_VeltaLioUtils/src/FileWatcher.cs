@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -11,7 +12,7 @@ namespace VeltaLio.Utils
     /// </summary>
     public class FileWatcher
     {
-        private volatile bool stopWatcher;
+        private int generation;
 
         /// <summary>
         ///  Fired when lines are added to file content.
@@ -27,7 +28,7 @@ namespace VeltaLio.Utils
         {
             // Throws on a null path before any task is started.
             path = path.Trim();
-            stopWatcher = false;
+            var run = Volatile.Read(ref generation);
             return Task.Run(() =>
             {
                 try
@@ -61,13 +62,24 @@ namespace VeltaLio.Utils
                             using (var reader = new StreamReader(fileStream))
                             {
                                 string line = string.Empty;
-                                while (!stopWatcher)
+                                var pending = new StringBuilder();
+                                while (run == Volatile.Read(ref generation))
                                 {
-                                    // read this to null as this can be empty line too.
-                                    line = reader.ReadLine();
-                                    if (line != null)
+                                    // read char by char so a line is reported only once its newline is written.
+                                    var ch = reader.Read();
+                                    if (ch == '\n')
                                     {
+                                        if (pending.Length > 0 && pending[pending.Length - 1] == '\r')
+                                        {
+                                            pending.Length--;
+                                        }
+                                        line = pending.ToString();
+                                        pending.Clear();
                                         NewLineAdded?.Invoke(this, line);
+                                    }
+                                    else if (ch != -1)
+                                    {
+                                        pending.Append((char)ch);
                                     }
                                     else
                                     {
@@ -82,10 +94,6 @@ namespace VeltaLio.Utils
                 catch (Exception)
                 {
                 }
-                finally
-                {
-                    stopWatcher = true;
-                }
             });
         }
 
@@ -94,7 +102,7 @@ namespace VeltaLio.Utils
         /// </summary>
         public void StopWatch()
         {
-            stopWatcher = true;
+            Interlocked.Increment(ref generation);
         }
     }
 }
