@@ -28,6 +28,7 @@ namespace VeltaLio.Utils.JsonHelper
                 // The replacement writes the same string whatever the property's type or value,
                 // including null.
                 prop.ValueProvider = new RedactedValueProvider();
+                prop.PropertyType = typeof(string);
             }
 
             return prop;
