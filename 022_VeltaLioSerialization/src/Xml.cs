@@ -94,7 +94,7 @@ namespace VeltaLio.Serialization
 
         public static string SerializeContract<T>(T obj, Encoding encoding)
         {
-            return SerializeContract(typeof(T), obj);
+            return SerializeContract(typeof(T), obj, encoding);
         }
 
         public static string SerializeContract(Type type, object obj)
