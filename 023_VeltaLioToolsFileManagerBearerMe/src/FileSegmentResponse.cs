@@ -45,6 +45,7 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
                 segLength = 0;
             }
 
+            this.length.Data = segLength;
             System.Buffer.BlockCopy(this.length.Convert(), 0, data, segLength, this.length.DataLength);
 
             return data;
@@ -56,16 +57,16 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
             {
                 throw new System.ArgumentNullException("data");
             }
-            // Everything before the trailing length field and the status is treated as segment
-            // data, counted from offset 0 and not from startIndex.
-            int sLen = data.Length - this.length.DataLength - this.status.DataLength;
+            // Everything from startIndex up to the trailing length field is treated as segment
+            // data.
+            int sLen = data.Length - startIndex - this.length.DataLength;
             byte[] clientData = new byte[sLen];
-            System.Buffer.BlockCopy(data, 0, clientData, 0, sLen);
+            System.Buffer.BlockCopy(data, startIndex, clientData, 0, sLen);
 
             this.segment.Parse(clientData, 0, clientData.Length);
 
             // The length field is read from just after the part treated as segment data.
-            this.length.Parse(data, sLen, data.Length);
+            this.length.Parse(data, startIndex + sLen, data.Length);
         }
     }
 }
