@@ -77,7 +77,10 @@ namespace VeltaLio.Tools.FileManager.BearerMessages
             index += this.fileType.DataLength;
             System.Buffer.BlockCopy(this.name.Convert(), 0, data, index, this.name.DataLength);
             index += this.name.DataLength;
-            System.Buffer.BlockCopy(this.fileData.Convert(), 0, data, index, fileData.Length);
+            if (fileData != null)
+            {
+                System.Buffer.BlockCopy(this.fileData.Convert(), 0, data, index, sLen);
+            }
 
             return data;
         }
