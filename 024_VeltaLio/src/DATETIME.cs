@@ -58,6 +58,7 @@ namespace VeltaLio
             _dateTime = DateTime.MinValue;
 
             _epochDate.Data = (byte)epoch;
+            OnTicksChanged();
         }
 
         public EpochDate EpochDate
