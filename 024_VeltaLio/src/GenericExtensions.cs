@@ -41,6 +41,10 @@ namespace VeltaLio
                 {
                     NullableConverter nullableConverter = new NullableConverter(objectType.AsType());
                     objectType = nullableConverter.UnderlyingType.GetTypeInfo();
+                    if (objectType.IsEnum)
+                    {
+                        return (T)Enum.Parse(objectType.AsType(), Convert.ToString(value), true);
+                    }
                 }
                 return (T)Convert.ChangeType(value, objectType.AsType());
             }
