@@ -141,13 +141,13 @@ namespace VeltaLio.Windows.Agent.App
         {
             ShowInteractiveUI("agent");
             Logger.LogInformation(nameof(DeviceHelper), nameof(OnEligibilityPrompt), $"ModuleId : {moduleId}");
-            var eligibilityResp = ModalDialogResponse.Approved;
+            var eligibilityResp = ModalDialogResponse.Canceled;
 
             JMessage jMessage = null;
             jMessage = new JMessage() { Action = "view.ui.eligibility" };
 
             // Blocks the calling thread for up to 30 s until the client connects, then up to 40 s
-            // for the reply. If nothing answers, the result stays Approved.
+            // for the reply. If nothing answers, the result stays Canceled.
             if (IPC_Presentation.IsPresentationIpcConnectedAsync(30000).GetAwaiter().GetResult())
             {
                 var response = IPC_Presentation.SendWaitAsync(jMessage, 40000)?.Result;
