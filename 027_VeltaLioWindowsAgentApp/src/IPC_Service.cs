@@ -82,14 +82,27 @@ namespace VeltaLio.Windows.Agent.App
         {
             Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelConnected), $"Send: JMessage: {jMsg}");
 
-            // Each send is awaited synchronously, so one slow client holds up the rest. If a
-            // client disconnects during the loop, OnChannelDisconnected removes it from the
-            // dictionary being enumerated, and the next step throws; nothing here catches that.
-            foreach (var hashVal in dictPipeRemoteClient.Select(item => item.Key))
+            // Sends go to a snapshot of the connected clients and run together; a client whose
+            // send fails is logged and the other clients still get the message.
+            List<KeyValuePair<int, JPipeRemoteClient>> clients;
+            lock (dictPipeRemoteClient)
             {
-                Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelConnected), $"Send client hashcode:{hashVal}: JMessage: {jMsg}");
-                dictPipeRemoteClient[hashVal].SendAsync(jMsg).GetAwaiter().GetResult();
+                clients = dictPipeRemoteClient.ToList();
             }
+
+            var sends = clients.Select(async client =>
+            {
+                try
+                {
+                    Logger.LogVerbose(nameof(IPC_Service), nameof(OnChannelConnected), $"Send client hashcode:{client.Key}: JMessage: {jMsg}");
+                    await client.Value.SendAsync(jMsg).SuppressContextFlow();
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(nameof(IPC_Service), nameof(Send), $"Send client hashcode:{client.Key} Exception: {ex}");
+                }
+            }).ToList();
+            Task.WhenAll(sends).GetAwaiter().GetResult();
         }
         #endregion
 
@@ -134,14 +147,22 @@ namespace VeltaLio.Windows.Agent.App
                 // Event: ChannelDisconnected
                 channel.Disconnected += OnChannelDisconnected;
 
-                // Begin receiving from client
-                channel.Receive();
-
                 // Clients are keyed by GetHashCode, so a second channel with the same hash makes
                 // Add throw; the catch only logs it, and that client then receives and handles
-                // commands but never gets broadcasts from Send. Registration happens after Receive
-                // has started, so a message can arrive before the client is in the dictionary.
-                dictPipeRemoteClient.Add(channel.GetHashCode(), channel);
+                // commands but never gets broadcasts from Send. Registration happens before Receive
+                // starts, so a disconnect cannot be handled before the client is in the dictionary.
+                try
+                {
+                    lock (dictPipeRemoteClient)
+                    {
+                        dictPipeRemoteClient.Add(channel.GetHashCode(), channel);
+                    }
+                }
+                finally
+                {
+                    // Begin receiving from client
+                    channel.Receive();
+                }
             }
             catch (Exception ex)
             {
@@ -162,7 +183,10 @@ namespace VeltaLio.Windows.Agent.App
 
                 // The key is the same hash code used by Add in OnChannelConnected, so the right
                 // entry is removed only while that hash stays the same for the channel's lifetime.
-                dictPipeRemoteClient.Remove((sender as PipeRemoteClient).GetHashCode());
+                lock (dictPipeRemoteClient)
+                {
+                    dictPipeRemoteClient.Remove((sender as PipeRemoteClient).GetHashCode());
+                }
 
                 (sender as PipeRemoteClient).Dispose();
             }
