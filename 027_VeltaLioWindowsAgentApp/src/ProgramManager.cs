@@ -225,6 +225,7 @@ namespace VeltaLio.Windows.Agent.App
                         {
                             Logger.LogVerbose(nameof(ProgramManager), nameof(LaunchApp), "LaunchApp: Setting the EventWaitHandle");
                             eventHandle.Set();
+                            eventHandle.Dispose();
                             return;
                         }
                     }
