@@ -19,7 +19,7 @@ namespace VeltaLio.WPF.WindowsClient
         /// listen for.
         /// </summary>
         internal static readonly int AppWindowInstance = WinApi.RegisterWindowMessage("WM_SHOWFIRSTINSTANCE|{0}",
-            Assembly.GetExecutingAssembly().GetType().GUID);
+            typeof(App).GUID);
 
         private static readonly string AppName = "VeltaLio.WPF.WindowsClient";
 
