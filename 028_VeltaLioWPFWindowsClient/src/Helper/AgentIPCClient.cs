@@ -43,24 +43,28 @@ namespace VeltaLio.WPF.WindowsClient.Helper
             // Any previous client is disposed before it is replaced, so only the newest client's
             // handlers stay subscribed.
             PipeClient?.Dispose();
-            PipeClient = new WindowsPipeClient();
-            PipeClient.Disconnected += OnDisconnected;
-            PipeClient.Received += OnReceived;
+            var pipeClient = PipeClient = new WindowsPipeClient();
+            pipeClient.Disconnected += OnDisconnected;
+            pipeClient.Received += OnReceived;
             // Connect blocks for up to timeOutMilliseconds. On failure PipeClient is set back to
-            // null, so IsConnected and the send methods treat it as closed.
-            if (PipeClient != null && PipeClient.Connect(".", PipeName, timeOutMilliseconds))
+            // null, so IsConnected and the send methods treat it as closed. A client that a later
+            // Start or disconnect replaced meanwhile is dropped and leaves the newer one alone.
+            if (pipeClient.Connect(".", PipeName, timeOutMilliseconds) && pipeClient == PipeClient && !pipeClient.IsDisposed)
             {
                 // Receive is started before Connected is raised, so listeners can send and get
                 // replies straight away.
-                PipeClient.Receive();
+                pipeClient.Receive();
                 Logger.LogVerbose(nameof(AgentIPCClient), nameof(Connect), "IPC Client started");
-                Connected?.Invoke(PipeClient, EventArgs.Empty);
+                Connected?.Invoke(pipeClient, EventArgs.Empty);
                 return true;
             }
             else
             {
-                PipeClient?.Dispose();
-                PipeClient = null;
+                pipeClient.Dispose();
+                if (pipeClient == PipeClient)
+                {
+                    PipeClient = null;
+                }
                 Logger.LogVerbose(nameof(AgentIPCClient), nameof(Connect), "IPC Client not started.");
                 return false;
             }
@@ -75,6 +79,15 @@ namespace VeltaLio.WPF.WindowsClient.Helper
         {
             try
             {
+                if (cancellationTokenSource != null && !cancellationTokenSource.IsCancellationRequested)
+                {
+                    cancellationTokenSource.Cancel();
+                }
+                if (PipeClient != null)
+                {
+                    PipeClient.Disconnected -= OnDisconnected;
+                    PipeClient.Received -= OnReceived;
+                }
                 PipeClient?.Dispose();
             }
             catch (Exception exception)
@@ -91,9 +104,10 @@ namespace VeltaLio.WPF.WindowsClient.Helper
             }
             while (!cancellationToken.IsCancellationRequested)
             {
-                // Each retry waits 500 ms and then connects with a timeout of -1. The loop ends
-                // only on a successful connect or when the token is cancelled.
-                if (await Task.Delay(500, cancellationToken).ContinueWith(t => Connect(-1), cancellationToken))
+                // Each retry waits 500 ms and then connects with a timeout of 3000 ms, so a
+                // cancelled loop ends within one try. The loop ends only on a successful connect or
+                // when the token is cancelled.
+                if (await Task.Delay(500, cancellationToken).ContinueWith(t => !cancellationToken.IsCancellationRequested && Connect(3000), cancellationToken))
                 {
                     break;
                 }
@@ -156,8 +170,8 @@ namespace VeltaLio.WPF.WindowsClient.Helper
 
         public static async Task<JMessage> SendWaitAsync(JMessage message, int timeout = 30000)
         {
-            // Returns null when no client exists. Unlike SendAsync, this does not check IsOpen.
-            return PipeClient != null ? await PipeClient.SendWaitAsync(message, timeout) :
+            // Returns null when no open client exists, like SendAsync's IsOpen check.
+            return (PipeClient?.IsOpen ?? false) ? await PipeClient.SendWaitAsync(message, timeout) :
                               (JMessage)null;
         }
     }
