@@ -139,7 +139,7 @@ namespace VeltaLio.WPF.WindowsClient.View
             {
                 var carelindex = txtContent.CaretIndex;
                 txtContent.Text = txtContent.Text.Insert(carelindex, Environment.NewLine);
-                txtContent.CaretIndex = carelindex + 1;
+                txtContent.CaretIndex = carelindex + Environment.NewLine.Length;
                 e.Handled = true;
             }
             else if (e.Key == Key.Return)
