@@ -184,6 +184,8 @@ namespace VeltaLio.Application.Agent
                 if (this.clients.TryRemove(key, out var val))
                     val.Dispose();
             }
+
+            this.presentationClient = null;
         }
 
         private void OnChannelConnected(object sender, JPipeRemoteClient channel)
@@ -344,14 +346,16 @@ namespace VeltaLio.Application.Agent
 
                                         var ownership = this.persistentDataContainer.GetValue<int>("DeviceOwnership");
                                         // On macOS an already-enrolled device reconnects once with
-                                        // the stored ownership value, waiting up to 30_000 ms (30
-                                        // s).
-                                        await this.deviceController.ConnectOnce(ownership, 30_000).SuppressContextFlow();
+                                        // the stored ownership value, for up to 30_000 ms (30 s),
+                                        // without holding up the bind.
+                                        _ = this.deviceController.ConnectOnce(ownership, 30_000).ContinueWith(
+                                            t => Logger.LogError(nameof(CommunicationService), nameof(OnChannelMessageReceived), t.Exception),
+                                            TaskContinuationOptions.OnlyOnFaulted);
                                     }
                                 }
                             }
                             // The channel joins the clients table only after the channel container
-                            // and the macOS reconnect steps have completed. Messages it sends
+                            // and the macOS push-handle steps have completed. Messages it sends
                             // before then fall into the unauthenticated branch.
                             this.clients.TryAdd(jClient.GetHashCode(), jClient);
                             resp.SetData(new ActionStatus { Status = StatusResults.Success });
