@@ -27,6 +27,8 @@ namespace VeltaLio.Application.Agent
         private JPipeServer server;
         private IChannelWaitable<JMessage> presentationClient;
         private ManualResetEventSlim clientWaitHandle;
+        private readonly object waitLock = new object();
+        private int waiterCount;
         private Action onClose;
 
         public bool ValidateClientUser { get; set; } = true;
@@ -58,6 +60,7 @@ namespace VeltaLio.Application.Agent
 
             using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource())
             {
+                ManualResetEventSlim waitHandle = null;
                 try
                 {
                     cancellationTokenSource.CancelAfter(timeout);
@@ -68,16 +71,19 @@ namespace VeltaLio.Application.Agent
                         // after the caller has already received the task.
                         await Task.Yield(); // Suppress the warning CS1998
 
-                        // Only one waiter is supported. Starting a new wait disposes the handle
-                        // that any earlier waiter may still be blocked on.
-                        clientWaitHandle?.Dispose();
-
-                        // The handle stays in the field only while this wait runs, so a bind can
-                        // Set it. The finally block clears the field again so a bind that comes
-                        // later does not touch a disposed handle.
-                        using (clientWaitHandle = new ManualResetEventSlim(false))
+                        // Concurrent callers share one handle. It stays in the field only while
+                        // someone waits, so a bind can Set it.
+                        lock (waitLock)
                         {
-                            clientWaitHandle.Wait(cancellationTokenSource.Token);
+                            clientWaitHandle = clientWaitHandle ?? new ManualResetEventSlim(false);
+                            waiterCount++;
+                            waitHandle = clientWaitHandle;
+                        }
+
+                        // A client that bound before the handle existed is seen by this check.
+                        if (presentationClient == null)
+                        {
+                            waitHandle.Wait(cancellationTokenSource.Token);
                         }
                     }
                 }
@@ -87,7 +93,19 @@ namespace VeltaLio.Application.Agent
                 }
                 finally
                 {
-                    clientWaitHandle = null;
+                    // The last waiter clears the field and disposes the handle, so a bind that
+                    // comes later does not touch a disposed handle.
+                    if (waitHandle != null)
+                    {
+                        lock (waitLock)
+                        {
+                            if (--waiterCount == 0)
+                            {
+                                clientWaitHandle = null;
+                                waitHandle.Dispose();
+                            }
+                        }
+                    }
                 }
             }
 
@@ -249,7 +267,10 @@ namespace VeltaLio.Application.Agent
                             // caller blocked in GetPresentationClientAsync finds it non-null when
                             // it wakes up.
                             presentationClient = jClient;
-                            clientWaitHandle?.Set();
+                            lock (waitLock)
+                            {
+                                clientWaitHandle?.Set();
+                            }
                             clients.TryAdd(jClient.GetHashCode(), jClient);
                             resp.SetData(new ActionStatus { Status = StatusResults.Success });
                         }
@@ -617,7 +638,7 @@ namespace VeltaLio.Application.Agent
                     case "device.enroll":
                     {
                         // Only a channel tagged "root" at bind time may enroll. Other channels get
-                        // a Failure response built for them, but it is never sent.
+                        // a Failure response.
                         if (jClient.GetTag<string>() == "root")
                         {
                             channelDataContainer?.Lazy();
@@ -648,6 +669,7 @@ namespace VeltaLio.Application.Agent
                         {
                             resp.SetData(new ActionStatus { Status = StatusResults.Failure });
                             Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel:{jClient.GetHashCode()}, Tag:{jClient.GetTag<string>()}");
+                            await jClient.SendAsync(resp).SuppressContextFlow();
                         }
 
                         break;
@@ -674,7 +696,7 @@ namespace VeltaLio.Application.Agent
                     case "unregister":
                     {
                         // Same rule as for enroll: only a root-tagged channel may unenroll, and a
-                        // refusal is logged but not sent.
+                        // refusal is logged and answered with Failure.
                         if (jClient.GetTag<string>() == "root")
                         {
                             channelDataContainer?.Lazy();
@@ -691,6 +713,7 @@ namespace VeltaLio.Application.Agent
                         {
                             resp.SetData(new ActionStatus { Status = StatusResults.Failure });
                             Logger.LogCritical(nameof(CommunicationService), nameof(OnChannelMessageReceived), $"Channel:{jClient.GetHashCode()}, Tag:{jClient.GetTag<string>()}");
+                            await jClient.SendAsync(resp).SuppressContextFlow();
                         }
 
                         break;
