@@ -232,8 +232,8 @@ namespace VeltaLio.Application.Agent.Services
         }
 
         /// <summary>
-        /// Info of the screen whose left edge is at 0, the same rule GetMultideviceInfo uses; null
-        /// when there is none. The block stays owned by this instance until Uninitialize.
+        /// Info of the screen whose top-left corner is at 0,0, the same rule GetMultideviceInfo
+        /// uses; null when there is none. The block stays owned by this instance until Uninitialize.
         /// </summary>
         public unsafe DeviceOutputDuplicationInfo* GetPrimaryDisplayInfo()
         {
@@ -241,7 +241,7 @@ namespace VeltaLio.Application.Agent.Services
                 return primaryDisplayInfoPtr;
 
             var screenInfo = GdiScreenCapture.GetAllScreenInfo();
-            int index = screenInfo.FindIndex(s => s.Item1.Left == 0);
+            int index = screenInfo.FindIndex(s => s.Item1.Left == 0 && s.Item1.Top == 0);
             if (index < 0)
                 return null;
 
