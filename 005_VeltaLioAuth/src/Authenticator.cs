@@ -133,6 +133,7 @@ namespace VeltaLio.Auth
         /// </summary>
         private async Task<Tuple<ushort, bool>> TryResolveWindowsUnattendedCompatibilityAsync(
             string handle,
+            ushort moduleId,
             ushort deviceMode,
             IDeviceMode deviceModeInstance)
         {
@@ -157,7 +158,7 @@ namespace VeltaLio.Auth
                     nameof(CheckEligibility),
                     $"DeviceOwnershipType: {deviceModeInstance.DeviceOwnership}; Connection mode: Unattended");
                 // Admin access still asks the local user, who may accept or deny the session.
-                return await GetUserAcceptanceAsync(handle, deviceMode);
+                return await GetUserAcceptanceAsync(handle, moduleId);
             }
 
             return null;
@@ -204,6 +205,7 @@ namespace VeltaLio.Auth
 
             var windowsUnattendedOverride = await TryResolveWindowsUnattendedCompatibilityAsync(
                 handle,
+                moduleId,
                 deviceMode,
                 deviceModeInstance);
 
