@@ -147,6 +147,12 @@ namespace VeltaLio.Tests.Agent
         }
 
         [Fact]
+        public async Task ClipboardDataWithoutRemoteControlIsDropped()
+        {
+            await Controller.SendClipboardData(new ClipboardData { PlainText = "text" });
+        }
+
+        [Fact]
         public async Task RegistrationSyncRegistersWhenHubAndAgentDiffer()
         {
             var trigger = new DefaultRegistrationSyncTrigger(720);

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using VeltaLio.Auth;
 using VeltaLio.Auth.SecurityDescriptor;
+using VeltaLio.Diagnostics.Device;
 using VeltaLio.Security;
 using Xunit;
 
@@ -59,6 +62,44 @@ namespace VeltaLio.Tests.Config
             {
                 Authenticator.Instance.EligibilityPrompt -= deny;
                 DeviceMode.Instance.DeviceOwnership = DeviceOwnershipType.ANY;
+            }
+        }
+
+        [Fact]
+        public void RevokedConsentStaysRevokedAfterInitialAuthentication()
+        {
+            AuthProperties.SetIsUserConsented("handle-3", FileManager, true);
+            AuthProperties.SetIsInitialAuthenticationCompleted("handle-3", FileManager);
+            AuthProperties.SetIsUserConsented("handle-3", FileManager, false);
+
+            Assert.False(AuthProperties.GetIsUserConsented("handle-3", FileManager));
+        }
+
+        [Fact]
+        public void WindowsSessionWithoutAssignedAccessIsStored()
+        {
+            var mode = new DeviceModeWindows();
+
+            mode.SetDesktopSessionInfo(new DesktopSessionInfo(1u, "sid", null, "user", true, false, true, true, false, 0, "Windows 11 Enterprise"));
+
+            Assert.True(mode.IsKioskMode);
+        }
+
+        [Fact]
+        public void IotEditionIsRecognisedUnderATurkishCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+                var mode = new DeviceModeWindows();
+                mode.SetDesktopSessionInfo(new DesktopSessionInfo(1u, "sid", new MdmAssignedAccess(), "user", true, false, false, false, false, 0, "Windows 10 IoT Enterprise"));
+
+                Assert.True(mode.IsOperatingSystemIotOrLtsc());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 
