@@ -452,6 +452,8 @@ namespace VeltaLio.Device.Tools.FileManager
             catch (Exception ex)
             {
                 Logger.LogError(SourceName, nameof(Commit), ex);
+                res.CommandResponse = FileOperationStatus.InternalError;
+                res.Message = ex.Message;
                 return false;
             }
             finally
