@@ -265,11 +265,11 @@ namespace VeltaLio.Device.Tools
         /// </summary>
         private ScreenStreamer GetScreenStreamer(int displayId, bool create = false)
         {
-            if (!streamers.ContainsKey(displayId) && create && displays.ContainsKey(displayId))
+            if (!streamers.ContainsKey(displayId) && create && displays.TryGetValue(displayId, out var display))
             {
                 streamers.AddOrUpdate(
                     key: displayId,
-                    addValueFactory: i => new ScreenStreamer(this, displayCapture, displays[displayId], imaging),
+                    addValueFactory: i => new ScreenStreamer(this, displayCapture, display, imaging),
                     updateValueFactory: (i, s) => s
                 );
             }
