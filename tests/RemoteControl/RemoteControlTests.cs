@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -172,6 +173,25 @@ namespace VeltaLio.Tests.RemoteControl
             Assert.Equal(StreamingState.Idle, tool.GetStreamingState(0));
             capture.Displays[0].Paint(Color.Blue);
             Assert.Null(session.Next<ImageFramePost>(500));
+        }
+
+        [Fact]
+        public void ConsoleScalingFactorIsReadWithItsDotUnderACommaCulture()
+        {
+            var parameters = VeltaLio.Device.Tools.Encoders.CodecParametersUtils.GetDefaultCodecParameters(capture.Displays[0], ImageEncoding.Png, false).ParametersDict;
+            parameters["selected-scaling-factor"] = "0.5";
+            var options = new BitmapEncoderOptions();
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(VeltaLio.Device.Tools.Encoders.CodecParametersUtils.TryGetBitmapEncoderOptionsFromDictionary(parameters, ref options));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(0.5f, options.ScaleFactor);
         }
 
         [Fact]
