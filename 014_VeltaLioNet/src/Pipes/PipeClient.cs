@@ -150,6 +150,7 @@ namespace VeltaLio.Net.Pipes
         {
             try
             {
+                pipeClientStream?.Dispose();
                 name = @"\\" + serverName + @"\" + pipeName;
 
                 pipeClientStream =
