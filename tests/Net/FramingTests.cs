@@ -34,6 +34,19 @@ namespace VeltaLio.Tests.Net
             Assert.Equal(second, single);
         }
 
+        [Theory]
+        [InlineData(Frame.FrameA)]
+        [InlineData(Frame.FrameB)]
+        [InlineData(Frame.FrameZ)]
+        public void DeframeItRefusesAFrameThatHasNotFullyArrived(Frame frame)
+        {
+            var framer = frame.Create();
+            var whole = framer.FrameIt(Encoding.UTF8.GetBytes("first message"));
+
+            Assert.False(framer.DeframeIt(whole.Take(10).ToArray(), out var part));
+            Assert.Null(part);
+        }
+
         [Fact]
         public async Task SocketClientSendsToAndReceivesFromALoopbackListener()
         {
