@@ -53,6 +53,17 @@ namespace VeltaLio.Tests.Net
         }
 
         [Fact]
+        public void AReplyThatArrivesBeforeTheWaitIsNotLost()
+        {
+            using var handle = ResponseWaitHandle<JMessage>.Create(7);
+            var reply = new JMessage { Action = "enrollmentinfo" };
+            handle.SetResponse(7, reply);
+
+            Assert.True(handle.Wait(200));
+            Assert.Same(reply, handle.Response);
+        }
+
+        [Fact]
         public async Task PeerCheckFindsTheClientProgramAndRefusesItUnlessSignedLikeTheAgent()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
