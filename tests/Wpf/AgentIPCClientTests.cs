@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO.Pipes;
 using System.Threading.Tasks;
 using VeltaLio.Net;
 using VeltaLio.Net.Pipes;
@@ -55,6 +56,53 @@ namespace VeltaLio.Tests.Wpf
                     AgentIPCClient.Connected -= onConnected;
                     AgentIPCClient.Stop();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Stop ends the link for good: the client neither connects again nor sends on the stopped pipe.
+        /// </summary>
+        [Fact]
+        public async Task StoppedClientDoesNotConnectAgain()
+        {
+            var connected = new BlockingCollection<WindowsPipeClient>();
+            EventHandler onConnected = (sender, e) => connected.Add((WindowsPipeClient)sender);
+            using (var agent = new WindowsPipeServer(false, true))
+            {
+                agent.ChannelConnected += (sender, channel) => channel.Receive();
+                agent.Open(PipeName);
+                TakeWaitingConnect();
+                AgentIPCClient.Connected += onConnected;
+                try
+                {
+                    await AgentIPCClient.Start();
+                    Assert.True(connected.TryTake(out _, 5000));
+
+                    AgentIPCClient.Stop();
+                    Assert.False(connected.TryTake(out _, 3000));
+                    Assert.False(AgentIPCClient.IsConnected);
+                    Assert.Null(await AgentIPCClient.SendWaitAsync(new JMessage { Action = "launchui" }, 1000));
+                }
+                finally
+                {
+                    AgentIPCClient.Connected -= onConnected;
+                    AgentIPCClient.Stop();
+                }
+            }
+            TakeWaitingConnect();
+        }
+
+        private const string PipeName = "VeltaLio.IPC.Windows.Agent.Presentation.Server";
+
+        /// <summary>
+        /// Under Mono a disposed pipe server's last pending accept still takes the next connection to that name; one
+        /// plain connection uses it up, so the next server gets the client.
+        /// </summary>
+        private static void TakeWaitingConnect()
+        {
+            using (var pipe = new NamedPipeClientStream(".", PipeName))
+            {
+                pipe.Connect(3000);
             }
         }
     }
