@@ -672,12 +672,7 @@ namespace VeltaLio.Device.Tools.FileManager
             {
                 DirectoryInfo sourceFolderInfo = new DirectoryInfo(folderPath);
                 if (sourceFolderInfo.Exists)
-                {
-                    using (var entries = sourceFolderInfo.EnumerateFileSystemInfos().GetEnumerator())
-                    {
-                        entries.MoveNext();
-                    }
-                }
+                    sourceFolderInfo.EnumerateFileSystemInfos().Any();
                 isAccessible = true;
             }
             catch (UnauthorizedAccessException ex)
