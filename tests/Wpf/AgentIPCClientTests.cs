@@ -36,7 +36,7 @@ namespace VeltaLio.Tests.Wpf
                     channel.Receive();
                     channels.Add(channel);
                 };
-                agent.Open("VeltaLio.IPC.Windows.Agent.Presentation.Server");
+                agent.Open(PipeName);
                 AgentIPCClient.Connected += onConnected;
                 try
                 {
