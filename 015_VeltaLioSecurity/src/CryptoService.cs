@@ -158,7 +158,7 @@ namespace VeltaLio.Security
             using (var alg = CreateHMAC(algorithmName))
             {
                 alg.Key = key;
-                return alg.ComputeHash(data).SequenceEqual(hash);
+                return FixedTimeEquals(alg.ComputeHash(data), hash);
             }
         }
 
@@ -244,6 +244,26 @@ namespace VeltaLio.Security
                 default:
                     throw new NotSupportedException("GetHashAlgorithmName not supported for: " + name);
             }
+        }
+
+        /// <summary>
+        /// Compares every byte whatever the earlier ones held, so the time taken does not tell
+        /// how many leading bytes of a tag match.
+        /// </summary>
+        private static bool FixedTimeEquals(byte[] left, byte[] right)
+        {
+            if (left.Length != right.Length)
+            {
+                return false;
+            }
+
+            var difference = 0;
+            for (var i = 0; i < left.Length; i++)
+            {
+                difference |= left[i] ^ right[i];
+            }
+
+            return difference == 0;
         }
 
         private static SymmetricAlgorithm CreateSymmetricAlgorithm(string name)
