@@ -195,6 +195,16 @@ namespace VeltaLio.Tests.RemoteControl
         }
 
         [Fact]
+        public void CapabilityTextWithoutALevelKeepsTheDefaultResolutionAndResizeLevels()
+        {
+            var defaults = new FeatureCapabilityStruct();
+            var capability = new FeatureCapabilityStruct("RC.Img.Rsl = true\nRC.Img.Resize = true");
+            Assert.True(capability.Img.Resolution.Supported && capability.Img.Resize.Supported);
+            Assert.Equal(defaults.Img.Resolution.MaxLevel, capability.Img.Resolution.MaxLevel);
+            Assert.Equal(defaults.Img.Resize.MaxLevel, capability.Img.Resize.MaxLevel);
+        }
+
+        [Fact]
         public void UnchangedScreenSendsNothingUntilTheConsoleAsksForAFullFrame()
         {
             var first = StartStreaming(0);

@@ -189,9 +189,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
             {
                 fCap.Img.Resolution.Supported = GetBoolValue(sEntry, nvPair[sEntry]);
 
-                // The level key is read without a ContainsKey check, so a supported flag without
-                // its level key throws KeyNotFoundException out of Parse.
-                if (fCap.Img.Resolution.Supported)
+                if (fCap.Img.Resolution.Supported && nvPair.ContainsKey("RC.Img.Rsl.Level"))
                 {
                     sEntry = "RC.Img.Rsl.Level";
                     fCap.Img.Resolution.MaxLevel = GetIntValue(sEntry, nvPair[sEntry]);
@@ -203,7 +201,7 @@ namespace VeltaLio.Tools.RemoteControl.DeviceInformation
             {
                 fCap.Img.Resize.Supported = GetBoolValue(sEntry, nvPair[sEntry]);
 
-                if (fCap.Img.Resize.Supported)
+                if (fCap.Img.Resize.Supported && nvPair.ContainsKey("RC.Img.Resize.Level"))
                 {
                     sEntry = "RC.Img.Resize.Level";
                     fCap.Img.Resize.MaxLevel = GetIntValue(sEntry, nvPair[sEntry]);
