@@ -60,27 +60,34 @@ namespace VeltaLio.Windows.Agent.App
         }
 
         /// <summary>
-        /// Async void: the wait for the "launchui" reply runs unobserved, and exceptions from it
-        /// are not caught here.
+        /// Async void: the wait for the "launchui" reply runs unobserved, so exceptions are caught
+        /// and logged here, as the callers cannot catch them.
         /// </summary>
         private static async void Connect()
         {
-            // Waits 3000 ms for the server pipe on the local machine ("."). A failed attempt is
-            // not retried from here.
-            if (pipeClient.Connect(".", PipeName, 3000))
+            try
             {
-                pipeClient.Receive();
+                // Waits 3000 ms for the server pipe on the local machine ("."). A failed attempt is
+                // not retried from here.
+                if (pipeClient.Connect(".", PipeName, 3000))
+                {
+                    pipeClient.Receive();
 
-                Logger.LogVerbose(nameof(IPC_Agent_Self), nameof(Connect), $"pipeClient connected!");
-                isConnected = true;
+                    Logger.LogVerbose(nameof(IPC_Agent_Self), nameof(Connect), $"pipeClient connected!");
+                    isConnected = true;
 
-                JMessage jMessage = new JMessage() { Action = "launchui" };
-                await pipeClient.SendWaitAsync(jMessage, 3000);
+                    JMessage jMessage = new JMessage() { Action = "launchui" };
+                    await pipeClient.SendWaitAsync(jMessage, 3000);
+                }
+                else
+                {
+                    Logger.LogVerbose(nameof(IPC_Agent_Self), nameof(Connect), $"IPC Client pipeClient not connected!");
+                    isConnected = false;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                Logger.LogVerbose(nameof(IPC_Agent_Self), nameof(Connect), $"IPC Client pipeClient not connected!");
-                isConnected = false;
+                Logger.LogVerbose(nameof(IPC_Agent_Self), nameof(Connect), $"IPC Client Connect Exception: {ex.Message}");
             }
         }
 
