@@ -93,6 +93,8 @@ namespace VeltaLio.Utils
                 }
                 catch (Exception)
                 {
+                    // The task ends faulted, so the caller learns that watching failed or stopped.
+                    throw;
                 }
             });
         }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using VeltaLio.Security;
 using VeltaLio.Serialization;
 using VeltaLio.Utils;
@@ -40,6 +41,13 @@ namespace VeltaLio.Tests.Foundations
             var signature = CryptoService.Sign(rsa, AlgorithmNames.Hash.SHA256, plain);
             Assert.True(CryptoService.VerifySignature(rsa, AlgorithmNames.Hash.SHA256, plain, signature));
             Assert.False(CryptoService.VerifySignature(rsa, AlgorithmNames.Hash.SHA256, Encoding.UTF8.GetBytes("other"), signature));
+        }
+
+        [Fact]
+        public async Task FileWatcherTaskFaultsWhenTheFileIsMissing()
+        {
+            var missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            await Assert.ThrowsAsync<FileNotFoundException>(() => new FileWatcher().StartWatch(missing));
         }
 
         public class Sample
