@@ -122,9 +122,8 @@ namespace VeltaLio.Device.Tools
 					group.Elements.Add(element);
 
 					element = new Element();
-					// This reuses id 1023, the same as IMSI, so two elements share one id.
 					element.Name = "ICC-ID";
-					element.Id = 1023;
+					element.Id = 1024;
 					element.Value = environment.Devices.Radios.MobileBroadbandModem.IccId;
 					group.Elements.Add(element);
 				}
