@@ -48,8 +48,15 @@ namespace VeltaLio.Configuration
                 // example "C:\Data\settings.json" gives "Global\C:.Data.settings.json".
                 var fileLock = new FileLock($"Global\\{name.Replace('\\', '.').Replace('/', '.')}");
                 // Blocks with no timeout until the lock is free. If another process died holding
-                // it, WaitOne throws AbandonedMutexException, and callers catch and log that.
-                fileLock.mutex.WaitOne();
+                // it, WaitOne throws AbandonedMutexException with the mutex owned by this thread,
+                // so the lock is taken all the same.
+                try
+                {
+                    fileLock.mutex.WaitOne();
+                }
+                catch (AbandonedMutexException)
+                {
+                }
                 return fileLock;
             }
 

@@ -24,6 +24,21 @@ namespace VeltaLio.Tests.Config
         }
 
         [Fact]
+        public void SettingsAreSavedAfterAHolderOfTheFileLockDied()
+        {
+            var holder = new Thread(() => new Mutex(false, @"Global\settings.json").WaitOne());
+            holder.Start();
+            holder.Join();
+            var saver = new Thread(() => SettingsDataContainer.Local.SetValue("TenantId", "tenant-1"));
+            saver.Start();
+            saver.Join();
+
+            SettingsDataContainer.SetLocalContainer(Folder);
+
+            Assert.Equal("tenant-1", SettingsDataContainer.Local.GetValue<string>("TenantId"));
+        }
+
+        [Fact]
         public void LocalizedTextsFallBackToEnglish()
         {
             var uiCulture = Thread.CurrentThread.CurrentUICulture;
