@@ -502,7 +502,8 @@ namespace VeltaLio.Device.Tools.FileManager
                 res.CommandResponse = FileOperationStatus.Success;
                 if (auditEvent.HasValue)
                 {
-                    fmManager?.SaveFileManagerAuditLogs(auditEvent.Value,
+                    // Success goes under the put request's own event, as its initiated entry does.
+                    fmManager?.SaveFileManagerAuditLogs(FileManagerEvent.UploadFile,
                         string.Format("[{0}] {1} {2}", info.DestinationFile,
                             InternationalizationManager.Instance.GetPropertyValue(OperationDownload),
                             InternationalizationManager.Instance.GetPropertyValue("Success")));
